@@ -1,0 +1,42 @@
+/*
+ * Extracts the literal characters of a simple pattern by dropping bracketed character classes and
+ * the quantifiers +, * and ?.
+ */
+namespace ELLEDEX.LatexAssociation
+{
+    public class AdjoinHelper
+    {
+        public static string PickupAssociateWord(string pattern)
+        {
+            bool isBracketOn = false;
+            string regWord = null;
+
+            if (string.IsNullOrEmpty(pattern))
+            {
+                return null;
+            }
+            else {
+                for (int i = 0; i < pattern.Length; i++)
+                {
+                    char singleChar = pattern[i];
+                    // 91 and 93 are '[' and ']', and 43, 42 and 63 are '+', '*' and '?'. For
+                    // example, "sin[a-z]+x?" yields "sinx". Because regWord starts as null, the
+                    // result is null for empty input or when no character survives.
+                    if (singleChar == 91)
+                    {
+                        isBracketOn = true;
+                    }
+                    else if (singleChar == 93)
+                    {
+                        isBracketOn = false;
+                    }
+                    else if (!isBracketOn && singleChar != 43 && singleChar != 42 && singleChar != 63)
+                    {
+                        regWord += singleChar.ToString();
+                    }
+                }
+            }
+            return regWord;
+        }
+    }
+}

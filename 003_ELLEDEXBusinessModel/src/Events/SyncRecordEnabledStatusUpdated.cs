@@ -1,0 +1,8 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace ELLEDEX.Business.Model.Events
+{
+    public class SyncRecordEnabledStatusUpdated : CompositePresentationEvent<bool>
+    {
+    }
+}

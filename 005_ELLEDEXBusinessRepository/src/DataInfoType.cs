@@ -1,0 +1,8 @@
+namespace ELLEDEX.Business.Repository
+{
+    public enum DataInfoType
+    {
+        InsertOrReplace,
+        Delete,
+    }
+}

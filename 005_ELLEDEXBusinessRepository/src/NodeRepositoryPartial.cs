@@ -1,0 +1,1910 @@
+using ELLEDEX.Business.Model.Bracket;
+using ELLEDEX.Business.Model.ContentMap;
+using ELLEDEX.Business.Model.Extension;
+using ELLEDEX.Business.Model.Map;
+using ELLEDEX.Business.Model.Node;
+using MM.Constant;
+using MM.Constant.Enums;
+using MM.DAL;
+using MM.DAL.Entity;
+using ELLEDEX.Infrastructure;
+using ELLEDEX.Infrastructure.Log;
+using Microsoft.Practices.Prism;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media.Imaging;
+
+namespace ELLEDEX.Business.Repository;
+
+public partial class NodeRepository {
+    public override void DeleteByRecursion(NodeModel obj) {
+        try {
+            if (obj.Parent != null) {
+                obj.Parent.ChildIds.Remove(obj.Identifier);
+            }
+
+            RemoveData(obj);
+        }
+        catch (Exception ex) {
+            Logger.LogException("递归删除节点时出错！", ex);
+        }
+    }
+
+    private void RemoveData(NodeModel obj) {
+        if (_databaseType == DatabaseType.File) {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                DataInstanceManager.GetInstance().DeleteDataSource(obj);
+                foreach (NodeModel child in obj.Children) {
+                    RemoveData(child);
+                }
+            });
+        }
+        else {
+            new NodeTableDal(_databaseType).Delete(obj.Identifier);
+            foreach (NodeModel child2 in obj.Children) {
+                RemoveData(child2);
+            }
+        }
+    }
+
+    public void DeleteNodeByMap(MapModel mapModel) {
+        if (_databaseType == DatabaseType.File) {
+            DataInstanceManager.DataTransactionChangeAction(delegate { DataInstanceManager.GetInstance().DeleteNodeByMapID(mapModel.Identifier); });
+        }
+        else {
+            new NodeTableDal(_databaseType).DeleteByFile(mapModel.Identifier);
+        }
+    }
+
+    public override List<NodeModel> GetAll() {
+        try {
+            return new NodeTableDal(_databaseType).GetAll().ToList().ToModelList();
+        }
+        catch (Exception ex) {
+            Logger.LogException("从数据库获取所有节点列表时出错！", ex);
+            return new List<NodeModel>();
+        }
+    }
+
+    public override void RollBack() {
+        new NodeTableDal(_databaseType).RollBack();
+    }
+
+    public override void SaveToDatabase(NodeModel obj, CallBack callBack = null) {
+        if (!obj.CanSave) {
+            callBack?.Invoke(false);
+        }
+        else {
+            try {
+                SaveImage(obj);
+                if (_databaseType == DatabaseType.File) {
+                    DataInstanceManager.DataTransactionChangeAction(delegate {
+                        DataInstanceManager.GetInstance().UpdateDataSource(obj);
+                    }, delegate (bool finished) {
+                        callBack?.Invoke(finished);
+                    });
+                }
+                else {
+                    bool save = new NodeTableDal(_databaseType).Save(obj.ToTable());
+                    callBack?.Invoke(save);
+                }
+            }
+            catch (Exception ex) {
+                Logger.LogException("保存单个节点至数据库时出错！", ex);
+                callBack?.Invoke(false);
+            }
+        }
+    }
+
+    private bool DateEquals(DateTime dateTime1, DateTime dateTime2) {
+        TimeSpan timeSpan = dateTime1 - dateTime2;
+        if (Math.Abs(timeSpan.Days) > 0 || Math.Abs(timeSpan.Hours) > 0 || Math.Abs(timeSpan.Minutes) > 0 || Math.Abs(timeSpan.Seconds) > 0) {
+            return false;
+        }
+
+        return true;
+    }
+
+    private void SaveImage(NodeModel obj) {
+        try {
+            if (obj.NodeType == MMNodeType.Image) {
+                string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
+                string text = obj.Identifier + ".png";
+                if (!Directory.Exists(imageResFolder)) {
+                    Directory.CreateDirectory(imageResFolder);
+                }
+
+                string path = Path.Combine(imageResFolder, text);
+                if (!File.Exists(path)) {
+                    if (obj.ContentImage != null) {
+                        File.WriteAllBytes(path, obj.ContentImage);
+                        count++;
+                    }
+                    else {
+                        string imageResPath = GetImageResPath(obj, out var isSourcePath);
+                        if (File.Exists(imageResPath) && isSourcePath) {
+                            File.Copy(imageResPath, path);
+                        }
+                    }
+                }
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException("存储指定节点图片时出错！", ex);
+        }
+    }
+
+    public static string GetImageResPath(NodeModel nodeModel, out bool isSourcePath) {
+        isSourcePath = false;
+        string imageNodeResFile = ImageUtil.GetImageNodeResFile(nodeModel.Identifier);
+        if (!File.Exists(imageNodeResFile) && !string.IsNullOrEmpty(nodeModel.SourceImageID)) {
+            imageNodeResFile = ImageUtil.GetImageNodeResFile(nodeModel.SourceImageID);
+            isSourcePath = true;
+        }
+
+        return imageNodeResFile;
+    }
+
+    public bool SaveData(NodeModel obj) {
+        if (!obj.CanSave) {
+            return true;
+        }
+
+        try {
+            List<NodeModel> list = new List<NodeModel>();
+            list.AddRange(obj.GetAllNodes());
+            SaveToDatabase(list);
+            return true;
+        }
+        catch (Exception ex) {
+            Logger.LogException("递归保存节点数据时出错！", ex);
+            return false;
+        }
+    }
+
+    public void DeleteImage(NodeModel nodeModel) {
+        if (nodeModel.NodeType != MMNodeType.Image) {
+            return;
+        }
+
+        try {
+            string imageNodeResFile = ImageUtil.GetImageNodeResFile(nodeModel.Identifier);
+            if (File.Exists(imageNodeResFile)) {
+                File.Delete(imageNodeResFile);
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException("删除指定节点图片时出错！", ex);
+        }
+    }
+
+    public List<NodeModel> CopyNodeModelsWithoutSave(List<NodeModel> nodeModels, ref Dictionary<string, string> idPairs, bool copySubMap = true, bool buildNewId = true) {
+        if (nodeModels != null && nodeModels.Count > 0) {
+            List<NodeModel> list = new List<NodeModel>();
+            foreach (NodeModel nodeModel in nodeModels) {
+                NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                list.Add(item);
+            }
+
+            foreach (NodeModel item2 in list) {
+                UpdateNodeModelLineIDs(item2, idPairs);
+            }
+
+            return list;
+        }
+
+        return null;
+    }
+
+    public List<NodeModel> CopyNodeModels(List<NodeModel> nodeModels, bool saveToDatabase, bool copySubMap = true, bool buildNewId = true) {
+        if (nodeModels != null && nodeModels.Count > 0) {
+            List<NodeModel> newNodeModels = new List<NodeModel>();
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                Dictionary<string, string> idPairs = new Dictionary<string, string>();
+                foreach (NodeModel nodeModel in nodeModels) {
+                    NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                    newNodeModels.Add(item);
+                }
+
+                foreach (NodeModel newNodeModel in newNodeModels) {
+                    UpdateNodeModelLineIDs(newNodeModel, idPairs);
+                    if (saveToDatabase) {
+                        SaveToDatabase(newNodeModel);
+                    }
+                }
+            });
+            return newNodeModels;
+        }
+
+        return null;
+    }
+
+    private void UpdateNodeModelLineIDs(NodeModel nodeModel, Dictionary<string, string> idPairs) {
+        try {
+            if (idPairs != null && nodeModel != null) {
+                nodeModel.UpdateLineDataId(idPairs);
+                foreach (NodeModel child in nodeModel.Children) {
+                    UpdateNodeModelLineIDs(child, idPairs);
+                }
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException("更新连线eid信息出错！", ex);
+        }
+    }
+
+    public NodeModel CopyNodeModel(NodeModel source, bool saveToDatabase, bool copySubMap = true, bool buildNewId = true) {
+        if (source != null) {
+            List<NodeModel> source2 = new List<NodeModel> { source };
+            List<NodeModel> list = CopyNodeModels(source2, saveToDatabase, copySubMap, buildNewId);
+            if (list != null && list.Count > 0) {
+                return list[0];
+            }
+        }
+
+        return null;
+    }
+
+    private NodeModel CopyNodeModel(NodeModel source, ref Dictionary<string, string> idPairs, bool saveToDatabase, bool copySubMap = true, bool buildNewId = true) {
+        try {
+            NodeModel newNodeModel = new NodeModel();
+            Dictionary<string, string> tempIDPairs = idPairs;
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                if (source.NodeType == MMNodeType.Image) {
+                    GetContentImagePath(source);
+                    if (IsImageName(source.Identifier)) {
+                        newNodeModel.SourceImageID = (string)source.Identifier.Clone();
+                    }
+                    else if (!string.IsNullOrEmpty(source.SourceImageID) && IsImageName(source.SourceImageID)) {
+                        newNodeModel.SourceImageID = source.SourceImageID;
+                    }
+                    else {
+                        newNodeModel.SourceImageID = (string)source.Identifier.Clone();
+                    }
+                }
+
+                if (!string.IsNullOrEmpty(source.SourceId)) {
+                    newNodeModel.SourceId = source.SourceId;
+                }
+                else {
+                    newNodeModel.SourceId = source.Identifier;
+                }
+
+                newNodeModel.MapId = source.MapId;
+                string text = null;
+                if (buildNewId) {
+                    text = Guid.NewGuid().ToString();
+                }
+
+                source.CopyTo(newNodeModel, text);
+                if (tempIDPairs != null && source.identifier != null && !tempIDPairs.ContainsKey(source.identifier)) {
+                    tempIDPairs.Add(source.identifier, newNodeModel.identifier);
+                }
+
+                newNodeModel.NodeType = source.NodeType;
+                newNodeModel.Text = source.Text;
+                newNodeModel.FontName = source.FontName;
+                newNodeModel.FontSize = source.FontSize;
+                newNodeModel.FontStyle = source.FontStyle;
+                newNodeModel.TextColor = source.TextColor;
+                newNodeModel.BackColor = source.BackColor;
+                newNodeModel.BorderColor = source.BorderColor;
+                newNodeModel.ImageSize = source.ImageSize;
+                newNodeModel.Alignment = source.Alignment;
+                newNodeModel.ImageUrl = source.ImageUrl;
+                newNodeModel.IsFolded = source.IsFolded;
+                newNodeModel.CustomWidth = source.CustomWidth;
+                newNodeModel.MapModel = source.MapModel;
+                newNodeModel.FormulaModels = source.FormulaModels;
+                newNodeModel.CurrentBorderColor = source.CurrentBorderColor;
+                newNodeModel.CurrentBackColor = source.CurrentBorderColor;
+                newNodeModel.CurrentFontName = source.CurrentFontName;
+                newNodeModel.CurrentFontSize = source.CurrentFontSize;
+                newNodeModel.CurrentFontStyle = source.CurrentFontStyle;
+                newNodeModel.CurrentTextColor = source.CurrentTextColor;
+                if (source.ContentImage != null) {
+                    newNodeModel.ContentImage = source.ContentImage;
+                }
+
+                if (source.Children.Count > 0 || (source.ChildIds != null && source.ChildIds.Any())) {
+                    ObservableCollection<NodeModel> observableCollection = new ObservableCollection<NodeModel>();
+                    List<string> list = new List<string>();
+                    foreach (NodeModel child in source.Children) {
+                        NodeModel nodeModel = CopyNodeModel(child, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                        nodeModel.ParentId = newNodeModel.Identifier;
+                        nodeModel.Parent = newNodeModel;
+                        observableCollection.Add(nodeModel);
+                        list.Add(nodeModel.Identifier);
+                    }
+
+                    if (source.LeftNodeIDs != null && source.LeftNodeIDs.Count > 0) {
+                        List<string> list2 = new List<string>();
+                        ObservableCollection<NodeModel> observableCollection2 = new ObservableCollection<NodeModel>();
+                        foreach (string leftNodeID in source.LeftNodeIDs) {
+                            if (tempIDPairs.TryGetValue(leftNodeID, out var value)) {
+                                list2.Add(value);
+                                foreach (NodeModel item in observableCollection) {
+                                    if (item.Identifier.Equals(value)) {
+                                        observableCollection2.Add(item);
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+
+                        newNodeModel.LeftNodeIDs = new ObservableCollection<string>(list2);
+                        newNodeModel.LeftChildren = observableCollection2;
+                    }
+
+                    if (source.RightNodeIDs != null && source.RightNodeIDs.Count > 0) {
+                        List<string> list3 = new List<string>();
+                        ObservableCollection<NodeModel> observableCollection3 = new ObservableCollection<NodeModel>();
+                        foreach (string rightNodeID in source.RightNodeIDs) {
+                            if (tempIDPairs.TryGetValue(rightNodeID, out var value2)) {
+                                list3.Add(value2);
+                                foreach (NodeModel item2 in observableCollection) {
+                                    if (item2.Identifier.Equals(value2)) {
+                                        observableCollection3.Add(item2);
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+
+                        newNodeModel.RightNodeIDs = new ObservableCollection<string>(list3);
+                        newNodeModel.RightChildren = observableCollection3;
+                    }
+
+                    newNodeModel.ChildIds = new ObservableCollection<string>(list);
+                    newNodeModel.Children = observableCollection;
+                }
+
+                if (source.BracketData != null && source.BracketData.Any()) {
+                    List<BracketModel> bracketData = source.BracketData;
+                    foreach (BracketModel item3 in bracketData) {
+                        NodeModel nodeModel2 = item3?.SubNode;
+                        if (nodeModel2 != null) {
+                            NodeModel nodeModel3 = CopyNodeModel(nodeModel2, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                            item3.subNodeId = nodeModel3.identifier;
+                            item3.SubNode = nodeModel3;
+                            item3.attachedNodeId = newNodeModel.identifier;
+                        }
+                    }
+
+                    newNodeModel.BracketData = bracketData;
+                    newNodeModel.UpdateLineDataId(tempIDPairs);
+                }
+
+                if (source.ContentMapModels != null && source.ContentMapModels.Count > 0 && copySubMap) {
+                    ObservableCollection<MapModel> observableCollection4 = new ObservableCollection<MapModel>();
+                    ObservableCollection<ContentMapInfo> observableCollection5 = new ObservableCollection<ContentMapInfo>();
+                    List<string> list4 = new List<string>();
+                    foreach (MapModel contentMapModel in source.ContentMapModels) {
+                        MapRepository mapRepository = new MapRepository(_databaseType);
+                        MapModel mapModel = mapRepository.CopyMapModel(contentMapModel, saveToDatabase, buildNewId);
+                        observableCollection4.Add(mapModel);
+                        list4.Add(mapModel.Identifier);
+                        mapModel.SourceNodeModel = newNodeModel;
+                        ContentMapInfo contentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
+                        if (contentMapInfo != null) {
+                            ContentMapInfo contentMapInfo2 = new ContentMapInfo(mapModel.identifier, contentMapInfo.ContentMapType);
+                            contentMapInfo2.ParentPath = new List<string>(contentMapInfo.ParentPath);
+                            observableCollection5.Add(contentMapInfo2);
+                        }
+                    }
+
+                    newNodeModel.ContentMapModels = observableCollection4;
+                    newNodeModel.ContentMapIds = new ObservableCollection<string>(list4);
+                    newNodeModel.ContentMapInfos = observableCollection5;
+                }
+
+                if (source.LinkModels != null && source.LinkModels.Count > 0) {
+                    List<Model.Link.LinkModel> list5 = new List<Model.Link.LinkModel>();
+                    foreach (Model.Link.LinkModel linkModel in source.LinkModels) {
+                        Model.Link.LinkModel item4 = linkModel.CopyedLinkModel();
+                        list5.Add(item4);
+                    }
+
+                    newNodeModel.LinkModels = new ObservableCollection<Model.Link.LinkModel>(list5);
+                }
+
+                if (saveToDatabase) {
+                    SaveToDatabase(newNodeModel);
+                }
+            });
+            idPairs = tempIDPairs;
+            return newNodeModel;
+        }
+        catch (Exception ex) {
+            Logger.LogException("复制节点模型时出错！", ex);
+            throw;
+        }
+    }
+
+    public List<MapModel> GetAllChildMapModels(NodeModel node) {
+        List<MapModel> list = new List<MapModel>();
+        if (node == null) {
+            return list;
+        }
+
+        if (node.ContentMapModels != null && node.ContentMapModels.Count > 0) {
+            list.AddRange(node.ContentMapModels);
+        }
+
+        foreach (NodeModel child in node.Children) {
+            list.AddRange(GetAllChildMapModels(child));
+        }
+
+        foreach (BracketModel bracketDatum in node.BracketData) {
+            if (bracketDatum != null && bracketDatum.SubNode != null) {
+                list.AddRange(GetAllChildMapModels(bracketDatum.SubNode));
+            }
+        }
+
+        return list;
+    }
+
+    public List<string> GetAllChildMapModelIds(NodeModel node) {
+        List<string> list = new List<string>();
+        if (node.ContentMapModels != null && node.ContentMapModels.Count > 0) {
+            list.AddRange(node.ContentMapIds);
+        }
+
+        foreach (NodeModel child in node.Children) {
+            list.AddRange(GetAllChildMapModelIds(child));
+        }
+
+        return list;
+    }
+
+    public static NodeModel AddPrefixForNodeModel(NodeModel nodeModel, string prefix) {
+        if (!string.IsNullOrEmpty(nodeModel.ParentId)) {
+            nodeModel.ParentId = prefix + nodeModel.ParentId;
+        }
+
+        if (!string.IsNullOrEmpty(nodeModel.MapId)) {
+            nodeModel.MapId = prefix + nodeModel.MapId;
+        }
+
+        nodeModel.SourceImageID = nodeModel.identifier;
+        nodeModel.identifier = prefix + nodeModel.identifier;
+        if (nodeModel.ContentMapIds != null && nodeModel.ContentMapIds.Count > 0) {
+            List<string> collection = new List<string>();
+            foreach (string contentMapId in nodeModel.ContentMapIds) {
+                string item = prefix + contentMapId;
+                collection.Add(item);
+            }
+
+            nodeModel.ContentMapIds.Clear();
+            nodeModel.ContentMapIds.AddRange(collection);
+        }
+
+        if (nodeModel.ContentMapInfos != null && nodeModel.ContentMapInfos.Count > 0) {
+            foreach (ContentMapInfo contentMapInfo in nodeModel.ContentMapInfos) {
+                string contentMapId2 = prefix + contentMapInfo.ContentMapId;
+                contentMapInfo.ContentMapId = contentMapId2;
+                List<string> list = new List<string>();
+                foreach (string item2 in contentMapInfo.ParentPath) {
+                    string item3 = prefix + item2;
+                    list.Add(item3);
+                }
+
+                contentMapInfo.ParentPath = list;
+            }
+        }
+
+        if (nodeModel.LeftNodeIDs != null && nodeModel.LeftNodeIDs.Any()) {
+            List<string> collection2 = new List<string>();
+            foreach (string leftNodeID in nodeModel.LeftNodeIDs) {
+                string item4 = prefix + leftNodeID;
+                collection2.Add(item4);
+            }
+
+            nodeModel.LeftNodeIDs.Clear();
+            nodeModel.LeftNodeIDs.AddRange(collection2);
+        }
+
+        if (nodeModel.RightNodeIDs != null && nodeModel.RightNodeIDs.Any()) {
+            List<string> collection3 = new List<string>();
+            foreach (string rightNodeID in nodeModel.RightNodeIDs) {
+                string item5 = prefix + rightNodeID;
+                collection3.Add(item5);
+            }
+
+            nodeModel.RightNodeIDs.Clear();
+            nodeModel.RightNodeIDs.AddRange(collection3);
+        }
+
+        if (nodeModel.ChildIds != null && nodeModel.ChildIds.Count > 0) {
+            List<string> collection4 = new List<string>();
+            foreach (string childId in nodeModel.ChildIds) {
+                string item6 = prefix + childId;
+                collection4.Add(item6);
+            }
+
+            nodeModel.ChildIds.Clear();
+            nodeModel.ChildIds.AddRange(collection4);
+        }
+
+        nodeModel.UpdateLineDataIDWithPrefix(prefix);
+        if (nodeModel.Children != null && nodeModel.Children.Count > 0) {
+            foreach (NodeModel child in nodeModel.Children) {
+                AddPrefixForNodeModel(child, prefix);
+            }
+        }
+
+        if (nodeModel.BracketData != null && nodeModel.BracketData.Any()) {
+            List<BracketModel> bracketData = nodeModel.BracketData;
+            foreach (BracketModel item7 in bracketData) {
+                if (item7 == null) {
+                    break;
+                }
+
+                if (item7.SubNode == null) {
+                    break;
+                }
+
+                AddPrefixForNodeModel(item7.SubNode, prefix);
+                item7.subNodeId = item7.SubNode.identifier;
+                item7.attachedNodeId = nodeModel.identifier;
+            }
+
+            nodeModel.BracketData = bracketData;
+        }
+        return nodeModel;
+    }
+
+    public override NodeModel GetModel(string identifier) {
+        try {
+            NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+            return nodeTableDal.GetModel(identifier).ToModel();
+        }
+        catch (Exception ex) {
+            Logger.LogException("获取指定id的Node时出错！", ex);
+            return null;
+        }
+    }
+
+    public NodeModel GetModel(string identifier, out NodeTable nodeTable) {
+        nodeTable = new NodeTable();
+        try {
+            NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+            nodeTable = nodeTableDal.GetModel(identifier);
+            return nodeTable.ToModel();
+        }
+        catch (Exception ex) {
+            Logger.LogException("获取指定id的Node时出错！", ex);
+            return null;
+        }
+    }
+
+    public override void SaveToDatabase(List<NodeModel> list, CallBack callBack = null) {
+        try {
+            foreach (NodeModel item in list) {
+                SaveImage(item);
+            }
+
+            if (_databaseType == DatabaseType.File) {
+                DataInstanceManager.DataTransactionChangeAction(delegate {
+                    DataInstanceManager.GetInstance().UpdateDataSource(list);
+                }, delegate (bool finished) {
+                    callBack?.Invoke(finished);
+                });
+            }
+            else {
+                bool save = new NodeTableDal(_databaseType).Save(list.ToTableList());
+                callBack?.Invoke(save);
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException("批量保存节点至数据库时出错！", ex);
+            callBack?.Invoke(false);
+        }
+    }
+
+    public override void SaveToDatabase(List<NodeModel> list, string uploadTime, CallBack callBack = null) {
+        SaveToDatabase(list, callBack);
+    }
+
+    public override List<NodeModel> GetListByIdList(List<string> idlist) {
+        NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+        List<NodeModel> list = new List<NodeModel>();
+        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
+        foreach (string id in idlist) {
+            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            if (nodeTable != null) {
+                NodeModel item = nodeTable.ToModel();
+                list.Add(item);
+            }
+        }
+
+        return list;
+    }
+
+    private List<NodeModel> GetBracketNodeForNode(NodeModel nodeModel, List<NodeModel> list, MapModel mapModel) {
+        List<NodeModel> list2 = new List<NodeModel>();
+        if (nodeModel == null) {
+            return list2;
+        }
+
+        List<BracketModel> bracketData = nodeModel.BracketData;
+        if (bracketData != null && bracketData.Any()) {
+            NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+            foreach (BracketModel db in bracketData) {
+                NodeTable model = nodeTableDal.GetModel(db.subNodeId);
+                if (model != null) {
+                    NodeModel nodeModel2 = model.ToModel();
+                    nodeModel2.isBracketNode = true;
+                    nodeModel2.MapModel = mapModel;
+                    db.SubNode = nodeModel2;
+                    GetBracketNodeForNode(nodeModel2, list, mapModel);
+                    GetListByIdList(nodeModel2.ChildIds.ToList(), list, nodeModel2, mapModel);
+                    list2.Add(nodeModel2);
+                    list.Add(nodeModel2);
+                }
+            }
+        }
+
+        return list2;
+    }
+
+    public List<NodeModel> GetListByIdList(List<string> idlist, out List<NodeTable> nodeTables) {
+        nodeTables = new List<NodeTable>();
+        NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+        List<NodeModel> list = new List<NodeModel>();
+        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
+        nodeTables.AddRange(listByIdList);
+        foreach (string id in idlist) {
+            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            if (nodeTable != null) {
+                NodeModel item = nodeTable.ToModel();
+                list.Add(item);
+            }
+        }
+
+        return list;
+    }
+
+    public List<NodeModel> GetListByIdList(string identifier) {
+        try {
+            NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
+            List<NodeModel> list = new List<NodeModel>();
+            foreach (NodeTable item in nodeTableDal.GetListByParentId(identifier)) {
+                list.Add(item.ToModel());
+            }
+
+            return list;
+        }
+        catch (Exception ex) {
+            Logger.LogException("批量保存节点至数据库时出错！", ex);
+            return new List<NodeModel>();
+        }
+    }
+
+    private void GetListByIdList(List<string> idlist, NodeModel parentModel) {
+        List<NodeModel> listByIdList = GetListByIdList(idlist);
+        new List<NodeModel>();
+        foreach (NodeModel item in listByIdList) {
+            item.Parent = parentModel;
+            item.MapModel = parentModel.MapModel;
+            if (item.ChildIds.Any()) {
+                GetListByIdList(item.ChildIds.ToList(), item);
+            }
+        }
+
+        parentModel.Children.AddRange(listByIdList);
+    }
+
+    private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel) {
+        List<NodeModel> listByIdList = GetListByIdList(idlist);
+        foreach (NodeModel item in listByIdList) {
+            GetBracketNodeForNode(item, list, mapModel);
+            item.Parent = parentModel;
+            item.MapModel = parentModel.MapModel;
+            if (item.ChildIds.Any()) {
+                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel);
+            }
+
+            relateLeftAndRightChild(item, mapModel);
+        }
+
+        parentModel.Children.AddRange(listByIdList);
+        relateLeftAndRightChild(parentModel, mapModel);
+        list.AddRange(listByIdList);
+    }
+
+    private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel, ref List<NodeTable> nodetables) {
+        List<NodeTable> nodeTables = new List<NodeTable>();
+        List<NodeModel> listByIdList = GetListByIdList(idlist, out nodeTables);
+        nodetables.AddRange(nodeTables);
+        foreach (NodeModel item in listByIdList) {
+            GetBracketNodeForNode(item, list, mapModel);
+            item.Parent = parentModel;
+            item.MapModel = parentModel.MapModel;
+            if (item.ChildIds.Any()) {
+                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel, ref nodetables);
+            }
+
+            relateLeftAndRightChild(item, mapModel);
+        }
+
+        parentModel.Children.AddRange(listByIdList);
+        relateLeftAndRightChild(parentModel, mapModel);
+        list.AddRange(listByIdList);
+    }
+
+    private void relateLeftAndRightChild(NodeModel node, MapModel mapModel) {
+        if (node.LeftNodeIDs.Any()) {
+            foreach (string leftNodeID in node.LeftNodeIDs) {
+                foreach (NodeModel child in node.Children) {
+                    if (child.Identifier == leftNodeID) {
+                        node.LeftChildren.Add(child);
+                        break;
+                    }
+                }
+            }
+        }
+
+        if (node.RightNodeIDs.Any()) {
+            foreach (string rightNodeID in node.RightNodeIDs) {
+                foreach (NodeModel child2 in node.Children) {
+                    if (child2.Identifier == rightNodeID) {
+                        node.RightChildren.Add(child2);
+                        break;
+                    }
+                }
+            }
+        }
+
+        if (node.ContentMapIds != null && node.ContentMapIds.Count > 0) {
+            foreach (string contentMapId in node.ContentMapIds) {
+                foreach (MapModel childFileModel in mapModel.ChildFileModels) {
+                    if (childFileModel.Identifier.Equals(contentMapId)) {
+                        node.ContentMapModels.Add(childFileModel);
+                        childFileModel.SourceNodeModel = node;
+                        break;
+                    }
+                }
+            }
+        }
+    }
+
+    public List<NodeModel> GetAllChildren(NodeModel parentModel) {
+        try {
+            List<NodeModel> list = new List<NodeModel>();
+            List<NodeModel> listByIdList = GetListByIdList(parentModel.Identifier);
+            list.AddRange(listByIdList);
+            parentModel.ChildIds = new ObservableCollection<string>();
+            foreach (NodeModel item in listByIdList) {
+                if (parentModel != null) {
+                    item.Parent = parentModel;
+                    item.MapModel = parentModel.MapModel;
+                    parentModel.ChildIds.Add(item.Identifier);
+                }
+
+                list.AddRange(GetAllChildren(item));
+            }
+
+            return list;
+        }
+        catch (Exception ex) {
+            Logger.LogException("获取指定节点的所有子节点时出错！", ex);
+            return new List<NodeModel>();
+        }
+    }
+
+    public NodeModel CopySelf(NodeModel nodeModel) {
+        NodeModel nodeModel2 = new NodeModel();
+        nodeModel.CopyTo(nodeModel2, Guid.NewGuid().ToString());
+        if (nodeModel.NodeType == MMNodeType.Image) {
+            if (!string.IsNullOrEmpty(nodeModel.SourceImageID)) {
+                nodeModel2.SourceImageID = nodeModel.SourceImageID;
+            }
+            else {
+                nodeModel2.SourceImageID = nodeModel.Identifier;
+            }
+        }
+
+        nodeModel2.NodeType = nodeModel.NodeType;
+        nodeModel2.Text = nodeModel.Text;
+        nodeModel2.FontName = nodeModel.FontName;
+        nodeModel2.FontSize = nodeModel.FontSize;
+        nodeModel2.FontStyle = nodeModel.FontStyle;
+        nodeModel2.TextColor = nodeModel.TextColor;
+        nodeModel2.BackColor = nodeModel.BackColor;
+        nodeModel2.BorderColor = nodeModel.BorderColor;
+        nodeModel2.ImageSize = nodeModel.ImageSize;
+        nodeModel2.Alignment = nodeModel.Alignment;
+        nodeModel2.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
+        if (nodeModel.FormulaModels != null) {
+            nodeModel2.FormulaModels.AddRange(nodeModel.FormulaModels);
+        }
+
+        nodeModel2.CustomWidth = nodeModel.CustomWidth;
+        nodeModel2.CurrentBorderColor = nodeModel.CurrentBorderColor;
+        nodeModel2.CurrentBackColor = nodeModel.CurrentBorderColor;
+        nodeModel2.CurrentFontName = nodeModel.CurrentFontName;
+        nodeModel2.CurrentFontSize = nodeModel.CurrentFontSize;
+        nodeModel2.CurrentFontStyle = nodeModel.CurrentFontStyle;
+        nodeModel2.CurrentTextColor = nodeModel.CurrentTextColor;
+        if (nodeModel.ContentImage != null) {
+            nodeModel2.ContentImage = nodeModel.ContentImage;
+        }
+        return nodeModel2;
+    }
+
+    private void DeleteSubModel(NodeModel subModel, NodeModel source) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                if (source != null) {
+                    NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
+                    FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
+                    if (source.RightChildren.Contains(subModel)) {
+                        source.RightChildren.Remove(subModel);
+                        source.RightNodeIDs.Remove(subModel.Identifier);
+                    }
+                    else if (source.LeftChildren.Contains(subModel)) {
+                        source.LeftChildren.Remove(subModel);
+                        source.LeftNodeIDs.Remove(subModel.Identifier);
+                    }
+
+                    if (source.Children.Contains(subModel)) {
+                        source.Children.Remove(subModel);
+                        source.ChildIds.Remove(subModel.Identifier);
+                    }
+
+                    DeleteByRecursion(subModel);
+                    SaveToDatabase(source);
+                    MapModel mapModel = source.MapModel;
+                    if (mapModel != null) {
+                        FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
+                    }
+                }
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("删除子节点时出错！", ex);
+            throw;
+        }
+    }
+
+    public void Delete(NodeModel parentNodeModel, NodeModel preDeleteModel) {
+        DeleteSubModel(preDeleteModel, parentNodeModel);
+    }
+
+    public void DeleteBracketforAttachNode(NodeModel source, BracketModel preDeleteModel, NodeModel subModel) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                if (source != null) {
+                    NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
+                    FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
+                    source.RemoveBracketModelbyId(preDeleteModel.subNodeId);
+                    _ = preDeleteModel.subNodeId;
+                    if (subModel != null) {
+                        DeleteByRecursion(subModel);
+                    }
+
+                    SaveData(source);
+                    MapModel mapModel = source.MapModel;
+                    if (mapModel != null) {
+                        FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
+                    }
+                }
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("删除子节点时出错！", ex);
+            throw;
+        }
+    }
+
+    public void AddSubModel(NodeModel subModel, NodeModel source) {
+        AddSubModel(subModel, null, source);
+    }
+
+    public void AddSubModel(NodeModel subModel, NodeIndex nodeIndex, NodeModel source) {
+        AddSubModel(subModel, nodeIndex, saveData: true, source);
+    }
+
+    public void AddSubModel(NodeModel subModel, NodeIndex nodeIndex, bool saveData, NodeModel source) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
+                FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
+                if (subModel.Parent != null && subModel.Parent.Children != null && subModel.Parent.Children.Contains(subModel)) {
+                    NodeModel source2 = subModel.Parent;
+                    RemoveSubModel(subModel, source2);
+                }
+
+                if (source.LeftChildren == null) {
+                    source.LeftChildren = new ObservableCollection<NodeModel>();
+                    source.LeftNodeIDs = new ObservableCollection<string>();
+                }
+
+                if (source.RightChildren == null) {
+                    source.RightChildren = new ObservableCollection<NodeModel>();
+                    source.RightNodeIDs = new ObservableCollection<string>();
+                }
+
+                if (nodeIndex != null) {
+                    int totalIndex = nodeIndex.TotalIndex;
+                    int leftIndex = nodeIndex.LeftIndex;
+                    int rightIndex = nodeIndex.RightIndex;
+                    if (totalIndex >= 0) {
+                        if (totalIndex < source.Children.Count) {
+                            source.Children.Insert(totalIndex, subModel);
+                            source.ChildIds.Insert(totalIndex, subModel.Identifier);
+                        }
+                        else {
+                            source.Children.Add(subModel);
+                            source.ChildIds.Add(subModel.Identifier);
+                        }
+                    }
+
+                    if (leftIndex >= 0) {
+                        if (source.LeftChildren == null) {
+                            source.LeftChildren = new ObservableCollection<NodeModel>();
+                            source.LeftNodeIDs = new ObservableCollection<string>();
+                        }
+
+                        if (source.LeftChildren.Count > leftIndex) {
+                            source.LeftChildren.Insert(leftIndex, subModel);
+                            source.LeftNodeIDs.Insert(leftIndex, subModel.Identifier);
+                        }
+                        else {
+                            source.LeftChildren.Add(subModel);
+                            source.LeftNodeIDs.Add(subModel.Identifier);
+                        }
+                    }
+                    else if (rightIndex >= 0) {
+                        if (source.RightChildren == null) {
+                            source.RightChildren = new ObservableCollection<NodeModel>();
+                            source.RightNodeIDs = new ObservableCollection<string>();
+                        }
+
+                        if (source.RightChildren.Count > rightIndex) {
+                            source.RightChildren.Insert(rightIndex, subModel);
+                            source.RightNodeIDs.Insert(rightIndex, subModel.Identifier);
+                        }
+                        else {
+                            source.RightChildren.Add(subModel);
+                            source.RightNodeIDs.Add(subModel.Identifier);
+                        }
+                    }
+                }
+                else {
+                    source.Children.Add(subModel);
+                    source.ChildIds.Add(subModel.Identifier);
+                    if (source.RightNodeIDs.Count >= 2 && source.RightNodeIDs.Count > source.LeftNodeIDs.Count) {
+                        source.LeftNodeIDs.Add(subModel.Identifier);
+                        source.LeftChildren.Add(subModel);
+                    }
+                    else {
+                        source.RightNodeIDs.Add(subModel.Identifier);
+                        source.RightChildren.Add(subModel);
+                    }
+                }
+
+                subModel.Parent = source;
+                subModel.ParentId = source.Identifier;
+                if (source.MapModel != null) {
+                    UpdateNodesMapInfoRecursively(subModel, source.MapModel);
+                }
+                else {
+                    UpdateNodesMapInfoRecursively(subModel, source.mapId);
+                }
+
+                MapModel mapModel = source.MapModel;
+                List<MapModel> list = new List<MapModel>();
+                if (saveData) {
+                    SaveData(subModel);
+                    SaveToDatabase(source);
+                    List<MapModel> list2 = new List<MapModel>();
+                    MapRepository mapRepository = new MapRepository(_databaseType);
+                    if (mapModel != null) {
+                        list2.Add(mapModel);
+                        FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
+                    }
+
+                    list2.AddRange(list);
+                    if (list2.Count > 0) {
+                        mapRepository.SaveToDatabase(list2);
+                    }
+                }
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("在给指定节点插入子节点时出错！", ex);
+            throw;
+        }
+    }
+
+    public void AddBracketModel(NodeModel source, BracketModel bracketModel, NodeModel bracketNodeModel) {
+        AddBracketModel(source, bracketModel, bracketNodeModel, saveData: true);
+    }
+
+    public void AddBracketModel(NodeModel source, BracketModel bracketModel, NodeModel bracketNodeModel, bool saveData) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
+                FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
+                if (bracketModel != null) {
+                    if (source.BracketData == null) {
+                        source.BracketData = new List<BracketModel>();
+                    }
+
+                    BracketModel bracketModel2 = source.BracketData.Find((BracketModel p) => p.subNodeId == bracketModel.subNodeId);
+                    if (bracketModel2 != null) {
+                        source.BracketData.Remove(bracketModel2);
+                    }
+
+                    source.BracketData.Add(bracketModel);
+                    bracketModel.attachedNodeId = source.identifier;
+                    if (source.MapModel != null) {
+                        UpdateNodesMapInfoRecursively(bracketNodeModel, source.MapModel);
+                    }
+                    else {
+                        UpdateNodesMapInfoRecursively(bracketNodeModel, source.mapId);
+                    }
+
+                    MapModel mapModel = source.MapModel;
+                    List<MapModel> list = new List<MapModel>();
+                    if (saveData) {
+                        SaveData(bracketNodeModel);
+                        SaveToDatabase(source);
+                        List<MapModel> list2 = new List<MapModel>();
+                        MapRepository mapRepository = new MapRepository(_databaseType);
+                        if (mapModel != null) {
+                            list2.Add(mapModel);
+                            FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
+                        }
+
+                        list2.AddRange(list);
+                        if (list2.Count > 0) {
+                            mapRepository.SaveToDatabase(list2);
+                        }
+                    }
+                }
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("在给指定节点插入子节点时出错！", ex);
+            throw;
+        }
+    }
+
+    public void RemoveSubModel(NodeModel subModel, NodeModel source) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                source.Children.Remove(subModel);
+                source.ChildIds.Remove(subModel.Identifier);
+                if (source.RightChildren.Contains(subModel)) {
+                    source.RightChildren.Remove(subModel);
+                    source.RightNodeIDs.Remove(subModel.Identifier);
+                }
+                else if (source.LeftChildren.Contains(subModel)) {
+                    source.LeftChildren.Remove(subModel);
+                    source.LeftNodeIDs.Remove(subModel.Identifier);
+                }
+
+                SaveToDatabase(subModel);
+                SaveToDatabase(source);
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("移除子节点时出错！", ex);
+            throw;
+        }
+    }
+
+    public void MoveToParentModel(NodeModel parentModel, NodeIndex nodeIndex, bool saveData, NodeModel source) {
+        try {
+            DataInstanceManager.DataTransactionChangeAction(delegate {
+                if (source.Parent != parentModel) {
+                    RemoveSubModel(source, source.Parent);
+                    SaveToDatabase(source.Parent);
+                }
+
+                if (parentModel.Children == null) {
+                    parentModel.Children = new ObservableCollection<NodeModel>();
+                }
+
+                if (parentModel.ChildIds == null) {
+                    parentModel.ChildIds = new ObservableCollection<string>();
+                }
+
+                parentModel.Children.Remove(source);
+                parentModel.ChildIds.Remove(source.Identifier);
+                if (parentModel.LeftNodeIDs != null && parentModel.LeftNodeIDs.Contains(source.Identifier)) {
+                    parentModel.LeftNodeIDs.Remove(source.Identifier);
+                    parentModel.LeftChildren.Remove(source);
+                }
+
+                if (parentModel.RightNodeIDs != null && parentModel.RightNodeIDs.Contains(source.Identifier)) {
+                    parentModel.RightNodeIDs.Remove(source.Identifier);
+                    parentModel.RightChildren.Remove(source);
+                }
+
+                if (nodeIndex != null) {
+                    if (nodeIndex.TotalIndex >= 0) {
+                        if (nodeIndex.TotalIndex < parentModel.Children.Count) {
+                            parentModel.Children.Insert(nodeIndex.TotalIndex, source);
+                            parentModel.ChildIds.Insert(nodeIndex.TotalIndex, source.Identifier);
+                        }
+                        else {
+                            parentModel.Children.Add(source);
+                            parentModel.ChildIds.Add(source.Identifier);
+                        }
+                    }
+
+                    if (nodeIndex.LeftIndex >= 0) {
+                        if (nodeIndex.LeftIndex < parentModel.LeftChildren.Count) {
+                            parentModel.LeftChildren.Insert(nodeIndex.LeftIndex, source);
+                            parentModel.LeftNodeIDs.Insert(nodeIndex.LeftIndex, source.Identifier);
+                        }
+                        else {
+                            parentModel.LeftChildren.Add(source);
+                            parentModel.LeftNodeIDs.Add(source.Identifier);
+                        }
+                    }
+
+                    if (nodeIndex.RightIndex >= 0) {
+                        if (nodeIndex.RightIndex < parentModel.RightChildren.Count) {
+                            parentModel.RightChildren.Insert(nodeIndex.RightIndex, source);
+                            parentModel.RightNodeIDs.Insert(nodeIndex.RightIndex, source.Identifier);
+                        }
+                        else {
+                            parentModel.RightChildren.Add(source);
+                            parentModel.RightNodeIDs.Add(source.Identifier);
+                        }
+                    }
+                }
+                else {
+                    parentModel.Children.Add(source);
+                    parentModel.ChildIds.Add(source.Identifier);
+                    if (parentModel.RightChildren.Count >= 2 && parentModel.RightChildren.Count > parentModel.LeftChildren.Count) {
+                        parentModel.LeftChildren.Add(source);
+                        parentModel.LeftNodeIDs.Add(source.Identifier);
+                    }
+                    else {
+                        parentModel.RightChildren.Add(source);
+                        parentModel.RightNodeIDs.Add(source.Identifier);
+                    }
+                }
+
+                if (saveData) {
+                    SaveToDatabase(parentModel);
+                    SaveToDatabase(source);
+                }
+            });
+        }
+        catch (Exception ex) {
+            Logger.LogException("节点移动时出错！", ex);
+            throw;
+        }
+    }
+
+    public void AddContentMapModel(MapModel contentMapModel, NodeModel source, ContentMapType contentMapType, MapModel oldParentMap) {
+        if (contentMapModel == null) {
+            return;
+        }
+
+        if (source.ContentMapIds == null) {
+            source.ContentMapIds = new ObservableCollection<string>();
+            source.ContentMapModels = new ObservableCollection<MapModel>();
+            source.ContentMapInfos = new ObservableCollection<ContentMapInfo>();
+        }
+
+        source.ContentMapIds.Add(contentMapModel.Identifier);
+        source.ContentMapModels.Add(contentMapModel);
+        contentMapModel.SourceNodeModel = source;
+        ContentMapInfo contentMapInfo = new ContentMapInfo(contentMapModel.identifier, contentMapType);
+        List<string> list = new List<string>();
+        for (MapModel mapModel = oldParentMap; mapModel != null; mapModel = mapModel.ParentFileModel) {
+            list.Insert(0, mapModel.identifier);
+        }
+
+        contentMapInfo.ParentPath = list;
+        ContentMapInfo contentMapInfo2 = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
+        if (contentMapInfo2 != null) {
+            source.ContentMapInfos.Remove(contentMapInfo2);
+        }
+
+        source.ContentMapInfos.Add(contentMapInfo);
+        SaveToDatabase(source);
+    }
+
+    public void RemoveContentMapModel(MapModel contentMapModel, NodeModel source) {
+        if (source.ContentMapIds.Contains(contentMapModel.Identifier)) {
+            source.ContentMapIds.Remove(contentMapModel.Identifier);
+            source.ContentMapModels.Remove(contentMapModel);
+            _ = source.ContentMapModels.Count;
+        }
+
+        if (source.ContentMapInfos != null) {
+            ContentMapInfo contentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
+            if (contentMapInfo != null) {
+                source.ContentMapInfos.Remove(contentMapInfo);
+            }
+        }
+    }
+
+    public List<NodeModel> GetNodeModelsByMap(MapModel map) {
+        List<NodeModel> list = new List<NodeModel>();
+        if (!string.IsNullOrEmpty(map.RootNodeId)) {
+            NodeModel model = GetModel(map.RootNodeId);
+            if (model != null) {
+                model.MapModel = map;
+                map.RootNodeModel = model;
+                list.Add(model);
+                GetBracketNodeForNode(model, list, map);
+                GetListByIdList(model.ChildIds.ToList(), list, model, map);
+            }
+        }
+
+        return list;
+    }
+
+    public List<NodeModel> GetNodeModelsByNode(NodeModel nodeModel) {
+        List<NodeModel> list = new List<NodeModel>();
+        if (!string.IsNullOrEmpty(nodeModel.Identifier)) {
+            NodeModel model = GetModel(nodeModel.Identifier);
+            if (model != null) {
+                list.Add(model);
+                GetListByIdList(model.ChildIds.ToList(), model);
+            }
+        }
+
+        return list;
+    }
+
+    public List<NodeModel> GetNodeModelsByMap(MapModel map, ref List<NodeTable> nodeTables) {
+        List<NodeModel> list = new List<NodeModel>();
+        if (!string.IsNullOrEmpty(map.RootNodeId)) {
+            NodeTable nodeTable;
+            NodeModel model = GetModel(map.RootNodeId, out nodeTable);
+            if (nodeTable != null) {
+                nodeTables.Add(nodeTable);
+            }
+
+            if (model != null) {
+                model.MapModel = map;
+                map.RootNodeModel = model;
+                list.Add(model);
+                GetBracketNodeForNode(model, list, map);
+                GetListByIdList(model.ChildIds.ToList(), list, model, map, ref nodeTables);
+            }
+        }
+
+        return list;
+    }
+
+    public void LoadImage(NodeModel node, string filePath) {
+        try {
+            if (File.Exists(filePath)) {
+                FileStream fileStream = new FileStream(filePath, FileMode.Open);
+                byte[] array = new byte[fileStream.Length];
+                fileStream.Read(array, 0, array.Length);
+                fileStream.Close();
+                node.ContentImage = array;
+            }
+        }
+        catch (Exception ex) {
+            MessageBox.Show(ex.Message);
+        }
+    }
+
+    public void SaveImageToLocal(NodeModel node, string filePath) {
+        if (node.NodeType != MMNodeType.Image) {
+            return;
+        }
+
+        string contentImagePath = GetContentImagePath(node);
+        if ((node.ContentImage == null || node.ContentImage.Length == 0) && !string.IsNullOrEmpty(contentImagePath)) {
+            using Bitmap bitmap = new Bitmap(contentImagePath);
+            node.ContentImage = BitmapToByte(bitmap);
+        }
+
+        if (node.ContentImage != null && node.ContentImage.Length != 0) {
+            int num = Convert.ToInt32(ConfigHelper.GetImageMaxSize());
+            long num2 = 1048576 * num;
+            if (node.ContentImage.Length > num2) {
+                node.ContentImage = CompressBytesToLessNumMB(node.ContentImage, num);
+                File.WriteAllBytes(contentImagePath, node.ContentImage);
+            }
+
+            File.WriteAllBytes(filePath, node.ContentImage);
+        }
+    }
+
+    public static void SaveCompressedBitmapSource2Local(BitmapSource bitmapSource, string imagePath, ImageImportQuality importQuality) {
+        if (bitmapSource == null || string.IsNullOrEmpty(imagePath)) {
+            return;
+        }
+
+        int num = 2097152;
+        long num2 = 100L;
+        try {
+            Bitmap bitmap = ToBitmap(bitmapSource);
+            byte[] array = BitmapToByte(bitmap);
+            long num3 = array.Length;
+            if ((long)((float)num3 * (float)num2 * 1f / 100f) > num) {
+                num2 = num * 100 / num3;
+            }
+
+            if (num2 >= 100) {
+                using (FileStream fileStream = new FileStream(imagePath, FileMode.Create)) {
+                    fileStream.Write(array, 0, array.Length);
+                    fileStream.Dispose();
+                }
+
+                return;
+            }
+
+            using Bitmap bitmap2 = new Bitmap(bitmap);
+            using MemoryStream memoryStream = new MemoryStream();
+            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, num2);
+            ImageCodecInfo encoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault((ImageCodecInfo o) => o.FormatID == ImageFormat.Jpeg.Guid);
+            EncoderParameters encoderParameters = new EncoderParameters(1);
+            encoderParameters.Param[0] = encoderParameter;
+            bitmap2.Save(memoryStream, encoder, encoderParameters);
+            byte[] buffer = memoryStream.GetBuffer();
+            using FileStream fileStream2 = new FileStream(imagePath, FileMode.Create);
+            fileStream2.Write(buffer, 0, buffer.Length);
+            fileStream2.Dispose();
+        }
+        catch (Exception) {
+        }
+    }
+
+    public static BitmapSource GetCompressedBitmapSource(string imagePath, ImageImportQuality importQuality) {
+        try {
+            FileInfo fileInfo = new FileInfo(imagePath);
+            if (!fileInfo.Exists) {
+                return null;
+            }
+
+            long length = fileInfo.Length;
+            if (importQuality == ImageImportQuality.High) {
+                return new BitmapImage(new Uri(imagePath));
+            }
+
+            int num = 2097152;
+            long num2 = 100L;
+            if (importQuality == ImageImportQuality.Low) {
+                num2 = 30L;
+            }
+
+            if ((long)((float)length * (float)num2 * 1f / 100f) > num) {
+                num2 = num * 100 / length;
+            }
+
+            if (num2 >= 100) {
+                return new BitmapImage(new Uri(imagePath));
+            }
+
+            return CompressImage2BitmapSource(imagePath, num2);
+        }
+        catch (Exception) {
+            return null;
+        }
+    }
+
+    public static BitmapSource CompressImageForImagePath(string imagePath, ImageImportQuality importQuality) {
+        try {
+            if (!new FileInfo(imagePath).Exists) {
+                return null;
+            }
+
+            BitmapImage bitmapImage = new BitmapImage(new Uri(imagePath));
+            Bitmap bitmap = ToBitmap(bitmapImage);
+            long num = BitmapToByte(bitmap).Length;
+            if (importQuality == ImageImportQuality.High) {
+                return bitmapImage;
+            }
+
+            int num2 = 2097152;
+            long num3 = 100L;
+            if (importQuality == ImageImportQuality.Low) {
+                num3 = 30L;
+            }
+
+            if ((long)((float)num * (float)num3 * 1f / 100f) > num2) {
+                num3 = num2 * 100 / num;
+            }
+
+            if (num3 >= 100) {
+                return bitmapImage;
+            }
+
+            return ToBitmapSource(ByteToBitmap(CompressImage(bitmap, num3)));
+        }
+        catch (Exception) {
+            return null;
+        }
+    }
+
+    public static BitmapSource CompressImage2BitmapSource(string imagePath, long quality) {
+        try {
+            using Bitmap bitmap = new Bitmap(imagePath);
+            using MemoryStream memoryStream = new MemoryStream();
+            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, quality);
+            ImageCodecInfo encoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault((ImageCodecInfo o) => o.FormatID == ImageFormat.Jpeg.Guid);
+            EncoderParameters encoderParameters = new EncoderParameters(1);
+            encoderParameters.Param[0] = encoderParameter;
+            bitmap.Save(memoryStream, encoder, encoderParameters);
+            byte[] buffer = memoryStream.GetBuffer();
+            BitmapImage bitmapImage = new BitmapImage();
+            bitmapImage.BeginInit();
+            bitmapImage.StreamSource = new MemoryStream(buffer);
+            bitmapImage.EndInit();
+            bitmapImage.Freeze();
+            return bitmapImage;
+        }
+        catch (Exception ex) {
+            Logger.LogException("压缩Bitmap时出错！", ex);
+            return null;
+        }
+    }
+
+    public static byte[] CompressImage(Bitmap bitmap, long quality) {
+        try {
+            using Bitmap image = new Bitmap(bitmap);
+            using MemoryStream memoryStream = new MemoryStream();
+            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, quality);
+            ImageCodecInfo encoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault((ImageCodecInfo o) => o.FormatID == ImageFormat.Jpeg.Guid);
+            EncoderParameters encoderParameters = new EncoderParameters(1);
+            encoderParameters.Param[0] = encoderParameter;
+            image.Save(memoryStream, encoder, encoderParameters);
+            return memoryStream.GetBuffer();
+        }
+        catch (Exception ex) {
+            Logger.LogException("压缩Bitmap时出错！", ex);
+            return null;
+        }
+    }
+
+    public static Bitmap CompressBitmapToLessNumMB(Bitmap bitmap, int numMB) {
+        try {
+            if (numMB <= 0) {
+                numMB = 2;
+            }
+
+            byte[] array = BitmapToByte(bitmap);
+            long num = 1048576 * numMB;
+            if (array.Length > num) {
+                int quality = (int)(num * 100 / array.Length);
+                return ByteToBitmap(CompressImage(bitmap, quality));
+            }
+
+            return bitmap;
+        }
+        catch (Exception ex) {
+            Logger.LogException("压缩Btimap时出错！", ex);
+            return null;
+        }
+    }
+
+    public static byte[] CompressBitmapSourceToLessNumMB(BitmapSource bitmap, int numMB) {
+        try {
+            if (numMB <= 0) {
+                numMB = 2;
+            }
+
+            Bitmap bitmap2 = ToBitmap(bitmap);
+            byte[] array = BitmapToByte(bitmap2);
+            long num = 1048576 * numMB;
+            if (array.Length > num) {
+                int quality = (int)(num * 100 / array.Length);
+                return CompressImage(bitmap2, quality);
+            }
+
+            return null;
+        }
+        catch (Exception ex) {
+            Logger.LogException("压缩Btimap时出错！", ex);
+            return null;
+        }
+    }
+
+    public static byte[] CompressBytesToLessNumMB(byte[] bytes, int numMB) {
+        try {
+            if (numMB <= 0) {
+                numMB = 2;
+            }
+
+            long num = 1048576 * numMB;
+            if (bytes.Length > num) {
+                int quality = (int)(num * 100 / bytes.Length);
+                return CompressImage(ByteToBitmap(bytes), quality);
+            }
+
+            return bytes;
+        }
+        catch (Exception ex) {
+            Logger.LogException("压缩Byte[]时出错！", ex);
+            return null;
+        }
+    }
+
+    public static BitmapSource ToBitmapSource(Bitmap bitmap) {
+        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+    }
+
+    public static Bitmap ToBitmap(BitmapSource source) {
+        using MemoryStream stream = new MemoryStream();
+        BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
+        bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(source));
+        bmpBitmapEncoder.Save(stream);
+        return new Bitmap(stream);
+    }
+
+    public static byte[] BitmapToByte(BitmapSource bitmapSource) {
+        try {
+            return BitmapToByte(ToBitmap(bitmapSource));
+        }
+        catch (Exception) {
+            return null;
+        }
+    }
+
+    public static byte[] BitmapToByte(Bitmap bitmap) {
+        try {
+            using Bitmap image = new Bitmap(bitmap);
+            ImageConverter imageConverter = new ImageConverter();
+            return (byte[])imageConverter.ConvertTo(image, typeof(byte[]));
+        }
+        catch (Exception ex) {
+            Logger.LogException("Bitmap转Byte[]时出错！", ex);
+            return null;
+        }
+    }
+
+    public static Bitmap ByteToBitmap(byte[] bytes) {
+        try {
+            using MemoryStream stream = new MemoryStream(bytes);
+            using Bitmap bitmap = new Bitmap(stream);
+            Bitmap result = (Bitmap)bitmap.Clone();
+            bitmap.Dispose();
+            stream.Close();
+            return result;
+        }
+        catch (Exception ex) {
+            Logger.LogException("Byte[]转Bitmap时出错！", ex);
+            return null;
+        }
+    }
+
+    public static string GetContentImagePath(NodeModel node) {
+        string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
+        string text = node.Identifier + ".png";
+        if (!Directory.Exists(imageResFolder)) {
+            Directory.CreateDirectory(imageResFolder);
+        }
+
+        string path = Path.Combine(imageResFolder, text);
+        if (File.Exists(path)) {
+            return path;
+        }
+
+        if (!string.IsNullOrEmpty(node.SourceImageID)) {
+            text = node.SourceImageID + ".png";
+        }
+
+        path = Path.Combine(imageResFolder, text);
+        if (File.Exists(path)) {
+            return path;
+        }
+
+        return null;
+    }
+
+    public static bool IsImageName(string id) {
+        string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
+        string text = id + ".png";
+        if (!Directory.Exists(imageResFolder)) {
+            Directory.CreateDirectory(imageResFolder);
+        }
+
+        if (File.Exists(Path.Combine(imageResFolder, text))) {
+            return true;
+        }
+
+        return false;
+    }
+
+    public static byte[] ReadFileToByte(string imagePath) {
+        FileStream fileStream = null;
+        byte[] array = new byte[0];
+        try {
+            fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
+            BinaryReader binaryReader = new BinaryReader(fileStream);
+            binaryReader.BaseStream.Seek(0L, SeekOrigin.Begin);
+            return array = binaryReader.ReadBytes((int)binaryReader.BaseStream.Length);
+        }
+        catch (Exception ex) {
+            Logger.LogException("从指定目录读取图片时出错！", ex);
+            return array;
+        }
+        finally {
+            fileStream?.Close();
+        }
+    }
+
+    public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, MapModel mapModel, bool recursively = true) {
+        nodeModel.MapModel = mapModel;
+        string text = mapModel?.identifier;
+        UpdateNodesMapInfoRecursively(nodeModel, text, recursively);
+    }
+
+    public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, string mapId, bool recursively = true) {
+        if (string.IsNullOrEmpty(mapId)) {
+            return;
+        }
+
+        nodeModel.mapId = mapId;
+        if (recursively) {
+            List<NodeModel> list = nodeModel.GetAllNodes().ToList();
+            list.Remove(nodeModel);
+            foreach (NodeModel item in list) {
+                UpdateNodesMapInfoRecursively(item, mapId);
+            }
+        }
+    }
+
+    public List<NodeModel> SearchResultForNodeWithKey(string key, NodeModel source) {
+        List<NodeModel> list = new List<NodeModel>();
+        try {
+            if (!string.IsNullOrEmpty(source.Text) && source.Text.ToLower().Contains(key.ToLower())) {
+                list.Add(source);
+            }
+
+            if (source.Children != null) {
+                foreach (NodeModel child in source.Children) {
+                    List<NodeModel> list2 = SearchResultForNodeWithKey(key, child);
+                    if (list2.Count > 0) {
+                        list.AddRange(list2);
+                    }
+                }
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException("搜索指定节点时出错！", ex);
+            throw;
+        }
+
+        return list;
+    }
+
+    public void ValidateChildModel(NodeModel nodeModel) {
+        try {
+            bool flag = true;
+            if (nodeModel.Children != null && nodeModel.Children.Count > 0) {
+                if (nodeModel.LeftNodeIDs == null) {
+                    nodeModel.LeftNodeIDs = new ObservableCollection<string>();
+                }
+
+                if (nodeModel.RightNodeIDs == null) {
+                    nodeModel.RightNodeIDs = new ObservableCollection<string>();
+                }
+
+                List<string> list = new List<string>();
+                foreach (string childId in nodeModel.ChildIds) {
+                    bool flag2 = nodeModel.LeftNodeIDs.Contains(childId);
+                    if (nodeModel.RightNodeIDs.Contains(childId)) {
+                        if (flag2) {
+                            nodeModel.RightNodeIDs.Remove(childId);
+                            List<NodeModel> list2 = new List<NodeModel>();
+                            list2.AddRange(nodeModel.RightChildren);
+                            foreach (NodeModel item in list2) {
+                                if (item.Identifier.Equals(childId)) {
+                                    nodeModel.RightChildren.Remove(item);
+                                    flag = false;
+                                }
+                            }
+
+                            continue;
+                        }
+
+                        flag2 = true;
+                    }
+
+                    if (!flag2) {
+                        list.Add(childId);
+                        flag = false;
+                    }
+                }
+
+                foreach (string item2 in list) {
+                    if (nodeModel.RightNodeIDs.Count >= 2 && nodeModel.RightNodeIDs.Count > nodeModel.LeftNodeIDs.Count) {
+                        nodeModel.LeftNodeIDs.Add(item2);
+                        foreach (NodeModel child in nodeModel.Children) {
+                            if (child.Identifier.Equals(item2)) {
+                                nodeModel.LeftChildren.Add(child);
+                            }
+                        }
+                    }
+                    else {
+                        nodeModel.RightNodeIDs.Add(item2);
+                        foreach (NodeModel child2 in nodeModel.Children) {
+                            if (child2.Identifier.Equals(item2)) {
+                                nodeModel.RightChildren.Add(child2);
+                            }
+                        }
+                    }
+                }
+            }
+
+            if (!flag) {
+                SaveToDatabase(nodeModel);
+            }
+        }
+        catch (Exception ex) {
+            Logger.LogException(GetType().FullName, ex);
+            throw;
+        }
+    }
+
+    public void ConfigLeftAndRightModel(NodeModel node) {
+        if (node.LeftNodeIDs != null && node.LeftNodeIDs.Count > 0) {
+            node.LeftChildren = new ObservableCollection<NodeModel>();
+            foreach (string subID in node.LeftNodeIDs) {
+                NodeModel nodeModel = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID));
+                if (nodeModel != null) {
+                    node.LeftChildren.Add(nodeModel);
+                }
+            }
+        }
+
+        if (node.RightNodeIDs == null || node.RightNodeIDs.Count <= 0) {
+            return;
+        }
+
+        node.RightChildren = new ObservableCollection<NodeModel>();
+        foreach (string subID2 in node.RightNodeIDs) {
+            NodeModel nodeModel2 = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID2));
+            if (nodeModel2 != null) {
+                node.RightChildren.Add(nodeModel2);
+            }
+        }
+    }
+
+    public List<Model.Formula.FormulaModel> CopyFormulaModels(NodeModel model) {
+        List<Model.Formula.FormulaModel> list = new List<Model.Formula.FormulaModel>();
+        if (model.FormulaModels != null && model.FormulaModels.Count > 0) {
+            foreach (Model.Formula.FormulaModel formulaModel in model.FormulaModels) {
+                Model.Formula.FormulaModel item = new Model.Formula.FormulaModel {
+                    formulaLatex = formulaModel.formulaLatex,
+                    formulaId = formulaModel.formulaId,
+                    formulaLocation = formulaModel.formulaLocation,
+                    formulaBase64 = formulaModel.formulaBase64
+                };
+                list.Add(item);
+            }
+        }
+
+        return list;
+    }
+
+    public void DeleteNodeByMapId(string id) {
+        if (_databaseType == DatabaseType.File) {
+            DataInstanceManager.DataTransactionChangeAction(delegate { DataInstanceManager.GetInstance().DeleteNodeByMapID(id); });
+        }
+        else {
+            new NodeTableDal(_databaseType).DeleteByFile(id);
+        }
+    }
+
+    public void ClearColorAndFont(NodeModel model, bool needSave = false) {
+        if (model.BorderColor != string.Empty || model.BackColor != string.Empty || model.TextColor != string.Empty || !string.IsNullOrEmpty(model.FontName)) {
+            model.BorderColor = string.Empty;
+            model.BackColor = string.Empty;
+            model.TextColor = string.Empty;
+            model.FontName = string.Empty;
+            if (needSave) {
+                SaveToDatabase(model);
+            }
+        }
+    }
+
+    public void UpdateFormulaModel(string formulaCode, string imageID, int location, string image, NodeModel nodeModel) {
+        if (nodeModel.FormulaModels == null) {
+            AddFormulaModel(formulaCode, imageID, location, image, nodeModel);
+            return;
+        }
+
+        foreach (Model.Formula.FormulaModel formulaModel in nodeModel.FormulaModels) {
+            if (formulaModel.formulaId.Equals(imageID)) {
+                formulaModel.formulaLatex = formulaCode;
+                formulaModel.formulaLocation = location;
+                formulaModel.formulaBase64 = image;
+                break;
+            }
+        }
+    }
+
+    public void AddFormulaModel(string formulaCode, string imageID, int location, string image, NodeModel nodeModel) {
+        if (nodeModel.FormulaModels == null) {
+            nodeModel.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
+        }
+
+        Model.Formula.FormulaModel item = new Model.Formula.FormulaModel();
+        item.formulaLatex = formulaCode;
+        item.formulaId = imageID;
+        item.formulaLocation = location;
+        item.formulaBase64 = image;
+        nodeModel.FormulaModels.Add(item);
+    }
+
+    public NodeModel CreateRootModel(MapModel mapModel, bool isSave, bool needCreateDefaultChild = false, string text = null) {
+        NodeModel nodeModel = CreateNodeModel(mapModel);
+        nodeModel.NodeType = MMNodeType.Root;
+        nodeModel.Text = (string.IsNullOrEmpty(text) ? LanguageHelper.GetValue("CenterNode") : text);
+        mapModel.RootNodeModel = nodeModel;
+        mapModel.RootNodeId = nodeModel.Identifier;
+        if (needCreateDefaultChild) {
+            if (!string.IsNullOrEmpty(text)) {
+                string value = LanguageHelper.GetValue("Theme");
+                string value2 = LanguageHelper.GetValue("ChildTheme");
+                for (int i = 0; i < 2; i++) {
+                    NodeModel nodeModel2 = CreateNodeModel(mapModel);
+                    nodeModel2.NodeType = MMNodeType.Branch;
+                    nodeModel2.Text = value;
+                    AddSubModel(nodeModel2, null, saveData: false, nodeModel);
+                    NodeModel nodeModel3 = CreateNodeModel(mapModel);
+                    nodeModel3.NodeType = MMNodeType.Topic;
+                    nodeModel3.Text = value2;
+                    AddSubModel(nodeModel3, null, saveData: false, nodeModel2);
+                }
+            }
+            else {
+                NodeModel nodeModel4 = CreateNodeModel(mapModel);
+                nodeModel4.NodeType = MMNodeType.Branch;
+                AddSubModel(nodeModel4, null, saveData: false, nodeModel);
+            }
+        }
+
+        if (isSave) {
+            SaveData(nodeModel);
+        }
+
+        return nodeModel;
+    }
+
+    private NodeModel CreateNodeModel(MapModel mapModel) {
+        NodeModel nodeModel = new NodeModel();
+        nodeModel.CopyFromNode(null, Guid.NewGuid().ToString());
+        nodeModel.Alignment = MMTextAlignment.Center;
+        nodeModel.CreateTime = DateTime.Now.ToString("G");
+        nodeModel.MapModel = mapModel;
+        nodeModel.MapId = mapModel.Identifier;
+        nodeModel.CurrentFontName = mapModel.FontName;
+        nodeModel.CurrentFontSize = mapModel.FontSize;
+        nodeModel.CurrentFontStyle = mapModel.FontStyle;
+        if (mapModel.ItemType == MMItemType.Outline) {
+            nodeModel.FrontLineCap = LineCapType.None;
+            nodeModel.EndLineCap = LineCapType.OpenArrow;
+        }
+        return nodeModel;
+    }
+
+    public void AddCustomWidth(string layoutName, int width, NodeModel model) {
+        if (string.IsNullOrEmpty(layoutName)) {
+            return;
+        }
+
+        if (!model.CustomWidth.ContainsKey(layoutName)) {
+            model.CustomWidth.Add(layoutName, width);
+        }
+        else {
+            model.CustomWidth[layoutName] = width;
+        }
+    }
+}
