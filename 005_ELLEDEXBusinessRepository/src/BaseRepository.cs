@@ -1,4 +1,4 @@
-using ELLEDEX.Constant.Enums;
+using MM.Constant.Enums;
 using System.Collections.Generic;
 
 namespace ELLEDEX.Business.Repository

@@ -1,7 +1,7 @@
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Constant;
-using ELLEDEX.Constant.Enums;
+using MM.Constant;
+using MM.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using Microsoft.Practices.Prism;
 using System;
@@ -59,7 +59,7 @@ namespace ELLEDEX.Business.Repository
         public void InitDataFromDataBase(GetDataCallBack dataCallback) {
             //清空现有的缓存
             ORMDataManager.GetInstance().ClearDataCatch();
-            ORMDataManager.GetInstance().UserAccount = ELLEDEX.Constant.User.Instance.Email;
+            ORMDataManager.GetInstance().UserAccount = MM.Constant.User.Instance.Email;
             Stopwatch sw = new Stopwatch();
             sw.Start();
             ORMDataManager.GetInstance().LoadLocalData((MapModel mapmodel) => {

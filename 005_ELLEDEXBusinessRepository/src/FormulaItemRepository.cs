@@ -5,7 +5,7 @@ using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.DAL.Entity;
 using ELLEDEX.DAL;
 using ELLEDEX.Business.Model.Formula;
-using ELLEDEX.Constant;
+using MM.Constant;
 using ELLEDEX.Business.Model.Extension;
 
 namespace ELLEDEX.Business.Repository

@@ -1620,7 +1620,7 @@ namespace ELLEDEX.Business.Repository
             rootModel.NodeType = MMNodeType.Root;
             rootModel.Text = LanguageHelper.GetValue("CenterNode");
             rootModel.CopyFrom(null, Guid.NewGuid().ToString());
-            rootModel.Alignment = MMTextAlignment.ALIGN_CENTER;
+            rootModel.Alignment = MMTextAlignment.Center;
             rootModel.CreateTime = DateTime.Now.ToString("G");
             rootModel.MapModel = mapModel;
             rootModel.MapId = mapModel.Identifier;

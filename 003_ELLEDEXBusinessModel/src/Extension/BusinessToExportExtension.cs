@@ -200,12 +200,12 @@ namespace ELLEDEX.Business.Model.Extension
             target.parentId = source.ParentId;
             target.mapId = source.MapId;
             target.nodeType = (int)source.NodeType;
-            target.labelNodePosition = source.labelNodePosition;
+            target.labelNodePosition = source.LabelNodePosition;
             target.isFloatingTheme = source.IsFloatingTheme;
             target.floatingThemePosition = source.FloatingThemePosition;
             target.iconData = source.IconData;
 
-            if (source.NodeType == MMNodeType.ImageNode)
+            if (source.NodeType == MMNodeType.Image)
             {
                 target.text = null;
                 target.imgUrl = source.ImageUrl;
@@ -434,7 +434,7 @@ namespace ELLEDEX.Business.Model.Extension
 
             target.FormulaModels = new ObservableCollection<FormulaModel>(source.formulaString);
             target.LinkModels = new ObservableCollection<LinkModel>(source.linkModels);
-            if (source.nodeType == (int)MMNodeType.ImageNode)
+            if (source.nodeType == (int)MMNodeType.Image)
             {
                 //图片节点处理
                 string savePath = GetExImagePath(target.Identifier);

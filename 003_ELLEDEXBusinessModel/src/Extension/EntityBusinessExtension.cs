@@ -169,7 +169,7 @@ namespace ELLEDEX.Business.Model.Extension
             model.FrontLineCap = (LineCapType)source.frontLineCap;
             model.EndLineCap = (LineCapType)source.endLineCap;
 
-            if (model.NodeType != MMNodeType.ImageNode)
+            if (model.NodeType != MMNodeType.Image)
             {
                 model.Text = string.IsNullOrEmpty(source.text) ? " " : source.text;
             }
@@ -248,7 +248,7 @@ namespace ELLEDEX.Business.Model.Extension
                 model.ImageSize = new KeyValuePair<int, int>(0, 0);
             }
 
-            if (source.nodeType == (int)MMNodeType.ImageNode)
+            if (source.nodeType == (int)MMNodeType.Image)
             {
                 //采坑：为方便数据获取，图片以节点id命名
                 string appDataFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + "MindMaker" + "\\" + "1.0.0.0" + "\\" + "Images";

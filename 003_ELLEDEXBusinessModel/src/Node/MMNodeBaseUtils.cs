@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using ELLEDEX.DAL.Entity;
-using ELLEDEX.Constant.Enums;
+using MM.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;
 using Newtonsoft.Json;
-using Microsoft.Practices.Prism;
-using ELLEDEX.Constant;
-using ELLEDEX.Business.Undo;
+using MM.Constant;
 using ELLEDEX.Infrastructure;
 
 namespace ELLEDEX.Business.Model.Node

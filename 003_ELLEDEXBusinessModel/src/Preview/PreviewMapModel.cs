@@ -8,7 +8,6 @@
 using ELLEDEX.Business.Model.Map;
 using MM.DAL.Entity;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Exp;
 using ELLEDEX.Infrastructure.Log;
 using Newtonsoft.Json;
 using System;

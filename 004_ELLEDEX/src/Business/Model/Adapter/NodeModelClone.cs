@@ -18,7 +18,7 @@ namespace ELLEDEX.Business.Model.Adapter
             try
             {
                 NodeModel newModel = new NodeModel();
-                if (source.NodeType == MMNodeType.ImageNode)
+                if (source.NodeType == MMNodeType.Image)
                 {
                     NodeRepository.GetContentImagePath(source);
                     if (NodeRepository.IsImageName(source.Identifier))
