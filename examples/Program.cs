@@ -1,5 +1,9 @@
 using System;
 using ELLEDEX.Business.Model.Basic;
+using ELLEDEX.Business.Model.Extension;
+using ELLEDEX.Business.Model.Map;
+using ELLEDEX.Business.Model.Node;
+using MM.DAL.Entity;
 
 namespace ELLEDEX.Example
 {
@@ -16,6 +20,14 @@ namespace ELLEDEX.Example
                 var a = new Range(2, 5);
                 var b = new Range(5, 5);
                 return $"{a} vs {b}: {a.rangeRelation(b)}, intersection {a.IntersectRangeWithRange(b)}";
+            });
+            failed += Step("J3 map and node conversions", () =>
+            {
+                var node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2", ChildIds = { "c1", "c2" }, FontName = "Arial", FontSize = 12 };
+                NodeTable row = node.ToTable();
+                ServerNodeModel json = node.ToEntity();
+                var map = new MapModel { Identifier = "m1", Name = "Plan", ChildIds = { "s1" } }.ToTable().ToModel();
+                return $"node row childIds={row.childIds} font={row.font}; server childIds={json.childIds}; map back: {map.Name} children {string.Join(",", map.ChildIds)}";
             });
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;

@@ -1,7 +1,7 @@
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Formula;
 using ELLEDEX.DAL;
-using ELLEDEX.DAL.Entity;
+using MM.DAL.Entity;
 using ELLEDEX.Infrastructure.Log;
 using System;
 using System.Collections.Generic;

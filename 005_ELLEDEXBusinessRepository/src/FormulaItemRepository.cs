@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.DAL.Entity;
+using MM.DAL.Entity;
 using ELLEDEX.DAL;
 using ELLEDEX.Business.Model.Formula;
 using MM.Constant;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using ELLEDEX.DAL.Entity;
+using MM.DAL.Entity;
 using MM.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;
 using Newtonsoft.Json;
