@@ -3,7 +3,7 @@ using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Model.Table;
 using MM.Constant.Enums;
 using MM.DAL;
-using MM.DAL.Entity.File;
+using MM.DAL.Entity;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Log;
 using Newtonsoft.Json;

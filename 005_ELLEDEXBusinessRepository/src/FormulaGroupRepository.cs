@@ -1,6 +1,6 @@
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Formula;
-using ELLEDEX.DAL;
+using MM.DAL;
 using MM.DAL.Entity;
 using ELLEDEX.Infrastructure.Log;
 using System;

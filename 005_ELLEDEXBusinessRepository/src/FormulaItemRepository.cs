@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ELLEDEX.Infrastructure.Log;
 using MM.DAL.Entity;
-using ELLEDEX.DAL;
+using MM.DAL;
 using ELLEDEX.Business.Model.Formula;
 using MM.Constant;
 using ELLEDEX.Business.Model.Extension;

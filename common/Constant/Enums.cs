@@ -29,4 +29,5 @@ namespace MM.Constant.Enums
     public enum DownloadChannel { Official }
 
     public enum FileSortType { ModifyTime, CreateTime, Name }
+    public enum DatabaseType { Local, Guest, DataBase, File, SQLite, LocalFileSqlite, MMPackageDB, PostgreSQL, Recycle, EDS }
 }

@@ -1,0 +1,7 @@
+-- Local database schema: every database file holds these tables, created when it is first opened.
+CREATE TABLE IF NOT EXISTS FileTable (identifier TEXT PRIMARY KEY, createTime TEXT, modifyTime TEXT, sourceId TEXT, layoutType INTEGER, lineType INTEGER, theXAxisSpacingValue REAL, theYAxisSpacingValue REAL, name TEXT, parentId TEXT, isRootFolder INTEGER, childIds TEXT, expanded INTEGER, fileType INTEGER, skinIndex INTEGER, rootNodeId TEXT, backColor TEXT, uploadTime TEXT, modifyPriority INTEGER);
+CREATE TABLE IF NOT EXISTS NodeTable (identifier TEXT PRIMARY KEY, createTime TEXT, modifyTime TEXT, sourceId TEXT, parentId TEXT, mapId TEXT, nodeType INTEGER, isFolded INTEGER, isFloatingTheme INTEGER, floatingThemePosition TEXT, labelNodePosition TEXT, coordinatesAfterDragging TEXT, frontLineCap INTEGER, endLineCap INTEGER, text TEXT, childIds TEXT, contentMapInfos TEXT, contentMapIds TEXT, font TEXT, leftNodeIDs TEXT, rightNodeIDs TEXT, link TEXT, customWidth TEXT, imageSize TEXT, imageUrl TEXT, borderColor TEXT, backColor TEXT, textColor TEXT, alignment INTEGER, mainNodeColorNumber INTEGER, formulaStr TEXT, tableString TEXT, nodeImageUploaded INTEGER);
+CREATE INDEX IF NOT EXISTS NodeTableMap ON NodeTable (mapId);
+CREATE TABLE IF NOT EXISTS RecycleTable (identifier TEXT PRIMARY KEY, type INTEGER, name TEXT);
+CREATE TABLE IF NOT EXISTS FormulaGroupTable (identifier TEXT PRIMARY KEY, name TEXT, groupindex INTEGER, type INTEGER);
+CREATE TABLE IF NOT EXISTS FormulaItemTable (identifier TEXT PRIMARY KEY, key TEXT, groupIdentifier TEXT, itemindex INTEGER);
