@@ -15,7 +15,7 @@ namespace ELLEDEX.LatexAssociation
         /// <summary>
         /// Example: "a{b}c" with '#' and range (1,3) gives "a###c"; the length never changes.
         /// </summary>
-        public static string StringReplace(string targetString, char replaceChar, Range replaceRange)
+        public static string StringReplace(this string targetString, char replaceChar, Range replaceRange)
         {
 
             if (string.IsNullOrEmpty(targetString))

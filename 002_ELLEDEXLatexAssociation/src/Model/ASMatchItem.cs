@@ -279,7 +279,7 @@ namespace ELLEDEX.LatexAssociation.Model
                             resultLatex.Add(strResultLatex);
                         }
                     }
-                    Logger.LogWarn(string.Format("ASMatchItem.ConvertToLatex({0},{1}),matchedStringsList error！", needProtectedWord, isVector), null);
+                    Logger.LogWarn(string.Format("ASMatchItem.ConvertToLatex({0},{1}),matchedStringsList error！", needProtectedWord, isVector));
                 }
                 else
                 {

@@ -9,7 +9,6 @@
  */
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.LatexAssociation.Model;
-using ELLEDEX.LatexAssociation.Order.V3;
 using System;
 using System.Collections.Generic;
 using System.Linq;

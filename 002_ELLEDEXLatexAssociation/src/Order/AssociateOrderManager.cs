@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ELLEDEX.LatexAssociation.Order.V3;
 using ELLEDEX.Business.Model.Basic;
 
 namespace ELLEDEX.LatexAssociation.Order

@@ -17,6 +17,11 @@ namespace ELLEDEX.Business.Model.Basic
         public AssociateScore Score { get; set; } = new AssociateScore(0, 0, 0);
         public string DebugAttach { get; set; }
 
+        public bool isEqualLatex(string otherLatex)
+        {
+            return latex == otherLatex;
+        }
+
         public string DetailString(int index)
         {
             return string.Format("{0} - keyword: {1}, latex: {2}, range: {3}, from: {4}, score: {5}\n", index, keyword, latex, TextRange, From, Score);

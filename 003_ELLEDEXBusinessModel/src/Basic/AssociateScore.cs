@@ -41,6 +41,11 @@ namespace ELLEDEX.Business.Model.Basic
             return MatchScore.HasMatchLatex(nType);
         }
 
+        public bool IsOnlyMatchLatex(int nType)
+        {
+            return MatchScore.IsOnlyMatchLatex(nType);
+        }
+
         public override string ToString()
         {
             return string.Format("[Recommend:{0},MaxType:{1},Sum:{2},{3}]", RecommendValue, MaxType, SumValue, MatchScore);

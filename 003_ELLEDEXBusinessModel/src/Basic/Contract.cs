@@ -70,7 +70,25 @@ namespace ELLEDEX.Business.Model.Basic
         /// <summary>
         /// 字母
         /// </summary>
-        NormalLetters
+        NormalLetters,
+
+        /// <summary>
+        /// 固定框、上下标混合、补字符、排列组合附加、上下文、正则匹配
+        /// </summary>
+        FixedMatch,
+        SuttoKeyWord,
+        LatexMixed,
+        AddChar,
+        Addition,
+        Context,
+        MatchLatexType_RegularExpressionMatch,
+
+        /// <summary>
+        /// 公式联想里的同义名
+        /// </summary>
+        Logarithm = Log,
+        Trigonometry = Trigon,
+        Integral = NormalProcess
     }
 
     /// <summary>
@@ -96,7 +114,21 @@ namespace ELLEDEX.Business.Model.Basic
         /// <summary>
         /// 直接匹配上
         /// </summary>
-        DirectMatch = 128
+        DirectMatch = 128,
+
+        /// <summary>
+        /// LaTeX联想、LaTeX单位联想、更优的单个匹配
+        /// </summary>
+        LaTeXAssociation = 4,
+        LaTeXUnitAssociation = 8,
+        Better = 64,
+
+        /// <summary>
+        /// 公式联想里的同义名：整体分式、部分分式、直接匹配的自定义项
+        /// </summary>
+        AssociateLatexType_Total = Fraction,
+        AssociateLatexType_Child = PartFraction,
+        Custom = DirectMatch
     }
 
     /// <summary>

@@ -285,6 +285,19 @@ namespace ELLEDEX.Business.Model.Basic
         /// <summary>
         /// 交叉
         /// </summary>
-        Overlap = 16
+        Overlap = 16,
+
+        /// <summary>
+        /// 公式联想里的同义名（range1对range2）：Smaller为range2比range1小且被包含，Larger为range2更大，Contains为同一范围
+        /// </summary>
+        Not = None,
+        NoIntersection = NoRelation,
+        EqualWith = Equal,
+        Contains = Equal,
+        Smaller = Contain,
+        Larger = BeContained,
+        Range1ContainRange2 = Contain,
+        LeftIntersect = Overlap,
+        Range2HasIntersectionWithRange1 = Overlap
     }
 }
