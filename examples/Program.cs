@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Map;
@@ -29,6 +30,8 @@ namespace ELLEDEX.Example
                 var map = new MapModel { Identifier = "m1", Name = "Plan", ChildIds = { "s1" } }.ToTable().ToModel();
                 return $"node row childIds={row.childIds} font={row.font}; server childIds={json.childIds}; map back: {map.Name} children {string.Join(",", map.ChildIds)}";
             });
+            failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
+                text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
