@@ -12,8 +12,10 @@ namespace MM.DAL
     /// </summary>
     public class TableDal<T> where T : class, new()
     {
-        private static readonly PropertyInfo[] columns = typeof(T).GetProperties();
+        private static readonly Dictionary<string, PropertyInfo> columns = typeof(T).GetProperties().ToDictionary(c => c.Name);
         private static readonly string table = typeof(T).Name;
+        private static readonly string insertSql = string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", table,
+            string.Join(",", columns.Keys), string.Join(",", columns.Keys.Select(name => "@" + name)));
         protected readonly string path;
 
         protected TableDal(DatabaseType databaseType, bool guest, string fileName = null)
@@ -49,17 +51,15 @@ namespace MM.DAL
 
         public bool Save(T row)
         {
-            string sql = string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", table,
-                string.Join(",", columns.Select(c => c.Name)), string.Join(",", columns.Select(c => "@" + c.Name)));
             return Run(command =>
             {
-                foreach (var column in columns)
+                foreach (var column in columns.Values)
                 {
                     object value = column.GetValue(row);
                     command.Parameters.AddWithValue("@" + column.Name, value is bool ? (object)((bool)value ? 1 : 0) : value);
                 }
                 return command.ExecuteNonQuery() > 0;
-            }, sql);
+            }, insertSql);
         }
 
         public bool Save(List<T> rows)
@@ -95,8 +95,8 @@ namespace MM.DAL
                         var row = new T();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            var column = typeof(T).GetProperty(reader.GetName(i));
-                            if (column != null && !reader.IsDBNull(i))
+                            PropertyInfo column;
+                            if (columns.TryGetValue(reader.GetName(i), out column) && !reader.IsDBNull(i))
                             {
                                 column.SetValue(row, Convert.ChangeType(reader.GetValue(i), column.PropertyType));
                             }
