@@ -11,7 +11,7 @@ namespace ELLEDEX.Mind.DeviceControl
 {
     public class AndroidDeviceConnector
     {
-        private static string DestinationPath = @"C:/RensaTroTemp";
+        private static string DestinationPath = Path.Combine(Path.GetTempPath(), "RensaTroTemp");
         private static string SourceImgPath = @"/sdcard/MindNetCamera/IMG_MINDNET.jpg";
         public string currentDeviceNum = null;
         private FileSystemWatcher fileSystemWatcher = null;

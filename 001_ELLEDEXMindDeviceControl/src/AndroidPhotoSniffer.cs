@@ -113,7 +113,7 @@ namespace ELLEDEX.Mind.DeviceControl
 
         private void OnConnectAdbServiceCompleteInvoked(bool success)
         {
-            if (dataTransportForm != null && dataTransportForm.Created)
+            if (!success && dataTransportForm != null && dataTransportForm.Created)
             {
                 if (dataTransportForm.IsDisposed) return;
                 Action reAction = new Action(() =>
@@ -264,7 +264,7 @@ namespace ELLEDEX.Mind.DeviceControl
             {
                 if (callbackEventHandler != null)
                 {
-                    callbackEventHandler(image);
+                    callbackEventHandler(ResizeImageWithDesiredSize(GetResizedImgSize(image), image));
                 }
 
                 //close form
@@ -302,7 +302,7 @@ namespace ELLEDEX.Mind.DeviceControl
                 if (h >= w)
                 {
                     height = h * 500 / w;
-                    if (height > 500)
+                    if (height >= 500)
                     {
                         height = 500;
                         width = w * height / h;
@@ -311,7 +311,7 @@ namespace ELLEDEX.Mind.DeviceControl
                 else
                 {
                     width = w * 500 / h;
-                    if (width > 500)
+                    if (width >= 500)
                     {
                         width = 500;
                         height = h * width / w;

@@ -206,7 +206,7 @@ namespace ELLEDEX.Business.Repository
 
 
 
-        public static void DataTransactionChangeAction(Action action, CompleteCallBack taskResult, bool closeLastTransaction = false) {
+        public static void DataTransactionChangeAction(Action action, CompleteCallBack taskResult = null, bool closeLastTransaction = false) {
             var manager = GetInstance();
             var dataInstance = manager.GetDataInstanceCount();
             if (closeLastTransaction) { 

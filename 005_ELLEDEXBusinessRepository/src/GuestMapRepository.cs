@@ -640,9 +640,9 @@ namespace ELLEDEX.Business.Repository
                 //递归删除子模型
                 if (subModel.ChildFileModels.Count > 0)
                 {
-                    List<MapModel> list = new List<MapModel>();
-                    list.AddRange(subModel.ChildFileModels);
-                    foreach (var item in list)
+                    List<MapModel> children = new List<MapModel>();
+                    children.AddRange(subModel.ChildFileModels);
+                    foreach (var item in children)
                     {
                         DeleteSubModel(item, true, source);
                     }

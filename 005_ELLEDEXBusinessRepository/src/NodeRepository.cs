@@ -1,3 +1,4 @@
+using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using MM.Constant.Enums;

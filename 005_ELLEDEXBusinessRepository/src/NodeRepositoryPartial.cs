@@ -304,7 +304,7 @@ public partial class NodeRepository {
                 newNodeModel.MapModel = source.MapModel;
                 newNodeModel.FormulaModels = source.FormulaModels;
                 newNodeModel.CurrentBorderColor = source.CurrentBorderColor;
-                newNodeModel.CurrentBackColor = source.CurrentBorderColor;
+                newNodeModel.CurrentBackColor = source.CurrentBackColor;
                 newNodeModel.CurrentFontName = source.CurrentFontName;
                 newNodeModel.CurrentFontSize = source.CurrentFontSize;
                 newNodeModel.CurrentFontStyle = source.CurrentFontStyle;
@@ -829,7 +829,7 @@ public partial class NodeRepository {
 
         nodeModel2.CustomWidth = nodeModel.CustomWidth;
         nodeModel2.CurrentBorderColor = nodeModel.CurrentBorderColor;
-        nodeModel2.CurrentBackColor = nodeModel.CurrentBorderColor;
+        nodeModel2.CurrentBackColor = nodeModel.CurrentBackColor;
         nodeModel2.CurrentFontName = nodeModel.CurrentFontName;
         nodeModel2.CurrentFontSize = nodeModel.CurrentFontSize;
         nodeModel2.CurrentFontStyle = nodeModel.CurrentFontStyle;

@@ -30,4 +30,6 @@ namespace MM.Constant.Enums
 
     public enum FileSortType { ModifyTime, CreateTime, Name }
     public enum DatabaseType { Local, Guest, DataBase, File, SQLite, LocalFileSqlite, MMPackageDB, PostgreSQL, Recycle, EDS }
+    public enum ImageImportQuality { High, Medium, Low }
+    public enum MMItemType { Map, Outline }
 }

@@ -83,5 +83,25 @@ namespace ELLEDEX.Infrastructure
         public static string GetVIPInfo() => GetState("VIPInfo");
 
         public static void UpdateVIPInfo(string json) => SetState("VIPInfo", json);
+
+        /// <summary>
+        /// 保存当前用户的登录信息
+        /// </summary>
+        public static void UpdateUserLog() => SetState("UserLog", JsonConvert.SerializeObject(MM.Constant.User.Instance));
+
+        /// <summary>
+        /// 在本进程内改写一项设置（例如把服务器地址指向本机的替身服务器）
+        /// </summary>
+        public static void SetSetting(string key, string value)
+        {
+            lock (locker)
+            {
+                if (settings == null)
+                {
+                    settings = Read(SettingsFile);
+                }
+                settings[key] = value;
+            }
+        }
     }
 }

@@ -11,6 +11,7 @@ namespace ELLEDEX.Business.Model.Formula
         public string formulaLatex { get; set; }
         public int formulaLocation { get; set; }
         public string formulaBase64 { get; set; }
+        public string formulaSvgBase64 { get; set; }
     }
 
     /// <summary>

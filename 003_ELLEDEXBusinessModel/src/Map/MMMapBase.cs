@@ -39,6 +39,24 @@ namespace ELLEDEX.Business.Model.Map
         }
 
         /// <summary>
+        /// 复制公共属性到 target，并给它新的标识
+        /// </summary>
+        public void CopyTo(MMMapBase target, string newIdentifier)
+        {
+            CopyTo(target);
+            target.identifier = newIdentifier;
+        }
+
+        /// <summary>
+        /// 由 source（可为 null）复制公共属性，并使用新的标识
+        /// </summary>
+        public void CopyFrom(MMMapBase source, string newIdentifier)
+        {
+            source?.CopyTo(this);
+            identifier = newIdentifier;
+        }
+
+        /// <summary>
         /// 对象数据写成 json 字符串
         /// </summary>
         public void SerializeObject()

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
+using System.IO;
+using ELLEDEX.Infrastructure;
 using ELLEDEX.Business.Model.Node;
 using MM.Constant.Enums;
 using MM.DAL.Entity;
@@ -38,6 +41,9 @@ namespace ELLEDEX.Business.Model.Map
         public int FontSize { get; set; }
         public int FontStyle { get; set; }
 
+        public string FontName { get; set; }
+        public MMItemType ItemType { get; set; }
+
         public ObservableCollection<string> ChildIds { get; set; } = new ObservableCollection<string>();
 
         [JsonIgnore]
@@ -48,6 +54,24 @@ namespace ELLEDEX.Business.Model.Map
 
         [JsonIgnore]
         public NodeModel RootNodeModel { get; set; }
+
+        [JsonIgnore]
+        public bool CanSave { get; set; } = true;
+
+        /// <summary>
+        /// 内容导图所在的节点
+        /// </summary>
+        [JsonIgnore]
+        public NodeModel SourceNodeModel { get; set; }
+
+        /// <summary>
+        /// 冲突副本与其原文件
+        /// </summary>
+        [JsonIgnore]
+        public MapModel ConflictFile { get; set; }
+
+        [JsonIgnore]
+        public MapModel ConflictOriginalFile { get; set; }
 
         /// <summary>
         /// 最上层的文件
@@ -69,6 +93,49 @@ namespace ELLEDEX.Business.Model.Map
                     RootNodeModel.AddTreeTo(list);
                 }
                 return list;
+            }
+        }
+
+        public List<NodeModel> GetNodeModels()
+        {
+            return NodeModels;
+        }
+
+        /// <summary>
+        /// 本导图及其全部子孙导图
+        /// </summary>
+        public List<MapModel> GetAllMapModel()
+        {
+            var list = new List<MapModel> { this };
+            foreach (var child in ChildFileModels)
+            {
+                list.AddRange(child.GetAllMapModel());
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 把各导图图片节点的图片写到本地（由内容或源图片复制）
+        /// </summary>
+        public void SaveImage()
+        {
+            foreach (var node in GetAllMapModel().SelectMany(p => p.NodeModels))
+            {
+                string path = ImageUtil.GetImageNodeResFile(node.Identifier);
+                if (node.NodeType != MMNodeType.Image || File.Exists(path))
+                {
+                    continue;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                string source = string.IsNullOrEmpty(node.SourceImageID) ? null : ImageUtil.GetImageNodeResFile(node.SourceImageID);
+                if (node.ContentImage != null)
+                {
+                    File.WriteAllBytes(path, node.ContentImage);
+                }
+                else if (source != null && File.Exists(source))
+                {
+                    File.Copy(source, path);
+                }
             }
         }
 

@@ -37,8 +37,8 @@ namespace ELLEDEX.Business.Model.Adapter
             {
                 Task.Run((Action)(() =>
                 {
-                    List<MapModel>  mapModels = this.tfiles.ToModelList<MapModel, ServerMapModel>();
-                    List<NodeModel> nodeModels = this.tnodes.ToModelList<NodeModel, ServerNodeModel>();
+                    List<MapModel>  mapModels = this.tfiles.ToModelList();
+                    List<NodeModel> nodeModels = this.tnodes.ToModelList();
 
                     NodeRepository nodeRepository = new NodeRepository(DatabaseType.SQLite);
                     MapRepository mapRepository = new MapRepository(DatabaseType.SQLite);

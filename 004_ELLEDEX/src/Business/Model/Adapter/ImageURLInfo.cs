@@ -31,7 +31,7 @@ namespace ELLEDEX.Business.Model.Adapter
                 KeyValuePair<int, int> size = new KeyValuePair<int, int>(0, 0);
                 if(!string.IsNullOrEmpty(imageSize))
                 {
-                    size = imageSize.StringToSize();
+                    size = StringToSize(imageSize);
                 }
                 return size;
             }

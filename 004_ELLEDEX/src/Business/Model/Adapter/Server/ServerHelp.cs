@@ -25,12 +25,12 @@ namespace ELLEDEX.Business.Model.Adapter.Server
     public class ServerHelp
     {
         #region 字段属性
-        private readonly string _releaseUrlStr = "https://cloud.app.example/mindMaker";
-        private readonly string _releasePayUrlStr = "https://pay.app.example";
-        private readonly string _debugUrlStr = "https://cloud-test.app.example/mindMaker";
-        private readonly string _debugPayUrlStr = "https://testpay.app.example";
-        private readonly string _debugLyPayUrlStr = "https://testpay.app.example/appPay/api/lenovo/order/trade";
-        private readonly string _releaseLyPayUrlStr = "https://pay.app.example/appPay/api/lenovo/order/trade";
+        private readonly string _releaseUrlStr = ConfigHelper.GetSetting("ServerUrl", "https://cloud.app.example/mindMaker");
+        private readonly string _releasePayUrlStr = ConfigHelper.GetSetting("PayUrl", "https://pay.app.example");
+        private readonly string _debugUrlStr = ConfigHelper.GetSetting("ServerUrl", "https://cloud-test.app.example/mindMaker");
+        private readonly string _debugPayUrlStr = ConfigHelper.GetSetting("PayUrl", "https://testpay.app.example");
+        private readonly string _debugLyPayUrlStr = ConfigHelper.GetSetting("LyPayUrl", "https://testpay.app.example/appPay/api/lenovo/order/trade");
+        private readonly string _releaseLyPayUrlStr = ConfigHelper.GetSetting("LyPayUrl", "https://pay.app.example/appPay/api/lenovo/order/trade");
         private readonly string _baseUrlStr;
         private readonly string _payBaseUrlStr;
         private readonly string _payLyUrlStr;
@@ -63,6 +63,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
             _baseUrlStr = mode == "1" ? _debugUrlStr : _releaseUrlStr;
             _payBaseUrlStr = mode == "1" ? _debugPayUrlStr : _releasePayUrlStr;
             _payLyUrlStr = mode == "1" ? _debugLyPayUrlStr : _releaseLyPayUrlStr;
+            _baseKnowledgeUrlStr = ConfigHelper.GetSetting("KnowledgeUrl", _baseUrlStr);
         }
 
 
@@ -1507,6 +1508,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 fileBytes = new byte[fileSize];
                 stream.Read(fileBytes, 0, (int)fileSize);
             }
+            if (!string.IsNullOrEmpty(path)) { File.WriteAllBytes(path, fileBytes); }
             stream.Close();
 
             return fileBytes;
@@ -1694,7 +1696,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
             attrDic.Add("feedback_email", contactInfo);
             attrDic.Add("product_type", "Windows");
 
-            string url = "http://203.0.113.21:8080/Statistics_branch/transit/addData";
+            string url = ConfigHelper.GetSetting("FeedbackUrl", "http://203.0.113.21:8080/Statistics_branch/transit/addData");
             string result = new NetworkHelp().Post(url, attrDic);
             Dictionary<string, string> resultDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
             if (resultDic.ContainsKey("code")) {

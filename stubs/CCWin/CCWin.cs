@@ -1,0 +1,45 @@
+// Stand-in for the CCWin (CSkin) skin library: the skin form and controls DataTransportForm uses,
+// as plain WinForms subclasses keeping only the members it sets (the skin drawing is not done).
+using System.Drawing;
+using System.Windows.Forms;
+using CCWin.SkinClass;
+
+namespace CCWin
+{
+    public class CCSkinMain : Form
+    {
+        public Size CloseBoxSize { get; set; }
+        public Image CloseDownBack { get; set; }
+        public Image CloseMouseBack { get; set; }
+        public Image CloseNormlBack { get; set; }
+        public bool ShowDrawIcon { get; set; }
+    }
+}
+
+namespace CCWin.SkinClass
+{
+    public enum ControlState
+    {
+        Normal,
+        Hover,
+        Pressed,
+        Focused,
+    }
+}
+
+namespace CCWin.SkinControl
+{
+    public class SkinLabel : Label
+    {
+        public Color BorderColor { get; set; }
+    }
+
+    public class SkinButton : Button
+    {
+        public Color BaseColor { get; set; }
+        public ControlState ControlState { get; set; }
+        public Image DownBack { get; set; }
+        public Image MouseBack { get; set; }
+        public Image NormlBack { get; set; }
+    }
+}
