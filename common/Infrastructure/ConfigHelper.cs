@@ -82,6 +82,12 @@ namespace ELLEDEX.Infrastructure
 
         public static string GetVIPInfo() => GetState("VIPInfo");
 
+        /// <summary>
+        /// 文件列表的排序方式（用户设置，缺省按修改时间）
+        /// </summary>
+        public static MM.Constant.Enums.FileSortType GetFileSortType() =>
+            Enum.TryParse(GetState("FileSortType"), out MM.Constant.Enums.FileSortType type) ? type : MM.Constant.Enums.FileSortType.ModifyTime;
+
         public static void UpdateVIPInfo(string json) => SetState("VIPInfo", json);
 
         /// <summary>

@@ -24,6 +24,11 @@ namespace ELLEDEX.Infrastructure
         }
 
         /// <summary>
+        /// 是否在程序的主线程上
+        /// </summary>
+        public static bool IsMainThread() => System.Threading.Thread.CurrentThread.ManagedThreadId == 1;
+
+        /// <summary>
         /// 当前时间戳（毫秒）
         /// </summary>
         public static string GetCurrentTimeStamp()

@@ -39,12 +39,12 @@ namespace ELLEDEX.Business.Model.Map
         }
 
         /// <summary>
-        /// 复制公共属性到 target，并给它新的标识
+        /// 复制公共属性到 target，并给它新的标识（为 null 时保留原标识）
         /// </summary>
         public void CopyTo(MMMapBase target, string newIdentifier)
         {
             CopyTo(target);
-            target.identifier = newIdentifier;
+            target.identifier = newIdentifier ?? identifier;
         }
 
         /// <summary>
