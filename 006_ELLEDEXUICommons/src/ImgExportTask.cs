@@ -1,5 +1,6 @@
 using ELLEDEX.Business.Model.Node;
 using MM.Constant;
+using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Log;
 using System;
 using System.Configuration;

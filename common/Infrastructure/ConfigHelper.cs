@@ -93,6 +93,13 @@ namespace ELLEDEX.Infrastructure
         /// <summary>
         /// 保存当前用户的登录信息
         /// </summary>
+        public static string GetUserLog() => GetState("UserLog");
+
+        /// <summary>
+        /// 记下已打开过的调查问卷
+        /// </summary>
+        public static void IsWriteQuestionVersion(string version) => SetState("QuestionVersion", version);
+
         public static void UpdateUserLog() => SetState("UserLog", JsonConvert.SerializeObject(MM.Constant.User.Instance));
 
         /// <summary>

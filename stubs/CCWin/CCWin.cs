@@ -13,6 +13,12 @@ namespace CCWin
         public Image CloseMouseBack { get; set; }
         public Image CloseNormlBack { get; set; }
         public bool ShowDrawIcon { get; set; }
+        public bool CanResize { get; set; }
+        public Color CaptionBackColorBottom { get; set; }
+        public Color CaptionBackColorTop { get; set; }
+        public int CaptionHeight { get; set; } = 24;
+        public BorderStyle MdiBorderStyle { get; set; }
+        public Point TitleOffset { get; set; }
     }
 }
 

@@ -122,7 +122,7 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (null != map.RootNodeModel)
                     {
-                        var allnodes = new ObservableCollection<Business.Model.Node.NodeModel>(map.RootNodeModel.GetAllNodes().Where(s => s.NodeType == Constant.Enums.MMNodeType.Image));
+                        var allnodes = new ObservableCollection<Business.Model.Node.NodeModel>(map.RootNodeModel.GetAllNodes().Where(s => s.NodeType == MM.Constant.Enums.MMNodeType.Image));
                         foreach (var node in allnodes)
                         {
                             string imgPath = Path.Combine(rootPath, node.Identifier);

@@ -48,8 +48,7 @@ namespace ELLEDEX.Business.Model.Adapter
                     if (rootMap != null)
                     {
                         RecycleRepository recycleRepository = new RecycleRepository(DatabaseType.Recycle);
-                        TransactionManager transactionManager = new TransactionManager(DatabaseType.Recycle);
-                        transactionManager.ExecuteTransaction(() =>
+                        TransactionManager.ExecuteTransaction(() =>
                         {
                             recycleRepository.RecycleData(rootMap);
                         });

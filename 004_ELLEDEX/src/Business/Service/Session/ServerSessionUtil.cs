@@ -1,0 +1,25 @@
+using ELLEDEX.Business.Model.Adapter.Server;
+
+namespace ELLEDEX.Business.Service.Session
+{
+    /// <summary>
+    /// 会话请求：以当前用户向服务器登录、校验token、取特殊网页地址
+    /// </summary>
+    public static class ServerSessionUtil
+    {
+        public static string UserLogIn(ref string state, bool isShareAccount)
+        {
+            return isShareAccount ? new ServerHelp().ShareAccountLogIn(ref state) : new ServerHelp().UserLogIn(ref state);
+        }
+
+        public static void UserTokenLogin(ref string state)
+        {
+            new ServerHelp().UserTokenLogin(ref state);
+        }
+
+        public static string GetSpecialWebUrl(ref string state)
+        {
+            return new ServerHelp().GetSpecialWebUrl(ref state);
+        }
+    }
+}
