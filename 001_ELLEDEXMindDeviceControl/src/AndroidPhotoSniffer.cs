@@ -77,16 +77,17 @@ namespace ELLEDEX.Mind.DeviceControl
             System.Diagnostics.Process[] myproc = System.Diagnostics.Process.GetProcesses();
             foreach (Process item in myproc)
             {
-                if (item.ProcessName.Equals(strProcessesByName))
+                // a process may exit while the list is walked: its name then throws too
+                try
                 {
-                    try
+                    if (item.ProcessName.Equals(strProcessesByName))
                     {
                         item.Kill();
                         item.WaitForExit();
                     }
-                    catch (Exception ex)
-                    { }
                 }
+                catch (Exception ex)
+                { }
             }
         }
 
