@@ -5,7 +5,7 @@ Usage: python3 stubs/server/cloud_server.py PORT DATA_DIR [--account EMAIL:PASSW
 
 It answers every endpoint ServerHelp calls in the shape ServerHelp parses ("state" "200" on
 success; "401" wrong password or token, "404" unknown account, "409" account exists, "400" bad
-request) and keeps everything on disk under DATA_DIR: accounts, uploaded maps and nodes, images,
+request, "403" refused: points, VIP) and keeps everything on disk under DATA_DIR: accounts, uploaded maps and nodes, images,
 backups, recycle records and deletion records, returning what was stored. Accounts come from
 --account or from register (getCode writes the code to DATA_DIR/outbox/<email>.txt).
 It never grants VIP, a purchase or a licence: payment calls answer unpaid, VIP info says not VIP.
@@ -67,11 +67,11 @@ def add_account(mail, password):
     return accounts[mail]
 
 
-def sign_in(mail):
-    """Gives the account a new token and answers the log-in fields (never VIP)."""
+def sign_in(mail, fresh=False):
+    """Answers the log-in fields (never VIP); the token stays until the password changes."""
     accounts = load("accounts.json", {})
     acc = accounts[mail]
-    acc["token"] = uuid.uuid4().hex
+    acc["token"] = acc.get("token") if acc.get("token") and not fresh else uuid.uuid4().hex
     save("accounts.json", accounts)
     return login_answer(mail, acc)
 
@@ -205,7 +205,7 @@ def ep_reset_password(q, h):
         return {"state": "400"}
     accounts[q["email"]]["password"] = hashed(q.get("password"))
     save("accounts.json", accounts)
-    return {"state": "200", "token": sign_in(q["email"])["token"]}
+    return {"state": "200", "token": sign_in(q["email"], True)["token"]}
 
 
 def ep_change_password(q, h):
@@ -217,7 +217,7 @@ def ep_change_password(q, h):
         return {"state": "401"}
     acc["password"] = hashed(q.get("newPassword"))
     save("accounts.json", accounts)
-    return {"state": "200", "token": sign_in(q["email"])["token"]}
+    return {"state": "200", "token": sign_in(q["email"], True)["token"]}
 
 
 def ep_shared_login(q, h):
@@ -356,7 +356,7 @@ def ep_copy_images(u, q, h):
     copied = {}
     for rec in q.get("data") or []:
         src = (rec.get("srcImageUrl") or "").split("/file/image/")[-1].split("/")
-        source = os.path.join(DATA, "users", *src) if len(src) == 2 else ""
+        source = os.path.join(DATA, "users", src[0], "images", src[1]) if len(src) == 2 else ""
         if not source or not os.path.exists(source):
             continue
         new_name = uuid.uuid4().hex + "_" + src[1]
