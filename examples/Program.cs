@@ -32,6 +32,8 @@ namespace ELLEDEX.Example
             });
             failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
+            failed += Step("J11 cloud server (stand-in)", ServerStep.Run);
+            failed += Step("J12 cloud data into the local store", ServerStep.RunDownload);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }

@@ -41,6 +41,7 @@ namespace ELLEDEX.Tests.Server
                 user.token = help.UserLogIn(ref state);
                 Assert.Equal("200", state);
                 Assert.NotNull(user.token);
+                Assert.Equal("200", help.SendFeedBack2Server("works", "ann@example.org", "ELLEDEX", "pkg", "pc", "d1", "1.0", "cn", "zh"));
 
                 ServerMapModel map = new MapModel { Identifier = "m1", Name = "Plan", RootNodeId = "n1" }.ToEntity();
                 ServerNodeModel node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2" }.ToEntity();
