@@ -86,8 +86,15 @@ namespace ELLEDEX.Business.Repository
             };
             ChangedDatas = new List<ORMDataInfo>();
 
-            BindingOperations.EnableCollectionSynchronization(loadQueue1, loadQueueLock1);
-            BindingOperations.EnableCollectionSynchronization(loadPool1, loadPoolLock1);
+            try // WPF binding sync of the load queues; PresentationFramework is absent under Mono, where nothing binds them
+            {
+                new Action(() =>
+                {
+                    BindingOperations.EnableCollectionSynchronization(loadQueue1, loadQueueLock1);
+                    BindingOperations.EnableCollectionSynchronization(loadPool1, loadPoolLock1);
+                })();
+            }
+            catch (System.IO.FileNotFoundException) { }
 
             task = new Task(() =>
             {
@@ -577,8 +584,7 @@ namespace ELLEDEX.Business.Repository
                     suggestedMatchMaps = new List<MapModel>();
                 }
                 if (parentMap != null &&
-                    parentMap.ChildIds != null &&
-                    parentMap.ChildIds.Count > 0)
+                    parentMap.ChildIds != null)
                 {
                     List<MapModel> suggestedParentChildMatchMaps = new List<MapModel>();
                     try

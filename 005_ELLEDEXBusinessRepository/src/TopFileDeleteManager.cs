@@ -77,7 +77,7 @@ namespace ELLEDEX.Business.Repository
             LoadRecordsData();
             if (DeleteRecords.Count > 0)
             {
-                var record = DeleteRecords.Find(s => s.identifier.Equals(mapModel) && s.uploadTime.Equals(mapModel));
+                var record = DeleteRecords.Find(s => s.identifier == mapModel.Identifier && s.uploadTime == mapModel.UploadTime);
                 if (null != record)
                 {
                     DeleteRecords.Remove(record);
@@ -88,7 +88,7 @@ namespace ELLEDEX.Business.Repository
 
         public void SaveRecords()
         {
-            System.Windows.Application.Current?.Dispatcher.Invoke(() =>
+            OnApplicationThread(() =>
             {
                 LoadRecordsData();
                 if (DeleteRecords.Count == 0) return;
@@ -102,7 +102,7 @@ namespace ELLEDEX.Business.Repository
         public void ClearRecords()
         {
             // 在UI线程中执行
-            System.Windows.Application.Current?.Dispatcher.Invoke(() =>
+            OnApplicationThread(() =>
             {
                 DeleteRecords = new List<TopFileDeleteRecord>();
                 var exportPath = GetTopDeleteRecordPath();
@@ -110,6 +110,14 @@ namespace ELLEDEX.Business.Repository
                 System.IO.File.WriteAllText(exportPath, "");
             });
         }
+
+        // Runs on the WPF application's thread; without an application (PresentationFramework is absent under Mono) it does nothing
+        static void OnApplicationThread(Action action)
+        {
+            try { InvokeOnApplication(action); } catch (System.IO.FileNotFoundException) { }
+        }
+
+        static void InvokeOnApplication(Action action) => System.Windows.Application.Current?.Dispatcher.Invoke(action);
 
         /// <summary>
         /// 获取用户文件夹下删除记录文件路径

@@ -18,6 +18,7 @@ namespace MM.DAL
             switch (databaseType)
             {
                 case DatabaseType.Recycle:
+                case DatabaseType.DataBase: // RecycleRepository keeps the recycled maps and nodes here
                     return "recycleData.sqlite";
                 case DatabaseType.MMPackageDB:
                     return "tempData.sqlite";

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ELLEDEX.Business.Model.Basic;
+using ELLEDEX.Business.Model.Formula;
+using ELLEDEX.Business.Model.Map;
+using ELLEDEX.Business.Model.Node;
+using ELLEDEX.Business.Repository;
+using MM.Constant.Enums;
+using Xunit;
+
+namespace ELLEDEX.Tests.Repository
+{
+    public class RepositoryTests
+    {
+        private static void NewHome(string name)
+        {
+            Environment.SetEnvironmentVariable("ELLEDEX_HOME", Path.Combine(Path.GetTempPath(), "elledex-" + name + "-" + Guid.NewGuid()));
+        }
+
+        /// <summary>Root folder holding map m1 whose root node has children a (with a1) and b.</summary>
+        internal static MapModel MakeTree(NodeRepository nodes)
+        {
+            var folder = new MapModel { Identifier = "root", Name = "Root", IsRootFolder = true };
+            var map = new MapModel { Identifier = "m1", Name = "Plan", ParentId = "root", ParentFileModel = folder };
+            folder.ChildFileModels.Add(map);
+            folder.ChildIds.Add(map.Identifier);
+            NodeModel root = nodes.CreateRootModel(map, false, false, "centre");
+            nodes.AddSubModel(new NodeModel { Identifier = "a", Text = "a" }, null, false, root);
+            nodes.AddSubModel(new NodeModel { Identifier = "b", Text = "b" }, null, false, root);
+            nodes.AddSubModel(new NodeModel { Identifier = "a1", Text = "a1" }, null, false, root.Children[0]);
+            return folder;
+        }
+
+        private static string[] Texts(NodeModel node) => node.Children.Select(n => n.Text).ToArray();
+
+        [Fact]
+        public void MapWithNodesIsSavedReadBackMovedInsertedAndDeleted()
+        {
+            NewHome("j5");
+            var nodes = new NodeRepository(DatabaseType.SQLite);
+            var maps = new MapRepository(DatabaseType.SQLite);
+            maps.SaveData(MakeTree(nodes));
+
+            MapModel map = maps.LoadAllData(false).ChildFileModels.Single();
+            NodeModel root = map.RootNodeModel;
+            Assert.Equal("centre", root.Text);
+            Assert.Equal(new[] { "a", "b" }, Texts(root));
+            Assert.Equal(new[] { "a1" }, Texts(root.Children[0]));
+
+            nodes.MoveToParentModel(root.Children[1], null, true, root.Children[0].Children[0]);
+            nodes.AddSubModel(new NodeModel { Identifier = "c", Text = "c" }, new NodeIndex(-1, 0, 0), true, root);
+            root = maps.LoadAllData(false).ChildFileModels.Single().RootNodeModel;
+            Assert.Equal(new[] { "c", "a", "b" }, Texts(root));
+            Assert.Empty(root.Children[1].Children);
+            Assert.Equal(new[] { "a1" }, Texts(root.Children[2]));
+
+            nodes.Delete(root, root.Children[2]);
+            Assert.Null(nodes.GetModel("a1"));
+            map = maps.LoadAllData(false).ChildFileModels.Single();
+            Assert.Equal(new[] { "c", "a" }, Texts(map.RootNodeModel));
+            maps.DeleteByRecursion(map);
+            Assert.Null(maps.GetModel("m1"));
+            Assert.Empty(nodes.GetAll());
+            Assert.Equal(new[] { "root" }, maps.GetAll().Select(m => m.Identifier));
+        }
+
+        [Fact]
+        public void GuestMapIsSavedListedAndRecycled()
+        {
+            NewHome("j6");
+            var guestMaps = new GuestMapRepository(DatabaseType.Guest);
+            guestMaps.SaveData(MakeTree(new NodeRepository(DatabaseType.Guest)));
+            List<MapModel> listed = guestMaps.GetAllChildrenMapModels("root");
+            Assert.Equal(new[] { "Root", "Plan" }, listed.Select(m => m.Name));
+            Assert.Equal(4, new GuestNodeRepository(DatabaseType.Guest).GetNodeModelsByMap(listed[1]).Count);
+            Assert.Equal(2, guestMaps.GetAll().Count);
+
+            new GuestRecycleRepository().RecycleData(listed[1]);
+            Assert.Equal("Plan", new GuestRecycleRepository().GetAll().Single().name);
+        }
+
+        [Fact]
+        public void MapIsRecycledListedAndRestored()
+        {
+            NewHome("j7");
+            var maps = new MapRepository(DatabaseType.SQLite);
+            maps.SaveData(MakeTree(new NodeRepository(DatabaseType.SQLite)));
+            MapModel map = maps.LoadAllData(false).ChildFileModels.Single();
+            var recycle = new RecycleRepository();
+            recycle.RecycleData(new List<MapModel> { map });
+            maps.DeleteByRecursion(map);
+
+            RecycleRecord record = recycle.GetAll().Single();
+            Assert.Equal("Plan", record.name);
+            Assert.Null(maps.GetModel(record.identifier));
+            var bin = new MapRepository(DatabaseType.DataBase);
+            MapModel restored = bin.GetModel(record.identifier);
+            Assert.Equal(4, new NodeRepository(DatabaseType.DataBase).GetNodeModelsByMap(restored).Count);
+
+            bin.Delete(restored);
+            recycle.DeleteByRecursion(record);
+            MapModel folder = maps.LoadAllData(false);
+            maps.AddSubModel(restored, true, folder);
+            maps.SaveData(restored);
+            Assert.Empty(recycle.GetAll());
+            Assert.Empty(bin.GetAll());
+            map = maps.LoadAllData(false).ChildFileModels.Single();
+            Assert.Equal(new[] { "centre", "a", "a1", "b" }, map.NodeModels.Select(n => n.Text));
+        }
+
+        [Fact]
+        public void FormulaGroupWithItemsIsSavedListedAndDeleted()
+        {
+            NewHome("j8");
+            var groups = new FormulaGroupRepository();
+            var items = new FormulaItemRepository();
+            Assert.True(groups.SaveToDatabase(new List<FormulaGroupModel> {
+                new FormulaGroupModel { Identifier = "g2", Name = "Greek", GroupIndex = 2 },
+                new FormulaGroupModel { Identifier = "g1", Name = "Arrows", GroupIndex = 1 } }));
+            Assert.True(items.SaveToDatabase(new List<FormulaItemModel> {
+                new FormulaItemModel { Identifier = "i2", Key = "\\beta", GroupIdentifier = "g2", ItemIndex = 1 },
+                new FormulaItemModel { Identifier = "i1", Key = "\\alpha", GroupIdentifier = "g2", ItemIndex = 0 } }));
+            Assert.Equal(new[] { "Arrows", "Greek" }, groups.GetAll().Select(g => g.Name));
+            Assert.Equal(new[] { "\\alpha", "\\beta" }, items.GetAllByGroupId("g2").Select(i => i.key));
+            Assert.Equal(new[] { "Greek" }, groups.GetListByIdList(new List<string> { "g2", "x" }).Select(g => g.Name));
+
+            groups.Delete(groups.GetModel("g2"));
+            Assert.Null(groups.GetModel("g2"));
+            Assert.Empty(items.GetAllByGroupId("g2"));
+            Assert.Equal(new[] { "g1" }, groups.GetAll().Select(g => g.Identifier));
+        }
+
+        [Fact]
+        public void DataIsLoadedAtStartChangesAreCommittedAndMapsReordered()
+        {
+            NewHome("j9");
+            var maps = new MapRepository(DatabaseType.SQLite);
+            maps.SaveData(MakeTree(new NodeRepository(DatabaseType.SQLite)));
+            MapModel loaded = null;
+            var done = new ManualResetEventSlim();
+            DataInstanceManager.GetInstance().InitDataFromDataBase(map => { loaded = map; done.Set(); });
+            Assert.True(done.Wait(10000));
+            MapModel map1 = loaded.ChildFileModels.Single();
+            Assert.Equal(4, map1.NodeModels.Count);
+
+            map1.Name = "Renamed";
+            NodeModel b = map1.RootNodeModel.Children[1];
+            bool? committed = null;
+            done.Reset();
+            DataInstanceManager.DataTransactionChangeAction(() =>
+            {
+                DataInstanceManager.GetInstance().UpdateDataSource(map1);
+                DataInstanceManager.GetInstance().DeleteDataSource(b);
+            }, ok => { committed = ok; done.Set(); });
+            Assert.True(done.Wait(10000));
+            Assert.True(committed);
+            Assert.Equal("Renamed", maps.GetModel("m1").Name);
+            Assert.Null(new NodeRepository(DatabaseType.File).GetModel("b"));
+            Assert.Equal("Renamed", ORMDataManager.GetInstance().GetORMMapModel().ChildFileModels.Single().Name);
+
+            var folder = new MapModel();
+            foreach (var (name, created, modified) in new[] { ("Beta", "2", "1"), ("Alpha", "1", "3"), ("Gamma", "3", "2") })
+            {
+                folder.ChildFileModels.Add(new MapModel { Name = name, CreateTime = created, ModifyTime = modified });
+            }
+            Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, DataInstanceManager.ReorderMapsByModifyTime(folder).ChildFileModels.Select(m => m.Name));
+            Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, DataInstanceManager.ReorderMapsByCreateTime(folder).ChildFileModels.Select(m => m.Name));
+            // as the code orders it: names descending
+            Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, DataInstanceManager.ReorderMapsByName(folder).ChildFileModels.Select(m => m.Name));
+        }
+
+        [Fact]
+        public void ChangedNodeShowsInModifyCheckAndDeletedTopFileIsRecorded()
+        {
+            NewHome("j10");
+            MapModel folder = MakeTree(new NodeRepository(DatabaseType.Local));
+            MapModel map = folder.ChildFileModels[0];
+            var check = FileModifyCheckManager.GetInstance();
+            check.RemoveNodesFromModifiedCheckPool(map);
+            check.UpdateNodesModifyCheckPool(map, check.GetPreModifiedNodeModels(map.NodeModels));
+            check.CheckFileModifyState(map, DatabaseType.Local);
+            Assert.Equal(ModifyPriority.NoModified, map.ModifyPriority);
+            Assert.Null(map.ModifyTime);
+
+            map.RootNodeModel.Children[1].Text = "b changed";
+            check.CheckFileModifyState(map, DatabaseType.Local);
+            Assert.Equal(ModifyPriority.MapModified, map.ModifyPriority);
+            Assert.Equal(ModifyPriority.MapModified, folder.ModifyPriority);
+            Assert.Equal(ModifyPriority.MapModified, new MapRepository().GetModel("m1").ModifyPriority);
+
+            check.RemoveNodesFromModifiedCheckPool(map);
+            map.ModifyPriority = ModifyPriority.NoModified;
+            check.CheckFileModifyState(map, DatabaseType.Local);
+            Assert.Equal(ModifyPriority.NoModified, map.ModifyPriority);
+
+            var top = TopFileDeleteManager.GetInstance();
+            var deleted = new MapModel { Identifier = "top1", UploadTime = "1700000000000" };
+            top.AddRecord(deleted);
+            Assert.Contains(top.DeleteRecords, r => r.identifier == "top1" && r.uploadTime == "1700000000000");
+            top.RemoveRecord(deleted);
+            Assert.DoesNotContain(top.DeleteRecords, r => r.identifier == "top1");
+        }
+
+        [Fact]
+        public void MissingIdsGiveNullAndEmptyListsGiveEmpty()
+        {
+            NewHome("err");
+            var maps = new MapRepository(DatabaseType.SQLite);
+            Assert.Null(maps.LoadAllData(false));
+            Assert.Null(maps.GetModel("missing"));
+            Assert.Null(maps.GetMapModel("missing", new List<MapModel>()));
+            Assert.Null(new NodeRepository(DatabaseType.SQLite).GetModel("missing"));
+            Assert.Null(new RecycleRepository().GetModel("missing"));
+            Assert.Null(new FormulaGroupRepository().GetModel("missing"));
+            Assert.Empty(maps.GetListByIdList(new List<string>()));
+            Assert.Empty(new NodeRepository(DatabaseType.SQLite).GetListByIdList(new List<string>()));
+            Assert.Empty(new RecycleRepository().GetListByIdList(new List<string>()));
+            Assert.Empty(new FormulaGroupRepository().GetListByIdList(new List<string>()));
+
+            new RecycleRepository().RecycleData(new List<MapModel>());
+            Assert.Empty(new RecycleRepository().GetAll());
+            bool? result = null;
+            DataInstanceManager.DataTransactionChangeAction(() => { }, ok => result = ok);
+            Assert.True(result);
+        }
+    }
+}
