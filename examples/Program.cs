@@ -32,6 +32,7 @@ namespace ELLEDEX.Example
             });
             failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
+            failed += Step("J5/J7 local maps: save, list, recycle, restore", RepositoryStep.Run);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
