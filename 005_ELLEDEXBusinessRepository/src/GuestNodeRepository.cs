@@ -957,6 +957,8 @@ namespace ELLEDEX.Business.Repository
                 {
                     RemoveSubModel(source, source.Parent);
                     SaveToDatabase(source.Parent);
+                    source.Parent = parentModel;
+                    source.ParentId = parentModel.Identifier;
                 }
                 if (parentModel.Children == null)
                 {

@@ -1110,6 +1110,8 @@ public partial class NodeRepository {
                 if (source.Parent != parentModel) {
                     RemoveSubModel(source, source.Parent);
                     SaveToDatabase(source.Parent);
+                    source.Parent = parentModel;
+                    source.ParentId = parentModel.Identifier;
                 }
 
                 if (parentModel.Children == null) {

@@ -56,6 +56,7 @@ namespace ELLEDEX.Tests.Repository
             Assert.Equal(new[] { "c", "a", "b" }, Texts(root));
             Assert.Empty(root.Children[1].Children);
             Assert.Equal(new[] { "a1" }, Texts(root.Children[2]));
+            Assert.Equal("b", nodes.GetModel("a1").ParentId);
 
             nodes.Delete(root, root.Children[2]);
             Assert.Null(nodes.GetModel("a1"));
