@@ -35,6 +35,7 @@ namespace ELLEDEX.Example
             failed += Step("J1 photo from a phone", DeviceStep.Run);
             failed += Step("J11 cloud server (stand-in)", ServerStep.Run);
             failed += Step("J12 cloud data into the local store", ServerStep.RunDownload);
+            failed += Step("J5/J7 local maps: save, list, recycle, restore", RepositoryStep.Run);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }

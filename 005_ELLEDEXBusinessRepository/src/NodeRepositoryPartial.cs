@@ -442,7 +442,7 @@ public partial class NodeRepository {
             list.AddRange(GetAllChildMapModels(child));
         }
 
-        foreach (BracketModel bracketDatum in node.BracketData) {
+        foreach (BracketModel bracketDatum in node.BracketData ?? new List<BracketModel>()) {
             if (bracketDatum != null && bracketDatum.SubNode != null) {
                 list.AddRange(GetAllChildMapModels(bracketDatum.SubNode));
             }
@@ -1110,6 +1110,8 @@ public partial class NodeRepository {
                 if (source.Parent != parentModel) {
                     RemoveSubModel(source, source.Parent);
                     SaveToDatabase(source.Parent);
+                    source.Parent = parentModel;
+                    source.ParentId = parentModel.Identifier;
                 }
 
                 if (parentModel.Children == null) {
