@@ -44,7 +44,9 @@ namespace ELLEDEX.UI.Commons
         }
         #endregion end
 
-        public static Window MainWindow { get; set; }
+        // kept as object: Mono loads the type of a static field with the class, and WPF is not there
+        private static object mainWindow;
+        public static Window MainWindow { get => (Window)mainWindow; set => mainWindow = value; }
         public static void SetOwnerToMainWindow(Window window)
         {
             try
@@ -382,7 +384,7 @@ namespace ELLEDEX.UI.Commons
                         System.IO.DirectoryInfo drinfo = new System.IO.DirectoryInfo(drs);
                         if (CopyDirectory(drs, destination + drinfo.Name, overwrite) == false)
                         {
-                            retVal = false;
+                            return false;
                         }
                     }
                 }
@@ -476,6 +478,19 @@ namespace ELLEDEX.UI.Commons
         {
             try
             {
+                return BitmapToBitmapImage(GeneratorQRCodeBitmap(txt));
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException("二维码生成失败！", ex);
+            }
+            return null;
+        }
+
+        // The QR code as a GDI+ bitmap, which GeneratorQRCode turns into the WPF image.
+        public static Bitmap GeneratorQRCodeBitmap(string txt)
+        {
+            {
                 ZXing.BarcodeWriter qrCodeWriter = new ZXing.BarcodeWriter();
                 qrCodeWriter.Format = ZXing.BarcodeFormat.QR_CODE;
                 qrCodeWriter.Options.Hints.Add(ZXing.EncodeHintType.CHARACTER_SET, "UTF-8");
@@ -488,13 +503,8 @@ namespace ELLEDEX.UI.Commons
 
                 ZXing.Common.BitMatrix m = qrCodeWriter.Encode(txt);
                 var qr = qrCodeWriter.Write(m);
-                return BitmapToBitmapImage(qr);
+                return qr;
             }
-            catch (Exception ex)
-            {
-                Logger.LogException("二维码生成失败！", ex);
-            }
-            return null;
         }
 
         public static BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)

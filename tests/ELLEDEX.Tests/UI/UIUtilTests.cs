@@ -1,0 +1,124 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using ELLEDEX.Infrastructure;
+using ELLEDEX.UI.Commons;
+using MM.Constant;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace ELLEDEX.Tests.UI
+{
+    public class UIUtilTests
+    {
+        private static string NewHome(string name)
+        {
+            var home = Path.Combine(Path.GetTempPath(), "elledex-" + name + "-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("ELLEDEX_HOME", home);
+            Directory.CreateDirectory(home);
+            return home;
+        }
+
+        [Fact]
+        public void GuestFilesAreCopiedToTheUserFolder()
+        {
+            var home = NewHome("guest");
+            File.WriteAllText(Path.Combine(home, "userdata.sqlite"), "maps");
+            File.WriteAllText(Path.Combine(home, "user.ini"), "ini");
+            File.WriteAllText(Path.Combine(home, "config.json"), "{}");
+            var user = Path.Combine(home, "users", "a@b.c") + Path.DirectorySeparatorChar;
+
+            Assert.True(UIUtil.GuestFileCopyTo(user));
+            Assert.Equal("maps", File.ReadAllText(user + "userdata.sqlite"));
+            Assert.Equal(new[] { "user.ini", "userdata.sqlite" }, Directory.GetFiles(user).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void DirectoryIsCopiedWithSubfoldersAndANestedFailureIsReported()
+        {
+            var home = NewHome("copy");
+            var source = Path.Combine(home, "src");
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
+            var dest = Path.Combine(home, "dest");
+
+            Assert.True(UIUtil.CopyDirectory(source, dest, false));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
+            Assert.True(UIUtil.CopyDirectory(source, dest, true));
+            File.Delete(Path.Combine(dest, "a.txt"));
+            // b.txt in the subfolder exists and may not be overwritten
+            Assert.False(UIUtil.CopyDirectory(source, dest, false));
+        }
+
+        [Fact]
+        public void VipIsOnlyWhatTheSavedServerAnswerSays()
+        {
+            NewHome("vip");
+            var user = new User { UserID = "u1" };
+            Assert.False(UIUtil.IsVipForUser(user));
+
+            // what ServerHelp saves after the server said: not VIP
+            ConfigHelper.UpdateVIPInfo(JsonConvert.SerializeObject(new VIPInfo { isVIP = false, vipUserID = "u1", vipExpireTime = "2020-01-01" }));
+            Assert.False(UIUtil.IsVipForUser(user));
+            UIUtil.LoadVIPInfoForUser(user);
+            Assert.False(user.IsVIP);
+            Assert.Equal("2020-01-01", user.VIPExpireTime);
+
+            ConfigHelper.UpdateVIPInfo("{not json");
+            Assert.False(UIUtil.IsVipForUser(user));
+        }
+
+        [Fact]
+        public void FontsImagePathsAndCompression()
+        {
+            var fonts = UIUtil.GetSystemFontNames();
+            Assert.NotEmpty(fonts);
+            Assert.DoesNotContain(fonts, string.IsNullOrEmpty);
+
+            var home = NewHome("img");
+            var config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            try
+            {
+                Assert.Equal("", UIUtil.GetImageNodeResFile("n1"));
+                var path = UIUtil.CreateImageResPath("n1");
+                Assert.Equal("", UIUtil.GetImageNodeResFile("n1"));
+                var random = new Random(1);
+                using (var image = new Bitmap(120, 120))
+                {
+                    for (int x = 0; x < 120; x++)
+                        for (int y = 0; y < 120; y++)
+                            image.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
+                    UIUtil.Compress(image, path, 90L);
+                    var small = Path.Combine(home, "small.jpg");
+                    UIUtil.Compress(image, small, 10L);
+                    Assert.True(new FileInfo(small).Length < new FileInfo(path).Length);
+                }
+                var found = UIUtil.GetImageNodeResFile("n1");
+                Assert.EndsWith("n1.png", found);
+                using (var saved = Image.FromStream(new MemoryStream(File.ReadAllBytes(found))))
+                {
+                    Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, saved.RawFormat);
+                    Assert.Equal(new Size(120, 120), saved.Size);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+        }
+
+        [Fact]
+        public void PaymentQrCodeHoldsTheText()
+        {
+            var text = "http://127.0.0.1/pay?order=42&amount=9.90";
+            using (var qr = UIUtil.GeneratorQRCodeBitmap(text))
+            {
+                Assert.Equal(new Size(260, 260), qr.Size);
+                Assert.Equal(text, new ZXing.BarcodeReader().Decode(qr).Text);
+            }
+        }
+    }
+}
