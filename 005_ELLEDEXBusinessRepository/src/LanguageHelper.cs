@@ -1,4 +1,6 @@
+using ELLEDEX.Infrastructure;
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Windows;
 
@@ -38,19 +40,19 @@ namespace ELLEDEX.Business.Repository
         {
             string value = string.Empty;
             string lan = Getlanguage;
-            ResourceDictionary langRd = null;
+            IDictionary langRd = null;
             try
             {
                 if (string.IsNullOrWhiteSpace(lan))
                 {
                     System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us");
                     string syslanguage = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();//获取当前系统语言
-                    langRd = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/" + syslanguage + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                    langRd = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + syslanguage + ".xaml");
                     Getlanguage = syslanguage;
                 }
                 else
                 {
-                    langRd = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/" + lan + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                    langRd = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + lan + ".xaml");
                     foreach (object item in langRd.Keys)
                     {
                         if (item.ToString() == key)
@@ -63,7 +65,7 @@ namespace ELLEDEX.Business.Repository
             }
             catch
             {
-                langRd = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/" + "en" + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                langRd = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + "en" + ".xaml");
                 foreach (object item in langRd.Keys)
                 {
                     if (item.ToString() == key)

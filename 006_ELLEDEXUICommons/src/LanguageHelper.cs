@@ -1,5 +1,6 @@
 using ELLEDEX.Infrastructure;
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Threading;
 using System.Windows;
@@ -50,7 +51,7 @@ namespace ELLEDEX.UI.Commons
         {
             string value = string.Empty;
             string language = Getlanguage;
-            ResourceDictionary dic = null;
+            IDictionary dic = null;
             try
             {
                 if (string.IsNullOrWhiteSpace(language))
@@ -58,12 +59,12 @@ namespace ELLEDEX.UI.Commons
                     //OS LanguageSetting
                     Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us");
                     string language1 = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
-                    dic = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/" + language1 + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                    dic = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + language1 + ".xaml");
                     Getlanguage = language1;
                 }
                 else
                 {
-                    dic = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/" + language + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                    dic = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + language + ".xaml");
                     foreach (var item in dic.Keys)
                     {
                         if (item.ToString() == key)
@@ -77,7 +78,7 @@ namespace ELLEDEX.UI.Commons
             catch
             {
                 //Default English
-                dic = Application.LoadComponent(new Uri("/MindMaker;component/Resource/Language/en.xaml", UriKind.Relative)) as ResourceDictionary;
+                dic = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/en.xaml");
                 foreach (var item in dic.Keys)
                 {
                     if (item.ToString() == key)
