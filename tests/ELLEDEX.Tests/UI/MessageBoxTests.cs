@@ -11,7 +11,7 @@ namespace ELLEDEX.Tests.UI
     public class MessageBoxTests
     {
         // Shows the box on an STA thread and pumps its messages until it closes; a guard time ends the wait if it never does.
-        private static (string text, int width, int labelWidth, long closedAfter) ShowAndWait(string message, int time)
+        internal static (string text, int width, int labelWidth, long closedAfter) ShowAndWait(Action show, int time)
         {
             (string, int, int, long) shown = (null, 0, 0, -1);
             Exception error = null;
@@ -22,7 +22,7 @@ namespace ELLEDEX.Tests.UI
                     // Mono starts a form's timer only on a thread that already has its message queue, as the app's UI thread has.
                     Application.DoEvents();
                     var watch = Stopwatch.StartNew();
-                    MMMessageBox.Show(message, time);
+                    show();
                     var form = Application.OpenForms.OfType<MessageForm>().Single();
                     var label = form.Controls.OfType<Label>().Single();
                     long closedAfter = -1;
@@ -50,7 +50,7 @@ namespace ELLEDEX.Tests.UI
         [Fact]
         public void ShowsTheTextAndClosesAfterItsTime()
         {
-            var shown = ShowAndWait("Saved", 400);
+            var shown = ShowAndWait(() => MMMessageBox.Show("Saved", 400), 400);
             Assert.Equal("Saved", shown.text);
             Assert.Equal(220, shown.width);
             Assert.InRange(shown.closedAfter, 350, 4000);
@@ -59,7 +59,8 @@ namespace ELLEDEX.Tests.UI
         [Fact]
         public void LongTextWidensTheBoxToTheWrappedLabel()
         {
-            var shown = ShowAndWait(string.Concat(Enumerable.Repeat("The map could not be uploaded. ", 6)), 200);
+            var text = string.Concat(Enumerable.Repeat("The map could not be uploaded. ", 6));
+            var shown = ShowAndWait(() => MMMessageBox.Show(text, 200), 200);
             Assert.Equal(250, shown.labelWidth);
             Assert.Equal(shown.labelWidth + 70, shown.width);
         }

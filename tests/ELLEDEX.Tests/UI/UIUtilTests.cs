@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.UI.Commons;
 using MM.Constant;
@@ -107,6 +109,33 @@ namespace ELLEDEX.Tests.UI
             finally
             {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+        }
+
+        [Fact]
+        public void QuestionnaireTellsOfANetworkFault()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var saved = ConfigHelper.GetSetting("ServerUrl");
+            using (var server = new HttpListener())
+            {
+                // a server that fails every request
+                server.Prefixes.Add(url);
+                server.Start();
+                server.BeginGetContext(r => { var c = server.EndGetContext(r); c.Response.StatusCode = 500; c.Response.Close(); }, null);
+                ConfigHelper.SetSetting("ServerUrl", url + "mindMaker");
+                try
+                {
+                    var shown = MessageBoxTests.ShowAndWait(UIUtil.GotoQuestionare, 1500);
+                    Assert.Equal("网络异常，请检查网络", shown.text);
+                }
+                finally
+                {
+                    ConfigHelper.SetSetting("ServerUrl", saved);
+                }
             }
         }
 
