@@ -32,6 +32,10 @@ namespace ELLEDEX.Example
             });
             failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
+            failed += Step("J16 message box closing by itself", UiStep.MessageBox);
+            failed += Step("J17 UI helpers (J6 guest folder copy)", UiStep.Helpers);
+            failed += Step("J18 language strings", UiStep.Language);
+            failed += Step("J19 enum description", UiStep.EnumDescription);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
