@@ -19,6 +19,11 @@ namespace CCWin
         public int CaptionHeight { get; set; } = 24;
         public BorderStyle MdiBorderStyle { get; set; }
         public Point TitleOffset { get; set; }
+
+        // A skin form draws its own caption inside the window (CaptionHeight), so the window has no native frame;
+        // the border style a form sets is kept but not applied.
+        public CCSkinMain() { base.FormBorderStyle = FormBorderStyle.None; }
+        public new FormBorderStyle FormBorderStyle { get; set; }
     }
 }
 

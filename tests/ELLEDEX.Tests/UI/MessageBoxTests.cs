@@ -11,9 +11,9 @@ namespace ELLEDEX.Tests.UI
     public class MessageBoxTests
     {
         // Shows the box on an STA thread and pumps its messages until it closes; a guard time ends the wait if it never does.
-        internal static (string text, int width, int labelWidth, long closedAfter) ShowAndWait(Action show, int time)
+        internal static (string text, int width, int labelWidth, bool inside, long closedAfter) ShowAndWait(Action show, int time)
         {
-            (string, int, int, long) shown = (null, 0, 0, -1);
+            (string, int, int, bool, long) shown = (null, 0, 0, false, -1);
             Exception error = null;
             var thread = new Thread(() =>
             {
@@ -32,7 +32,7 @@ namespace ELLEDEX.Tests.UI
                         Application.DoEvents();
                         Thread.Sleep(10);
                     }
-                    shown = (label.Text, form.Width, label.Width, closedAfter);
+                    shown = (label.Text, form.Width, label.Width, form.ClientRectangle.Contains(label.Bounds), closedAfter);
                     form.Dispose();
                 }
                 catch (Exception ex)
@@ -53,11 +53,12 @@ namespace ELLEDEX.Tests.UI
             var shown = ShowAndWait(() => MMMessageBox.Show("Saved", 400), 400);
             Assert.Equal("Saved", shown.text);
             Assert.Equal(220, shown.width);
+            Assert.True(shown.inside, "text outside the box");
             Assert.InRange(shown.closedAfter, 350, 4000);
         }
 
         [Fact]
-        public void LongTextWidensTheBoxToTheWrappedLabel()
+        public void LongTextWidensTheBoxToTheLabelAtItsWidest()
         {
             var text = string.Concat(Enumerable.Repeat("The map could not be uploaded. ", 6));
             var shown = ShowAndWait(() => MMMessageBox.Show(text, 200), 200);
