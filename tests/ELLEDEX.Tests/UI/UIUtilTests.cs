@@ -112,13 +112,47 @@ namespace ELLEDEX.Tests.UI
             }
         }
 
-        [Fact]
-        public void QuestionnaireTellsOfANetworkFault()
+        private static string FreeUrl()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
             port.Stop();
+            return url;
+        }
+
+        [Fact]
+        public void SavedUserIsLoadedAndStaysOfflineWhenTheServerCannotBeReached()
+        {
+            NewHome("user");
+            var me = User.Instance;
+            var before = (me.Email, me.Password, me.UserID, me.token, me.MicrosoftEmail, me.isOnline, UserAccount.Account);
+            var saved = ConfigHelper.GetSetting("ServerUrl");
+            try
+            {
+                Assert.Null(UIUtil.GetUserInfo());
+                Assert.Equal("guest", UserAccount.Account);
+
+                ConfigHelper.SetState("UserLog", JsonConvert.SerializeObject(new User { Email = "a@b.c", Password = "pw", UserID = "u1" }));
+                ConfigHelper.SetSetting("ServerUrl", FreeUrl() + "mindMaker");
+                me.isOnline = true;
+                UIUtil.UserLog();
+                Assert.Equal("a@b.c", me.Email);
+                Assert.Equal("a@b.c", UserAccount.Account);
+                Assert.False(me.isOnline);
+                Assert.False(JsonConvert.DeserializeObject<User>(ConfigHelper.GetUserLog()).isOnline);
+            }
+            finally
+            {
+                ConfigHelper.SetSetting("ServerUrl", saved);
+                (me.Email, me.Password, me.UserID, me.token, me.MicrosoftEmail, me.isOnline, UserAccount.Account) = before;
+            }
+        }
+
+        [Fact]
+        public void QuestionnaireTellsOfANetworkFault()
+        {
+            var url = FreeUrl();
             var saved = ConfigHelper.GetSetting("ServerUrl");
             using (var server = new HttpListener())
             {
