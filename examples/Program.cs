@@ -36,6 +36,10 @@ namespace ELLEDEX.Example
             failed += Step("J11 cloud server (stand-in)", ServerStep.Run);
             failed += Step("J12 cloud data into the local store", ServerStep.RunDownload);
             failed += Step("J5/J7 local maps: save, list, recycle, restore", RepositoryStep.Run);
+            failed += Step("J16 message box closing by itself", UiStep.MessageBox);
+            failed += Step("J17 UI helpers (J6 guest folder copy)", UiStep.Helpers);
+            failed += Step("J18 language strings", UiStep.Language);
+            failed += Step("J19 enum description", UiStep.EnumDescription);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
