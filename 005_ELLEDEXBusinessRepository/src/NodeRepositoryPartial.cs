@@ -442,7 +442,7 @@ public partial class NodeRepository {
             list.AddRange(GetAllChildMapModels(child));
         }
 
-        foreach (BracketModel bracketDatum in node.BracketData) {
+        foreach (BracketModel bracketDatum in node.BracketData ?? new List<BracketModel>()) {
             if (bracketDatum != null && bracketDatum.SubNode != null) {
                 list.AddRange(GetAllChildMapModels(bracketDatum.SubNode));
             }

@@ -15,7 +15,7 @@ namespace ELLEDEX.Business.Model.Adapter
             try
             {
                 var newMap = new MapModel();
-                mapModel.CopyTo(newMap);
+                mapModel.CopyTo(newMap, Guid.NewGuid().ToString());
 
                 newMap.Name = mapModel.Name;
                 newMap.FileType = mapModel.FileType;

@@ -91,8 +91,9 @@ namespace ELLEDEX.Business.Model.Adapter
                         var leftChildNodes = new ObservableCollection<NodeModel>();
                         foreach (var leftNodeID in source.LeftNodeIDs)
                         {
-                            //每个标识对应的新标识
-                            var newIdForLeftNodeId = Guid.NewGuid().ToString();
+                            //每个标识对应的新标识：同位置克隆子节点的标识
+                            int index = source.Children.IndexOf(source.Children.FirstOrDefault(p => p.Identifier == leftNodeID));
+                            var newIdForLeftNodeId = index >= 0 ? childIds[index] : Guid.NewGuid().ToString();
                             leftNodeIDs.Add(newIdForLeftNodeId);
                             foreach (NodeModel chidModel in children)
                             {
@@ -113,8 +114,9 @@ namespace ELLEDEX.Business.Model.Adapter
                         var rightChidrenIDs = new ObservableCollection<NodeModel>();
                         foreach (var rightNodeID in source.RightNodeIDs)
                         {
-                            //每个标识对应的新标识
-                            var newIdForRightNodeId = Guid.NewGuid().ToString();
+                            //每个标识对应的新标识：同位置克隆子节点的标识
+                            int index = source.Children.IndexOf(source.Children.FirstOrDefault(p => p.Identifier == rightNodeID));
+                            var newIdForRightNodeId = index >= 0 ? childIds[index] : Guid.NewGuid().ToString();
                             rightNodeIDs.Add(newIdForRightNodeId);
                             foreach (NodeModel chidModel in children)
                             {
