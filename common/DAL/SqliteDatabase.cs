@@ -18,6 +18,7 @@ namespace MM.DAL
             switch (databaseType)
             {
                 case DatabaseType.Recycle:
+                case DatabaseType.DataBase: // 回收站里的文件与节点（RecycleRepository）
                     return "recycleData.sqlite";
                 case DatabaseType.MMPackageDB:
                     return "tempData.sqlite";
