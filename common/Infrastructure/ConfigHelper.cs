@@ -78,7 +78,7 @@ namespace ELLEDEX.Infrastructure
 
         public static string GetServerMode() => GetSetting("ServerMode", "0");
 
-        public static string GetImageMaxSize() => GetSetting("ImageMaxSize", "1048576");
+        public static string GetImageMaxSize() => GetSetting("ImageMaxSize", "1");
 
         public static string GetVIPInfo() => GetState("VIPInfo");
 

@@ -209,6 +209,7 @@ namespace ELLEDEX.Infrastructure
                         //取消导出任务
                         item.Cancel();
                     }
+                    ImgExportTaskPool.Clear(); // a task cancelled before it ran never calls back to leave the pool
                 }
                 isClearing = false;
             }

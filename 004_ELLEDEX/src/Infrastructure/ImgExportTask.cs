@@ -169,7 +169,8 @@ namespace ELLEDEX.Infrastructure
 
         public string GetContentImagePath(NodeModel node)
         {
-            string rootPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + "MindMaker" + "\\" + "1.0.0.0" + "\\Images";
+            // Path.Combine: GDI+ (compression) is handed the same path as File on Mono
+            string rootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MindMaker", "1.0.0.0", "Images");
             string fileName = node.Identifier + ".png";
             if (!Directory.Exists(rootPath))
             {
