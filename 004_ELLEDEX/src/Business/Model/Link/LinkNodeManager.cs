@@ -49,7 +49,7 @@ namespace ELLEDEX.Business.Model.Link
 
             List<string> nameList = text.Split('.').ToList();
             string linkText = nameList.LastOrDefault();
-            nameList.Remove(linkText);
+            nameList.RemoveAt(nameList.Count - 1);
             var findNodes = totalNoteModels.FindAll(p => !string.IsNullOrEmpty(p.Text) && p.Text.Contains(linkText));
             if (nameList.Count > 0)
             {
@@ -355,7 +355,7 @@ namespace ELLEDEX.Business.Model.Link
             {
                 return nodes;
             }
-            names.Remove(currentNodeName);
+            names.RemoveAt(names.Count - 1);
             foreach (var node in matchedNodes)
             {
                 List<string> tempNames = new List<string>();
@@ -386,7 +386,7 @@ namespace ELLEDEX.Business.Model.Link
                         }
                         if (name.Equals(text))
                         {
-                            tempNames.Remove(name);
+                            tempNames.RemoveAt(tempNames.Count - 1);
                             parentNode = parentNode.Parent;
                         }
                         else
