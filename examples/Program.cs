@@ -32,6 +32,10 @@ namespace ELLEDEX.Example
             });
             failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
+            failed += Step("J7 restore (local data to the recycle bin)", MapToolsStep.Restore);
+            failed += Step("J13 clone a map with sub-map and image", MapToolsStep.Clone);
+            failed += Step("J14 node and url links", MapToolsStep.Links);
+            failed += Step("J15 export node images", MapToolsStep.Export);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
