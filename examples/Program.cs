@@ -40,6 +40,10 @@ namespace ELLEDEX.Example
             failed += Step("J17 UI helpers (J6 guest folder copy)", UiStep.Helpers);
             failed += Step("J18 language strings", UiStep.Language);
             failed += Step("J19 enum description", UiStep.EnumDescription);
+            failed += Step("J7 restore (local data to the recycle bin)", MapToolsStep.Restore);
+            failed += Step("J13 clone a map with sub-map and image", MapToolsStep.Clone);
+            failed += Step("J14 node and url links", MapToolsStep.Links);
+            failed += Step("J15 export node images", MapToolsStep.Export);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }
