@@ -122,6 +122,36 @@ namespace ELLEDEX.Tests.UI
         }
 
         [Fact]
+        public void SavedUserSignsInThroughTheServerAndVipStaysAsItSays()
+        {
+            NewHome("signin");
+            var me = User.Instance;
+            var before = (me.Email, me.Password, me.UserID, me.token, me.isOnline, me.IsVIP, UserAccount.Account);
+            try
+            {
+                using (new Server.StandInServer("ann@example.org:secret"))
+                {
+                    ConfigHelper.SetState("UserLog", JsonConvert.SerializeObject(new User { Email = "ann@example.org", Password = "secret" }));
+                    (me.token, me.isOnline, me.IsVIP) = (null, false, false);
+                    UIUtil.UserLog(); // no token saved: account and password
+                    Assert.True(me.isOnline);
+                    Assert.False(string.IsNullOrEmpty(JsonConvert.DeserializeObject<User>(ConfigHelper.GetUserLog()).token));
+                    Assert.False(UIUtil.IsVipForUser(me));
+                    UIUtil.LoadVIPInfoForUser(me);
+                    Assert.False(me.IsVIP);
+
+                    me.isOnline = false;
+                    UIUtil.UserLog(); // token saved: token log-in
+                    Assert.True(me.isOnline);
+                }
+            }
+            finally
+            {
+                (me.Email, me.Password, me.UserID, me.token, me.isOnline, me.IsVIP, UserAccount.Account) = before;
+            }
+        }
+
+        [Fact]
         public void SavedUserIsLoadedAndStaysOfflineWhenTheServerCannotBeReached()
         {
             NewHome("user");

@@ -9,7 +9,13 @@ namespace ELLEDEX.Business.Service.Session
     {
         public static string UserLogIn(ref string state, bool isShareAccount)
         {
-            return isShareAccount ? new ServerHelp().ShareAccountLogIn(ref state) : new ServerHelp().UserLogIn(ref state);
+            // the session keeps the token of a log-in that succeeded (callers save the user log after it)
+            string token = isShareAccount ? new ServerHelp().ShareAccountLogIn(ref state) : new ServerHelp().UserLogIn(ref state);
+            if (state == "200")
+            {
+                MM.Constant.User.Instance.token = token;
+            }
+            return token;
         }
 
         public static void UserTokenLogin(ref string state)
