@@ -86,15 +86,11 @@ namespace ELLEDEX.Business.Repository
             };
             ChangedDatas = new List<ORMDataInfo>();
 
-            try // WPF binding sync of the load queues; PresentationFramework is absent under Mono, where nothing binds them
+            WpfCall.IfPresent(() =>
             {
-                new Action(() =>
-                {
-                    BindingOperations.EnableCollectionSynchronization(loadQueue1, loadQueueLock1);
-                    BindingOperations.EnableCollectionSynchronization(loadPool1, loadPoolLock1);
-                })();
-            }
-            catch (System.IO.FileNotFoundException) { }
+                BindingOperations.EnableCollectionSynchronization(loadQueue1, loadQueueLock1);
+                BindingOperations.EnableCollectionSynchronization(loadPool1, loadPoolLock1);
+            });
 
             task = new Task(() =>
             {

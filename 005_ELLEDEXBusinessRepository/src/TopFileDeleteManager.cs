@@ -111,13 +111,8 @@ namespace ELLEDEX.Business.Repository
             });
         }
 
-        // Runs on the WPF application's thread; without an application (PresentationFramework is absent under Mono) it does nothing
-        static void OnApplicationThread(Action action)
-        {
-            try { InvokeOnApplication(action); } catch (System.IO.FileNotFoundException) { }
-        }
-
-        static void InvokeOnApplication(Action action) => System.Windows.Application.Current?.Dispatcher.Invoke(action);
+        // Runs on the WPF application's thread; without an application it does nothing
+        static void OnApplicationThread(Action action) => WpfCall.IfPresent(() => System.Windows.Application.Current?.Dispatcher.Invoke(action));
 
         /// <summary>
         /// 获取用户文件夹下删除记录文件路径

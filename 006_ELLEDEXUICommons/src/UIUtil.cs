@@ -490,21 +490,19 @@ namespace ELLEDEX.UI.Commons
         // The QR code as a GDI+ bitmap, which GeneratorQRCode turns into the WPF image.
         public static Bitmap GeneratorQRCodeBitmap(string txt)
         {
-            {
-                ZXing.BarcodeWriter qrCodeWriter = new ZXing.BarcodeWriter();
-                qrCodeWriter.Format = ZXing.BarcodeFormat.QR_CODE;
-                qrCodeWriter.Options.Hints.Add(ZXing.EncodeHintType.CHARACTER_SET, "UTF-8");
-                qrCodeWriter.Options.Hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
+            ZXing.BarcodeWriter qrCodeWriter = new ZXing.BarcodeWriter();
+            qrCodeWriter.Format = ZXing.BarcodeFormat.QR_CODE;
+            qrCodeWriter.Options.Hints.Add(ZXing.EncodeHintType.CHARACTER_SET, "UTF-8");
+            qrCodeWriter.Options.Hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
 
-                int width = 260;
-                qrCodeWriter.Options.Height = width;
-                qrCodeWriter.Options.Width = width;
-                qrCodeWriter.Options.Margin = 0;
+            int width = 260;
+            qrCodeWriter.Options.Height = width;
+            qrCodeWriter.Options.Width = width;
+            qrCodeWriter.Options.Margin = 0;
 
-                ZXing.Common.BitMatrix m = qrCodeWriter.Encode(txt);
-                var qr = qrCodeWriter.Write(m);
-                return qr;
-            }
+            ZXing.Common.BitMatrix m = qrCodeWriter.Encode(txt);
+            var qr = qrCodeWriter.Write(m);
+            return qr;
         }
 
         public static BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)

@@ -91,7 +91,7 @@ namespace ELLEDEX.Infrastructure
         public static void UpdateVIPInfo(string json) => SetState("VIPInfo", json);
 
         /// <summary>
-        /// 保存当前用户的登录信息
+        /// 已保存的当前用户登录信息（JSON）
         /// </summary>
         public static string GetUserLog() => GetState("UserLog");
 
@@ -100,6 +100,9 @@ namespace ELLEDEX.Infrastructure
         /// </summary>
         public static void IsWriteQuestionVersion(string version) => SetState("QuestionVersion", version);
 
+        /// <summary>
+        /// 保存当前用户的登录信息
+        /// </summary>
         public static void UpdateUserLog() => SetState("UserLog", JsonConvert.SerializeObject(MM.Constant.User.Instance));
 
         /// <summary>
