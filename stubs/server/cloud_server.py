@@ -71,7 +71,8 @@ def sign_in(mail, fresh=False):
     """Answers the log-in fields (never VIP); the token stays until the password changes."""
     accounts = load("accounts.json", {})
     acc = accounts[mail]
-    acc["token"] = acc.get("token") if acc.get("token") and not fresh else uuid.uuid4().hex
+    if fresh or not acc.get("token"):
+        acc["token"] = uuid.uuid4().hex
     save("accounts.json", accounts)
     return login_answer(mail, acc)
 
