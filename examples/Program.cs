@@ -24,11 +24,13 @@ namespace ELLEDEX.Example
             });
             failed += Step("J3 map and node conversions", () =>
             {
-                var node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2", ChildIds = { "c1", "c2" }, FontName = "Arial", FontSize = 12 };
+                var node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2", ChildIds = { "c1", "c2" }, FontName = "Arial", FontSize = 12, TextColor = "#1E90FFFF" };
                 NodeTable row = node.ToTable();
+                NodeModel back = node.ToExportEntity().ToModel();
                 ServerNodeModel json = node.ToEntity();
                 var map = new MapModel { Identifier = "m1", Name = "Plan", ChildIds = { "s1" } }.ToTable().ToModel();
-                return $"node row childIds={row.childIds} font={row.font}; server childIds={json.childIds}; map back: {map.Name} children {string.Join(",", map.ChildIds)}";
+                return $"node row childIds={row.childIds} font={row.font}; server childIds={json.childIds}; map back: {map.Name} children {string.Join(",", map.ChildIds)}; " +
+                       $"node from its export model: {back.Text} colour {back.TextColor}";
             });
             failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));

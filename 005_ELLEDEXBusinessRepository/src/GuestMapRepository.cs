@@ -363,8 +363,11 @@ namespace ELLEDEX.Business.Repository
                 {
                     rootModel.MapModel = mapModel;
                     var rootNodeModel = nodeRepository.CopyNodeModel(rootModel, saveToDatabase, true);
-                    rootNodeModel.MapModel = model;
-                    rootNodeModel.MapId = model.Identifier;
+                    foreach (NodeModel nodeModel in rootNodeModel.GetAllNodes())
+                    {
+                        nodeModel.MapModel = model;
+                        nodeModel.MapId = model.Identifier;
+                    }
                     model.RootNodeModel = rootNodeModel;
                     model.RootNodeId = rootNodeModel.Identifier;
                     foreach (MapModel childModel in nodeRepository.GetAllChildMapModels(model.RootNodeModel))
@@ -375,7 +378,7 @@ namespace ELLEDEX.Business.Repository
 
                 if (saveToDatabase)
                 {
-                    SaveToDatabase(model);
+                    SaveData(model);
                 }
 
                 return model;

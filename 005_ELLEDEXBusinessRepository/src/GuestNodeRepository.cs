@@ -558,8 +558,10 @@ namespace ELLEDEX.Business.Repository
                 {
                     GetListByIdList(model.ChildIds.ToList(), list, model, mapModel);
                 }
-
-                relateLeftAndRightChild(model, mapModel);
+                else
+                {
+                    relateLeftAndRightChild(model, mapModel);
+                }
             }
             parentModel.Children.AddRange(nodelist);
 

@@ -130,8 +130,11 @@ namespace ELLEDEX.Business.Repository
             {
                 mapModel.RootNodeModel.MapModel = mapModel;
                 NodeModel rootNodeModel = nodeRepository.CopyNodeModel(mapModel.RootNodeModel, saveToDatabase, true, buildNewId);
-                rootNodeModel.MapModel = model;
-                rootNodeModel.MapId = model.Identifier;
+                foreach (NodeModel nodeModel in rootNodeModel.GetAllNodes())
+                {
+                    nodeModel.MapModel = model;
+                    nodeModel.MapId = model.Identifier;
+                }
                 model.RootNodeModel = rootNodeModel;
                 model.RootNodeId = rootNodeModel.Identifier;
                 foreach (MapModel childModel in nodeRepository.GetAllChildMapModels(rootNodeModel))
@@ -141,7 +144,7 @@ namespace ELLEDEX.Business.Repository
             }
             if (saveToDatabase)
             {
-                SaveToDatabase(model);
+                SaveData(model);
             }
             return model;
         }

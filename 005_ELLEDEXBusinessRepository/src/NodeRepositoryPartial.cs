@@ -711,8 +711,9 @@ public partial class NodeRepository {
             if (item.ChildIds.Any()) {
                 GetListByIdList(item.ChildIds.ToList(), list, item, mapModel);
             }
-
-            relateLeftAndRightChild(item, mapModel);
+            else {
+                relateLeftAndRightChild(item, mapModel);
+            }
         }
 
         parentModel.Children.AddRange(listByIdList);
@@ -731,8 +732,9 @@ public partial class NodeRepository {
             if (item.ChildIds.Any()) {
                 GetListByIdList(item.ChildIds.ToList(), list, item, mapModel, ref nodetables);
             }
-
-            relateLeftAndRightChild(item, mapModel);
+            else {
+                relateLeftAndRightChild(item, mapModel);
+            }
         }
 
         parentModel.Children.AddRange(listByIdList);

@@ -1,6 +1,6 @@
 namespace MM.Constant.Enums
 {
-    public enum MMMapType { Normal, MMap, SlideMap, LocalFile }
+    public enum MMMapType { MMap, Normal, SlideMap, LocalFile }
 
     public enum ModifyPriority { Normal, NoModified, ModifiedGeneralInfo, NodeModified, MapModified, CLOUD }
 

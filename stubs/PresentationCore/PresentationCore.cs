@@ -1,5 +1,6 @@
 // Stand-in for WPF's PresentationCore (Mono has no WPF): only the text measuring LinkNodeManager uses
-// (brush, typeface, FormattedText.Width). Widths follow a SimSun-like font: half an em for Latin, a full em for CJK.
+// (brush, typeface, FormattedText.Width) and the colour channels ColorUtil reads and builds.
+// Widths follow a SimSun-like font: half an em for Latin, a full em for CJK.
 using System.Globalization;
 
 namespace System.Windows
@@ -9,7 +10,15 @@ namespace System.Windows
 
 namespace System.Windows.Media
 {
-    public struct Color { }
+    public struct Color
+    {
+        public byte A { get; private set; }
+        public byte R { get; private set; }
+        public byte G { get; private set; }
+        public byte B { get; private set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
+    }
 
     public static class Colors
     {

@@ -58,7 +58,7 @@ namespace ELLEDEX.Business.Model.Node
         public ObservableCollection<string> ContentMapIds { get; set; } = new ObservableCollection<string>();
         public ObservableCollection<ContentMapInfo> ContentMapInfos { get; set; } = new ObservableCollection<ContentMapInfo>();
         public ObservableCollection<LinkModel> LinkModels { get; set; } = new ObservableCollection<LinkModel>();
-        public ObservableCollection<FormulaModel> FormulaModels { get; set; }
+        public ObservableCollection<FormulaModel> FormulaModels { get; set; } = new ObservableCollection<FormulaModel>();
         public List<TableInfo> TableInfos { get; set; }
 
         public string SourceImageID { get; set; }

@@ -4,6 +4,8 @@ using ELLEDEX.Business.Model.Adapter;
 using ELLEDEX.Business.Model.ContentMap;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
+using ELLEDEX.Business.Repository;
+using MM.Constant.Enums;
 using Xunit;
 
 namespace ELLEDEX.Tests.Clone
@@ -48,6 +50,18 @@ namespace ELLEDEX.Tests.Clone
             Assert.Equal(new[] { subCopy.Identifier }, root.Children[0].ContentMapIds);
             Assert.Equal(subCopy.Identifier, root.Children[0].ContentMapInfos.Single().ContentMapId);
             Assert.Single(map.ChildFileModels);
+
+            foreach (MapModel each in copy.GetAllMapModel())
+            {
+                Assert.All(each.NodeModels, n => Assert.Equal(each.Identifier, n.MapId));
+                Assert.All(each.NodeModels, n => Assert.Same(each, n.MapModel));
+            }
+            var nodes = new NodeRepository(DatabaseType.SQLite);
+            nodes.SaveToDatabase(map.NodeModels);
+            nodes.SaveToDatabase(copy.NodeModels);
+            nodes.DeleteNodeByMap(map);
+            Assert.Equal(copy.NodeModels.Select(n => n.Identifier).OrderBy(id => id), nodes.GetAll().Select(n => n.Identifier).OrderBy(id => id));
+            Assert.Empty(map.RootNodeModel.CloneNodeModel(false).Children[0].ContentMapModels);
 
             MapModelClone.RemoveModel(subCopy, copy);
             Assert.Empty(copy.ChildIds);

@@ -39,11 +39,17 @@ namespace ELLEDEX.Tests.Model
             Assert.Equal(MMNodeType.Topic, server.NodeType);
 
             var node = Node();
-            node.BackColor = null; // colours (and reading an export back) go through WPF's Color, which does not run here
+            node.TextColor = "#1E90FFFF";
+            node.BackColor = "#FFFFE0FF";
             var export = node.ToExportEntity();
             Assert.Equal("n1", export.identifier);
             Assert.Equal(new[] { "c1", "c2" }, export.childIds);
             Assert.Equal((int)MMNodeType.Topic, export.nodeType);
+            var imported = export.ToModel();
+            Assert.Equal(("n1", "a+b", "p1"), (imported.Identifier, imported.Text, imported.ParentId));
+            Assert.Equal(new[] { "c1", "c2" }, imported.ChildIds);
+            Assert.Equal(("Arial", 12, 1), (imported.FontName, imported.FontSize, imported.FontStyle));
+            Assert.Equal(("#1E90FFFF", "#FFFFE0FF"), (imported.TextColor, imported.BackColor));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace ELLEDEX.Tests.Repository
         internal static MapModel MakeTree(NodeRepository nodes)
         {
             var folder = new MapModel { Identifier = "root", Name = "Root", IsRootFolder = true };
-            var map = new MapModel { Identifier = "m1", Name = "Plan", ParentId = "root", ParentFileModel = folder };
+            var map = new MapModel { Identifier = "m1", Name = "Plan", ParentId = "root", ParentFileModel = folder, FileType = MMMapType.MMap };
             folder.ChildFileModels.Add(map);
             folder.ChildIds.Add(map.Identifier);
             NodeModel root = nodes.CreateRootModel(map, false, false, "centre");
@@ -49,6 +49,8 @@ namespace ELLEDEX.Tests.Repository
             Assert.Equal("centre", root.Text);
             Assert.Equal(new[] { "a", "b" }, Texts(root));
             Assert.Equal(new[] { "a1" }, Texts(root.Children[0]));
+            nodes.GetNodeModelsByMap(map);
+            Assert.Single(map.RootNodeModel.Children.Single(n => n.Text == "a").RightChildren);
 
             nodes.MoveToParentModel(root.Children[1], null, true, root.Children[0].Children[0]);
             nodes.AddSubModel(new NodeModel { Identifier = "c", Text = "c" }, new NodeIndex(-1, 0, 0), true, root);
@@ -80,7 +82,16 @@ namespace ELLEDEX.Tests.Repository
             Assert.Equal(2, guestMaps.GetAll().Count);
 
             new GuestRecycleRepository().RecycleData(listed[1]);
-            Assert.Equal("Plan", new GuestRecycleRepository().GetAll().Single().name);
+            guestMaps.DeleteByRecursion(listed[1]);
+            RecycleRecord record = new GuestRecycleRepository().GetAll().Single();
+            Assert.Equal(("Plan", RecycleRecordType.File), (record.name, record.type));
+            MapModel recycled = guestMaps.GetModel(record.identifier);
+            Assert.Equal(4, new GuestNodeRepository(DatabaseType.Guest).GetNodeModelsByMap(recycled).Count);
+            Assert.Single(recycled.RootNodeModel.Children.Single(n => n.Text == "a").RightChildren);
+
+            MapModel made = guestMaps.CreateMapModel(MMMapType.MMap, "Made", PageLayoutType.Default, 0, MMLineType.Default, listed[0]);
+            new GuestNodeRepository(DatabaseType.Guest).CreateRootModel(made, true).Text = "findme";
+            Assert.Equal("findme", guestMaps.SearchResultForNodeWithKey("find", made).Single().nodeModels.Single().Text);
         }
 
         [Fact]
@@ -95,7 +106,7 @@ namespace ELLEDEX.Tests.Repository
             maps.DeleteByRecursion(map);
 
             RecycleRecord record = recycle.GetAll().Single();
-            Assert.Equal("Plan", record.name);
+            Assert.Equal(("Plan", RecycleRecordType.File), (record.name, record.type));
             Assert.Null(maps.GetModel(record.identifier));
             var bin = new MapRepository(DatabaseType.DataBase);
             MapModel restored = bin.GetModel(record.identifier);
@@ -108,8 +119,10 @@ namespace ELLEDEX.Tests.Repository
             maps.SaveData(restored);
             Assert.Empty(recycle.GetAll());
             Assert.Empty(bin.GetAll());
+            Assert.Empty(new NodeRepository(DatabaseType.DataBase).GetAll());
             map = maps.LoadAllData(false).ChildFileModels.Single();
             Assert.Equal(new[] { "centre", "a", "a1", "b" }, map.NodeModels.Select(n => n.Text));
+            Assert.All(new NodeRepository(DatabaseType.SQLite).GetAll(), n => Assert.Equal(restored.Identifier, n.MapId));
         }
 
         [Fact]

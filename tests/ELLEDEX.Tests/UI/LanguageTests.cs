@@ -41,7 +41,7 @@ namespace ELLEDEX.Tests.UI
         public void RepositoryNamesANewMapFromTheLanguageStrings()
         {
             Environment.SetEnvironmentVariable("ELLEDEX_HOME", Path.Combine(Path.GetTempPath(), "elledex-lang-" + Guid.NewGuid()));
-            var map = new GuestMapRepository(DatabaseType.Guest).CreateNewMapModel(0, PageLayoutType.Default, MMLineType.Default, MMMapType.Normal);
+            var map = new GuestMapRepository(DatabaseType.Guest).CreateNewMapModel(0, PageLayoutType.Default, MMLineType.Default, MMMapType.MMap);
             // 005's copy caches the language of the first call, so either shipped string may come
             Assert.Contains(map.Name, new[] { "New Map", "新建导图" });
         }

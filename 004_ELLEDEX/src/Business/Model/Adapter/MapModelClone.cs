@@ -64,8 +64,11 @@ namespace ELLEDEX.Business.Model.Adapter
                 {
                     newRootNodeModel.MapModel = mapModel;
                     var rootNodeModel = newRootNodeModel.CloneNodeModel(true);
-                    rootNodeModel.MapModel = newMap;
-                    rootNodeModel.MapId = newMap.Identifier;
+                    foreach (NodeModel nodeModel in rootNodeModel.GetAllNodes())
+                    {
+                        nodeModel.MapModel = newMap;
+                        nodeModel.MapId = newMap.Identifier;
+                    }
                     newMap.RootNodeModel = rootNodeModel;
                     newMap.RootNodeId = rootNodeModel.Identifier;
 

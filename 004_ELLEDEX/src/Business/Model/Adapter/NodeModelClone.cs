@@ -77,7 +77,7 @@ namespace ELLEDEX.Business.Model.Adapter
                     List<string> childIds = new List<string>();
                     foreach (NodeModel cNode in source.Children)
                     {
-                        NodeModel childNode = cNode.CloneNodeModel();
+                        NodeModel childNode = cNode.CloneNodeModel(copySubMap);
                         childNode.ParentId = newModel.Identifier;
                         childNode.Parent = newModel;
                         children.Add(childNode);
