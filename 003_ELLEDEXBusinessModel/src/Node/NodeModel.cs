@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows;
+using ELLEDEX.Business.Model.Bracket;
 using ELLEDEX.Business.Model.ContentMap;
 using ELLEDEX.Business.Model.Font;
 using ELLEDEX.Business.Model.Formula;
@@ -110,7 +111,7 @@ namespace ELLEDEX.Business.Model.Node
         public ObservableCollection<MapModel> ContentMapModels { get; set; } = new ObservableCollection<MapModel>();
 
         /// <summary>
-        /// 把本节点及其全部子孙节点加入列表
+        /// 把本节点及其全部子孙节点（含括号的概要节点）加入列表
         /// </summary>
         public void AddTreeTo(List<NodeModel> list)
         {
@@ -121,6 +122,10 @@ namespace ELLEDEX.Business.Model.Node
                 {
                     child.AddTreeTo(list);
                 }
+            }
+            foreach (var bracket in BracketData ?? new List<BracketModel>())
+            {
+                bracket.SubNode?.AddTreeTo(list);
             }
         }
 
@@ -218,6 +223,8 @@ namespace ELLEDEX.Business.Model.Node
             identifier = table.identifier;
             createTime = table.createTime;
             modifyTime = table.modifyTime;
+            bracketData = table.bracketData;
+            DeserializeObject();
         }
 
         public void CopyTo(NodeTable table)
@@ -225,6 +232,8 @@ namespace ELLEDEX.Business.Model.Node
             table.identifier = identifier;
             table.createTime = createTime;
             table.modifyTime = modifyTime;
+            SerializeObject();
+            table.bracketData = bracketData;
         }
     }
 }

@@ -38,5 +38,6 @@ namespace MM.DAL.Entity
         public string formulaStr { get; set; }
         public string tableString { get; set; }
         public bool nodeImageUploaded { get; set; }
+        public string bracketData { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ELLEDEX.Business.Model.Adapter;
+using ELLEDEX.Business.Model.Bracket;
 using ELLEDEX.Business.Model.ContentMap;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
@@ -26,6 +27,8 @@ namespace ELLEDEX.Tests.Clone
             a.ContentMapIds.Add(sub.Identifier);
             a.ContentMapInfos.Add(new ContentMapInfo(sub.Identifier, default(ContentMapType)));
             MapModelClone.AddSubModel(sub, map);
+            var summary = SampleMap.Node(map, null, "S");
+            a.BracketData = new List<BracketModel> { new BracketModel { subNodeId = summary.Identifier, attachedNodeId = a.Identifier, SubNode = summary } };
 
             var copy = map.CloneMapModel();
 
@@ -38,6 +41,12 @@ namespace ELLEDEX.Tests.Clone
             Assert.Equal(new[] { root.Children[0] }, root.LeftChildren);
             Assert.Equal(new[] { root.Children[1].Identifier }, root.RightNodeIDs);
             Assert.Equal(root.Identifier, root.Children[0].ParentId);
+
+            BracketModel bracket = root.Children[0].BracketData.Single();
+            Assert.Equal(("S", bracket.SubNode.Identifier, root.Children[0].Identifier), (bracket.SubNode.Text, bracket.subNodeId, bracket.attachedNodeId));
+            Assert.Contains(bracket.SubNode, copy.NodeModels);
+            Assert.Equal((summary.Identifier, map.Identifier), (a.BracketData.Single().subNodeId, summary.MapId));
+            Assert.Same(map, summary.MapModel);
 
             var pic = root.Children[1];
             Assert.Equal(map.RootNodeModel.Children[1].Identifier, pic.SourceImageID);

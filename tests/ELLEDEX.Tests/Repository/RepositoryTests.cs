@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ELLEDEX.Business.Model.Basic;
+using ELLEDEX.Business.Model.Bracket;
 using ELLEDEX.Business.Model.Formula;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
@@ -36,6 +37,21 @@ namespace ELLEDEX.Tests.Repository
 
         private static string[] Texts(NodeModel node) => node.Children.Select(n => n.Text).ToArray();
 
+        /// <summary>Adds summary node "s" ("sum") over the node.</summary>
+        private static void AddSummary(NodeRepository nodes, NodeModel node)
+        {
+            var summary = new NodeModel { Identifier = "s", Text = "sum" };
+            nodes.AddBracketModel(node, new BracketModel { subNodeId = "s", SubNode = summary }, summary);
+        }
+
+        /// <summary>Opens map m1 again the way the repositories open one.</summary>
+        private static MapModel Reopen(MapRepository maps, NodeRepository nodes)
+        {
+            MapModel map = maps.GetModel("m1");
+            nodes.GetNodeModelsByMap(map);
+            return map;
+        }
+
         [Fact]
         public void MapWithNodesIsSavedReadBackMovedInsertedAndDeleted()
         {
@@ -51,6 +67,14 @@ namespace ELLEDEX.Tests.Repository
             Assert.Equal(new[] { "a1" }, Texts(root.Children[0]));
             nodes.GetNodeModelsByMap(map);
             Assert.Single(map.RootNodeModel.Children.Single(n => n.Text == "a").RightChildren);
+
+            AddSummary(nodes, map.RootNodeModel);
+            map = Reopen(maps, nodes);
+            BracketModel bracket = map.RootNodeModel.BracketData.Single();
+            Assert.Equal("sum", bracket.SubNode.Text);
+            nodes.DeleteBracketforAttachNode(map.RootNodeModel, bracket, bracket.SubNode);
+            Assert.Empty(Reopen(maps, nodes).RootNodeModel.BracketData);
+            Assert.Null(nodes.GetModel("s"));
 
             nodes.MoveToParentModel(root.Children[1], null, true, root.Children[0].Children[0]);
             nodes.AddSubModel(new NodeModel { Identifier = "c", Text = "c" }, new NodeIndex(-1, 0, 0), true, root);
@@ -101,6 +125,7 @@ namespace ELLEDEX.Tests.Repository
             var maps = new MapRepository(DatabaseType.SQLite);
             maps.SaveData(MakeTree(new NodeRepository(DatabaseType.SQLite)));
             MapModel map = maps.LoadAllData(false).ChildFileModels.Single();
+            AddSummary(new NodeRepository(DatabaseType.SQLite), map.RootNodeModel);
             var recycle = new RecycleRepository();
             recycle.RecycleData(new List<MapModel> { map });
             maps.DeleteByRecursion(map);
@@ -110,7 +135,7 @@ namespace ELLEDEX.Tests.Repository
             Assert.Null(maps.GetModel(record.identifier));
             var bin = new MapRepository(DatabaseType.DataBase);
             MapModel restored = bin.GetModel(record.identifier);
-            Assert.Equal(4, new NodeRepository(DatabaseType.DataBase).GetNodeModelsByMap(restored).Count);
+            Assert.Equal(5, new NodeRepository(DatabaseType.DataBase).GetNodeModelsByMap(restored).Count);
 
             bin.Delete(restored);
             recycle.DeleteByRecursion(record);
@@ -122,7 +147,11 @@ namespace ELLEDEX.Tests.Repository
             Assert.Empty(new NodeRepository(DatabaseType.DataBase).GetAll());
             map = maps.LoadAllData(false).ChildFileModels.Single();
             Assert.Equal(new[] { "centre", "a", "a1", "b" }, map.NodeModels.Select(n => n.Text));
+            Assert.Equal(5, new NodeRepository(DatabaseType.SQLite).GetAll().Count);
             Assert.All(new NodeRepository(DatabaseType.SQLite).GetAll(), n => Assert.Equal(restored.Identifier, n.MapId));
+            map = maps.GetModel(restored.Identifier);
+            new NodeRepository(DatabaseType.SQLite).GetNodeModelsByMap(map);
+            Assert.Equal("sum", map.RootNodeModel.BracketData.Single().SubNode.Text);
         }
 
         [Fact]

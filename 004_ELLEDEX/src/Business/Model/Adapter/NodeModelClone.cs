@@ -1,3 +1,4 @@
+using ELLEDEX.Business.Model.Bracket;
 using ELLEDEX.Business.Model.ContentMap;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
@@ -134,6 +135,18 @@ namespace ELLEDEX.Business.Model.Adapter
 
                     newModel.ChildIds = new ObservableCollection<String>(childIds);
                     newModel.Children = children;
+                }
+                #endregion
+
+                #region 复制括号：概要节点各自克隆，不与源节点共用
+                if (source.BracketData != null)
+                {
+                    newModel.BracketData = new List<BracketModel>();
+                    foreach (BracketModel bracket in source.BracketData)
+                    {
+                        NodeModel subNode = bracket.SubNode?.CloneNodeModel(copySubMap);
+                        newModel.BracketData.Add(new BracketModel { subNodeId = subNode?.Identifier ?? bracket.subNodeId, attachedNodeId = newModel.Identifier, SubNode = subNode, BracketDictionary = bracket.BracketDictionary });
+                    }
                 }
                 #endregion
 
