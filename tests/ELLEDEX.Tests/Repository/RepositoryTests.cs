@@ -44,10 +44,10 @@ namespace ELLEDEX.Tests.Repository
             nodes.AddBracketModel(node, new BracketModel { subNodeId = "s", SubNode = summary }, summary);
         }
 
-        /// <summary>Opens map m1 again the way the repositories open one.</summary>
-        private static MapModel Reopen(MapRepository maps, NodeRepository nodes)
+        /// <summary>Opens the map (m1 unless named) again the way the repositories open one.</summary>
+        private static MapModel Reopen(MapRepository maps, NodeRepository nodes, string mapId = "m1")
         {
-            MapModel map = maps.GetModel("m1");
+            MapModel map = maps.GetModel(mapId);
             nodes.GetNodeModelsByMap(map);
             return map;
         }
@@ -149,8 +149,7 @@ namespace ELLEDEX.Tests.Repository
             Assert.Equal(new[] { "centre", "a", "a1", "b" }, map.NodeModels.Select(n => n.Text));
             Assert.Equal(5, new NodeRepository(DatabaseType.SQLite).GetAll().Count);
             Assert.All(new NodeRepository(DatabaseType.SQLite).GetAll(), n => Assert.Equal(restored.Identifier, n.MapId));
-            map = maps.GetModel(restored.Identifier);
-            new NodeRepository(DatabaseType.SQLite).GetNodeModelsByMap(map);
+            map = Reopen(maps, new NodeRepository(DatabaseType.SQLite), restored.Identifier);
             Assert.Equal("sum", map.RootNodeModel.BracketData.Single().SubNode.Text);
         }
 
