@@ -204,6 +204,7 @@ namespace ELLEDEX.Business.Model.Extension
             target.isFloatingTheme = source.IsFloatingTheme;
             target.floatingThemePosition = source.FloatingThemePosition;
             target.iconData = source.IconData;
+            target.text = source.Text;
 
             if (source.NodeType == MMNodeType.Image)
             {
@@ -212,7 +213,6 @@ namespace ELLEDEX.Business.Model.Extension
             }
 
             target.isFolded = source.IsFolded;
-            target.text = source.Text;
             target.childIds = source.ChildIds.ToList();
 
             target.font = new Dictionary<string, string>();
@@ -558,7 +558,7 @@ namespace ELLEDEX.Business.Model.Extension
                 return @"";
             }
 
-            return ColorUtil.ColorToRGBAHex(Color.FromArgb(255, (byte)colorList[0], (byte)colorList[1], (byte)colorList[2]));
+            return ColorUtil.ColorToRGBAHex(Color.FromArgb(colorList.Count > 3 ? (byte)colorList[3] : (byte)255, (byte)colorList[0], (byte)colorList[1], (byte)colorList[2]));
         }
 
         /// <summary>

@@ -292,7 +292,7 @@ namespace ELLEDEX.Business.Model.Extension
             List<FormulaModel> formulas = model.FormulaModels?.ToList();
             List<TableInfo> tables = model.TableInfos?.ToList();
             RemoveLastSpaceAndEnter(formulas, tables, ref text);
-            model.Text = text;
+            model.Text = string.IsNullOrEmpty(text) && model.NodeType != MMNodeType.Image ? " " : text;
             #endregion
 
             model.NodeImageUploaded = source.nodeImageUploaded;
@@ -365,7 +365,7 @@ namespace ELLEDEX.Business.Model.Extension
             table.isFolded = source.IsFolded;
             table.isFloatingTheme = source.IsFloatingTheme;
             table.floatingThemePosition = source.FloatingThemePosition;
-            table.coordinatesAfterDragging = source.CoordinatesAfterDragging.ToString();
+            table.coordinatesAfterDragging = source.CoordinatesAfterDragging.ToString(System.Globalization.CultureInfo.InvariantCulture);
             table.endLineCap = (int)source.EndLineCap;
 
             //将集合类型转换成字符串类型。集合不为空才做处理

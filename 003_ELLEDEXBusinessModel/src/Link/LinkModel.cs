@@ -46,7 +46,8 @@ namespace ELLEDEX.Business.Model.Link
                 LinkText = this.LinkText,
                 LinkNodeId = this.LinkNodeId,
                 LinkPath = this.LinkPath,
-                LinkUri = LinkUri
+                LinkUri = LinkUri,
+                LinkIsLost = this.LinkIsLost
             };
         }
     }

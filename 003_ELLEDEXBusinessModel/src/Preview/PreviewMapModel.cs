@@ -79,15 +79,18 @@ namespace ELLEDEX.Business.Model.Preview
                     jsonText = sr.ReadToEnd(); 
                     if (!String.IsNullOrEmpty(jsonText))
                     {
-                        JsonConvert.DeserializeObject<PreviewMapModel>(jsonText);
+                        PreviewMapModel stored = JsonConvert.DeserializeObject<PreviewMapModel>(jsonText);
+                        Location = stored.Location;
+                        PreviewNodeModels = stored.PreviewNodeModels;
                     }
                 }
 
                 return Map;
-            }catch(Exception)
+            }catch(Exception exp)
             {
-                // Any read or JSON error returns null instead of Map.
-                return null;
+                // A read or JSON error is logged and Map is returned as is.
+                ELLEDEX.Infrastructure.Log.Logger.LogException("读取预览文件失败：", exp);
+                return Map;
             }
         }
 

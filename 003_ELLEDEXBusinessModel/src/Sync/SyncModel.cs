@@ -105,13 +105,17 @@ namespace ELLEDEX.Business.Model.Sync
             get => this.childFileModels;
             // Copies the items of value into the existing list instead of keeping value itself, so
             // later changes to the caller's list do not reach this model. Assigning null empties
-            // the list. PropertyChanged is raised on every set, even when nothing changed.
+            // the list, and assigning the list itself keeps its items. PropertyChanged is raised on
+            // every set, even when nothing changed.
             set
             {
-                this.childFileModels.Clear();
-                if (value != null)
+                if (value != this.childFileModels)
                 {
-                    this.childFileModels.AddRange(value);
+                    this.childFileModels.Clear();
+                    if (value != null)
+                    {
+                        this.childFileModels.AddRange(value);
+                    }
                 }
                 OnPropertyChanged("ChildFileModels");
             }

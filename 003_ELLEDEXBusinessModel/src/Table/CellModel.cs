@@ -142,8 +142,8 @@ namespace ELLEDEX.Business.Model.Table
 		/// <summary>
 		/// Returns false at the first difference in column count, row count, rowH or colW. It then
 		/// walks this table's cells in order and asks each one to match the cell at the same index
-		/// in tableInfo; loc is not compared. If this side has no cells, the tables are equal once
-		/// those four fields agree.
+		/// in tableInfo, which must hold as many cells; loc is not compared. If this side has no
+		/// cells, the tables are equal once those four fields agree.
 		/// </summary>
 		public bool IsEqual(TableInfo tableInfo)
         {
@@ -166,6 +166,10 @@ namespace ELLEDEX.Business.Model.Table
 			if(cells != null && cells.Any())
             {
 				int cellCount = cells.Count;
+				if (tableInfo.cells == null || tableInfo.cells.Count != cellCount)
+				{
+					return false;
+				}
 				for (int i = 0; i < cellCount; i++)
 				{
 					if (!cells[i].IsEqualWith(tableInfo.cells[i]))

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Threading;
+using System.Windows;
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
@@ -50,6 +53,23 @@ namespace ELLEDEX.Tests.Model
             Assert.Equal(new[] { "c1", "c2" }, imported.ChildIds);
             Assert.Equal(("Arial", 12, 1), (imported.FontName, imported.FontSize, imported.FontStyle));
             Assert.Equal(("#1E90FFFF", "#FFFFE0FF"), (imported.TextColor, imported.BackColor));
+        }
+
+        [Fact]
+        public void DraggedPositionSurvivesTableUnderCommaDecimalLocale()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                var node = Node();
+                node.CoordinatesAfterDragging = new Point(12.5, 30);
+                Assert.Equal(new Point(12.5, 30), node.ToTable().ToModel().CoordinatesAfterDragging);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace ELLEDEX.Tests.Model
             string path = PreviewUtil.GetPreviewMapPath("p1");
             Assert.Contains("\"n1\"", File.ReadAllText(path));
             Assert.Equal("p1", preview.GetPreviewMap().Identifier);
+            var reread = new PreviewMapModel(new MapModel { Identifier = "p1" });
+            reread.GetPreviewMap();
+            Assert.True(Assert.Single(reread.PreviewNodeModels).HideSubNode);
             preview.DeleteMap();
             Assert.Null(PreviewUtil.GetPreviewMapPath("p1"));
         }
@@ -38,6 +41,11 @@ namespace ELLEDEX.Tests.Model
             Assert.False(a.IsEqual(b));
             b.cells[1].txt = "checksum";
             Assert.True(a.IsEqual(b));
+            var shorter = TableInfo.DefaultTableInfo();
+            shorter.cells.Add(new CellInfo { loc = 0, txt = "Total" });
+            Assert.False(a.IsEqual(shorter));
+            shorter.cells = null;
+            Assert.False(a.IsEqual(shorter));
             b.col = 4;
             Assert.False(a.IsEqual(b));
             Assert.Equal("checksum", a.ContainKeyword("sum"));
