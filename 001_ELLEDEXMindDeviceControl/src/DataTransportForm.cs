@@ -106,7 +106,10 @@ namespace ELLEDEX.Mind.DeviceControl
                 {
                     deviceNameCombox.Items.Clear();
                     deviceNameCombox.Items.AddRange(devices);
+                    // the selection is set without its change handler, as the device is configured once below
+                    deviceNameCombox.SelectedValueChanged -= DeviceNumCombox_SelectedValueChanged;
                     deviceNameCombox.SelectedIndex = 0;
+                    deviceNameCombox.SelectedValueChanged += DeviceNumCombox_SelectedValueChanged;
                     string currentDeviceName = (string)deviceNameCombox.SelectedItem;
                     if (this.androidDeviceConnector != null)
                     {

@@ -250,8 +250,9 @@ namespace ELLEDEX.UI.Commons
                 o = JsonConvert.DeserializeObject<User>(json, settingz);
                 User.Instance.GetUserFromFile(o);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.LogException("读取用户信息失败！", e);
             }
             if (o != null && !string.IsNullOrEmpty(o.Email))
             {
@@ -467,9 +468,14 @@ namespace ELLEDEX.UI.Commons
         public static void Compress(Bitmap srcBitMap, string destFile, long level)
         {
             Stream s = new FileStream(destFile, FileMode.Create);
-            Compress(srcBitMap, s, level);
-
-            s.Close();
+            try
+            {
+                Compress(srcBitMap, s, level);
+            }
+            finally
+            {
+                s.Close();
+            }
         }
         #endregion end
         #region 二维码操作

@@ -46,14 +46,15 @@ namespace ELLEDEX.UI.Commons.Tip
             }
             // A repeat of the text already on screen returns false and leaves the window alone.
             // For example, two ShowNotice("Saved") calls before a hide show the message only once.
-            if (MindMessageNotice.shareInstance.Des.Text == message)
+            if (Application.Current.Dispatcher.Invoke(() => MindMessageNotice.shareInstance.Des.Text) == message)
             {
                 return false;
             }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 MindMessageNotice.shareInstance.Des.Text = message;
-                MindMessageNotice.shareInstance.Icon.Source = new BitmapImage(new Uri("/MindMaker;component/Resource/Img/pop_info_icon.png", UriKind.Relative));
+                string icon = type == MessageNoticeType.Fail ? "pop_error_icon" : type == MessageNoticeType.Warning ? "pop_tips_icon" : "pop_info_icon";
+                MindMessageNotice.shareInstance.Icon.Source = new BitmapImage(new Uri("/MindMaker;component/Resource/Img/" + icon + ".png", UriKind.Relative));
 
                 Point point;
 
