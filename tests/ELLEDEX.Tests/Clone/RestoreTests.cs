@@ -43,6 +43,12 @@ namespace ELLEDEX.Tests.Clone
             Assert.Equal(prefix + old.Identifier, recycled.ChildFileModels.Single().Identifier);
             Assert.Equal("Old", recycled.ChildFileModels[0].Name);
             Assert.DoesNotContain(new FileTableDal(DatabaseType.SQLite).GetAll(), f => f.identifier.StartsWith(prefix));
+
+            // a reply without its file list fails, and says so
+            done.Reset();
+            new DataRestoreModel { tfiles = null }.Restore(success => { result = success; done.Set(); });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+            Assert.False(result);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace ELLEDEX.Business.Model.Adapter
 
         public void Restore(RestoreComplete callback)
         {
-            try
+            Task.Run((Action)(() =>
             {
-                Task.Run((Action)(() =>
+                try
                 {
                     List<MapModel>  mapModels = this.tfiles.ToModelList();
                     List<NodeModel> nodeModels = this.tnodes.ToModelList();
@@ -62,13 +62,13 @@ namespace ELLEDEX.Business.Model.Adapter
                     {
                         callback?.Invoke(success1);
                     }), true);
-                }));
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException("恢复用户数据时出错！", ex);
-                callback?.Invoke(false);
-            }
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException("恢复用户数据时出错！", ex);
+                    callback?.Invoke(false);
+                }
+            }));
         }
     }
 }
