@@ -50,9 +50,7 @@ namespace ELLEDEX.UI.Commons
                             var extractedBitmap = ByteToBitmap(NodeModel.ContentImage);
                             //获取质量比例
                             long quality = maxLength * 100 / NodeModel.ContentImage.Length;
-                            SaveImageWithAfterCompress(extractedBitmap, quality, refNodeImagePath);
-
-                            File.Copy(refNodeImagePath, ImagePath);
+                            SaveImageWithAfterCompress(extractedBitmap, quality, ImagePath);
                         }
                         else
                         {
@@ -64,13 +62,17 @@ namespace ELLEDEX.UI.Commons
                         var finfo = new FileInfo(refNodeImagePath);
                         if (finfo.Length > maxLength)
                         {
-                            var extractedBitmap = (Bitmap)Image.FromFile(refNodeImagePath);
-                            //获取质量比例
-                            long quality = maxLength * 100 / finfo.Length;
-                            SaveImageWithAfterCompress(extractedBitmap, quality, refNodeImagePath);
-
+                            using (var extractedBitmap = (Bitmap)Image.FromFile(refNodeImagePath))
+                            {
+                                //获取质量比例
+                                long quality = maxLength * 100 / finfo.Length;
+                                SaveImageWithAfterCompress(extractedBitmap, quality, ImagePath);
+                            }
                         }
-                        File.Copy(refNodeImagePath, ImagePath, true);
+                        else
+                        {
+                            File.Copy(refNodeImagePath, ImagePath, true);
+                        }
                     }
                     SucceedCallback?.Invoke(NodeModel);
                 }, cancelToken);

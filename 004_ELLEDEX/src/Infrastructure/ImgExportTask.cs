@@ -65,8 +65,10 @@ namespace ELLEDEX.Infrastructure
                             {
                                 System.Drawing.Bitmap bitmap = ByteToBitmap(NodeModel.ContentImage);
                                 var quality = (maxSize * 100) / NodeModel.ContentImage.Length;
-                                SaveImageWithAfterCompress(bitmap, quality, sourcePath);
-                                File.Copy(sourcePath, ImagePath);
+                                if (!SaveImageWithAfterCompress(bitmap, quality, ImagePath))
+                                {
+                                    throw new IOException("压缩图片失败");
+                                }
                             }
                             else
                             {
@@ -78,11 +80,19 @@ namespace ELLEDEX.Infrastructure
                             FileInfo info = new FileInfo(sourcePath);
                             if (info.Length > maxSize)
                             {
-                                Bitmap bitmap = (Bitmap)Image.FromFile(sourcePath);
-                                var quality = (maxSize * 100) / info.Length;
-                                SaveImageWithAfterCompress(bitmap, quality, sourcePath);
+                                using (Bitmap bitmap = (Bitmap)Image.FromFile(sourcePath))
+                                {
+                                    var quality = (maxSize * 100) / info.Length;
+                                    if (!SaveImageWithAfterCompress(bitmap, quality, ImagePath))
+                                    {
+                                        throw new IOException("压缩图片失败");
+                                    }
+                                }
                             }
-                            File.Copy(sourcePath, ImagePath, true);
+                            else
+                            {
+                                File.Copy(sourcePath, ImagePath, true);
+                            }
                         }
                         SucceedCallback?.Invoke(NodeModel);
                     }

@@ -40,9 +40,9 @@ namespace ELLEDEX.Tests.Export
             return node;
         }
 
-        private static string Export(MapModel map, Action afterStart = null, int waitSeconds = 30)
+        private static string Export(MapModel map, Action afterStart = null, int waitSeconds = 30, string folder = null)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "elledex-export-" + Guid.NewGuid());
+            folder = folder ?? Path.Combine(Path.GetTempPath(), "elledex-export-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
             var finished = new ManualResetEventSlim();
             ImgExportProcessor.GetInstance().ExportImgForMapModel(map, folder, () => finished.Set());
@@ -68,6 +68,35 @@ namespace ELLEDEX.Tests.Export
             Assert.True(compressed.Length < 1048576);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, compressed.Take(2));
             Assert.Equal(2, Directory.GetFiles(folder).Length);
+
+            // the node's own image file keeps its bytes; exporting again replaces the files there
+            Assert.Equal(big.ContentImage, File.ReadAllBytes(new ImgExportTask().GetContentImagePath(big)));
+            File.WriteAllBytes(Path.Combine(folder, big.Identifier), new byte[1]);
+            Export(map, folder: folder);
+            Assert.Equal(compressed, File.ReadAllBytes(Path.Combine(folder, big.Identifier)));
+        }
+
+        [Fact]
+        public void LargeImageWithoutAFileAndLargeFileWithoutContentAreCompressed()
+        {
+            SampleMap.UseTempHome("export-large");
+            var map = SampleMap.Build();
+            map.RootNodeModel.Children.RemoveAt(1);
+            var stored = AddImage(map, BigPng(4));
+            map.SaveImage();
+            byte[] original = stored.ContentImage;
+            stored.ContentImage = null;
+            var unsaved = AddImage(map, BigPng(5));
+
+            string folder = Export(map);
+
+            foreach (var node in new[] { stored, unsaved })
+            {
+                var exported = File.ReadAllBytes(Path.Combine(folder, node.Identifier));
+                Assert.True(exported.Length < 1048576);
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, exported.Take(2));
+            }
+            Assert.Equal(original, File.ReadAllBytes(new ImgExportTask().GetContentImagePath(stored)));
         }
 
         [Fact]
