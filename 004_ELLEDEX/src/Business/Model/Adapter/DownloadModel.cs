@@ -63,6 +63,7 @@ namespace ELLEDEX.Business.Model.Adapter
             catch (Exception ex)
             {
                 Logger.LogException("downloaded data save error ！", ex);
+                throw;
             }
         }
 
@@ -115,7 +116,7 @@ namespace ELLEDEX.Business.Model.Adapter
             catch (Exception ex)
             {
                 Logger.LogException("downloaded data save error ！", ex);
-                return new List<MapModel>();
+                throw;
             }
         }
 
