@@ -43,6 +43,10 @@ namespace ELLEDEX.Tests.Server
                 Assert.NotNull(user.token);
                 Assert.Equal("200", help.SendFeedBack2Server("works", "ann@example.org", "ELLEDEX", "pkg", "pc", "d1", "1.0", "cn", "zh"));
 
+                var menu = new List<Dictionary<string, string>> { new Dictionary<string, string> { { "identifier", "k1" } } };
+                Assert.Equal("k1", help.UploadKnowledgeLib(user, "Maths", null, menu, ref state).Single().identifier);
+                Assert.Contains("Maths", help.RequestKnowledgeLibDirectory(user, ref state).Single());
+
                 ServerMapModel map = new MapModel { Identifier = "m1", Name = "Plan", RootNodeId = "n1" }.ToEntity();
                 ServerNodeModel node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2" }.ToEntity();
                 var upload = new UploadDataInfo();
