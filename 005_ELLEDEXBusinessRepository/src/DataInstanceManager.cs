@@ -190,7 +190,7 @@ namespace ELLEDEX.Business.Repository
             ObservableCollection<MapModel> reOrderedMapList = mapModel.ChildFileModels;
             if (reOrderedMapList.Any())
             {
-                IOrderedEnumerable<MapModel> newMapLis = reOrderedMapList.OrderByDescending(i => i.Name).ThenByDescending(i => i.ModifyTime).ThenBy(i => i.CreateTime);
+                IOrderedEnumerable<MapModel> newMapLis = reOrderedMapList.OrderBy(i => i.Name).ThenByDescending(i => i.ModifyTime).ThenBy(i => i.CreateTime);
                 ObservableCollection<MapModel> tempMapList = new ObservableCollection<MapModel>();
                 tempMapList.AddRange(newMapLis);
                 mapModel.ChildFileModels = tempMapList;
@@ -219,7 +219,8 @@ namespace ELLEDEX.Business.Repository
             }
             catch (Exception) {
                 dataInstance.DataChangeCount -= 1;
-                return;
+                taskResult?.Invoke(false);
+                throw;
             }
             dataInstance.DataChangeCount -= 1;
             if (dataInstance.DataChangeCount <= 0 && manager.currentChangedDataInfos != null && manager.currentChangedDataInfos.Any()) {

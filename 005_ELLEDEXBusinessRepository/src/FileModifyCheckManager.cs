@@ -636,7 +636,7 @@ namespace ELLEDEX.Business.Repository
                     return ModifyPriority.MapModified;
                 }
             }
-            if (nodeModel.NodeType != MMNodeType.Image || nodeModel.NodeType != MMNodeType.Summary)
+            if (nodeModel.NodeType != MMNodeType.Image && nodeModel.NodeType != MMNodeType.Summary)
             {
                 if (nodeModel.ContentMapModels?.Count != modifiedNode.ContentMapModels?.Count)
                 {
@@ -686,6 +686,10 @@ namespace ELLEDEX.Business.Repository
                     }
                     else
                     {
+                        if (nodeModel.CustomWidth.Count != modifiedNode.CustomWidth.Count)
+                        {
+                            return ModifyPriority.MapModified;
+                        }
                         foreach (var key in nodeModel.CustomWidth.Keys)
                         {
                             var r1 = nodeModel.CustomWidth.TryGetValue(key, out int v1);

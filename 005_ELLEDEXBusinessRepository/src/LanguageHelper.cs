@@ -53,13 +53,13 @@ namespace ELLEDEX.Business.Repository
                 else
                 {
                     langRd = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + lan + ".xaml");
-                    foreach (object item in langRd.Keys)
+                }
+                foreach (object item in langRd.Keys)
+                {
+                    if (item.ToString() == key)
                     {
-                        if (item.ToString() == key)
-                        {
-                            value = langRd[key].ToString();
-                            break;
-                        }
+                        value = langRd[key].ToString();
+                        break;
                     }
                 }
             }

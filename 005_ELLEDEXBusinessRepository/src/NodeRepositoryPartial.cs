@@ -17,6 +17,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -216,7 +217,7 @@ public partial class NodeRepository {
                 foreach (NodeModel newNodeModel in newNodeModels) {
                     UpdateNodeModelLineIDs(newNodeModel, idPairs);
                     if (saveToDatabase) {
-                        SaveToDatabase(newNodeModel);
+                        SaveData(newNodeModel);
                     }
                 }
             });
@@ -367,7 +368,7 @@ public partial class NodeRepository {
                 }
 
                 if (source.BracketData != null && source.BracketData.Any()) {
-                    List<BracketModel> bracketData = source.BracketData;
+                    List<BracketModel> bracketData = source.BracketData.Select(p => p == null ? null : new BracketModel { subNodeId = p.subNodeId, attachedNodeId = p.attachedNodeId, SubNode = p.SubNode, BracketDictionary = p.BracketDictionary }).ToList();
                     foreach (BracketModel item3 in bracketData) {
                         NodeModel nodeModel2 = item3?.SubNode;
                         if (nodeModel2 != null) {
@@ -1538,8 +1539,17 @@ public partial class NodeRepository {
         }
     }
 
+    [DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
+
     public static BitmapSource ToBitmapSource(Bitmap bitmap) {
-        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        IntPtr hBitmap = bitmap.GetHbitmap();
+        try {
+            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        }
+        finally {
+            DeleteObject(hBitmap);
+        }
     }
 
     public static Bitmap ToBitmap(BitmapSource source) {

@@ -108,15 +108,16 @@ namespace ELLEDEX.Business.Repository
                                 TaskResult taskResult = taskInfo.Keys.Last();
                                 customTaskInfo = taskResult;
                                 Action action = taskInfo[taskResult];
-
+                                bool finished = true;
                                 try
                                 {
                                     action.Invoke();
                                 }
                                 catch (Exception)
                                 {
+                                    finished = false;
                                 }
-                                taskResult.Invoke(true);
+                                taskResult.Invoke(finished);
                                 customTaskInfo = null;
                                 taskInfos.Remove(taskInfo);
                             }
@@ -424,8 +425,8 @@ namespace ELLEDEX.Business.Repository
                     }
                     catch (Exception ex)
                     {
-                        taskResult.Invoke(false);
                         Logger.LogException("在数据层模型中组建文件关系时出错!", ex);
+                        throw;
                     }
                 }));
             }

@@ -10,6 +10,7 @@ using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Repository;
 using MM.Constant.Enums;
+using MM.DAL;
 using Xunit;
 
 namespace ELLEDEX.Tests.Repository
@@ -72,6 +73,17 @@ namespace ELLEDEX.Tests.Repository
             map = Reopen(maps, nodes);
             BracketModel bracket = map.RootNodeModel.BracketData.Single();
             Assert.Equal("sum", bracket.SubNode.Text);
+
+            // a copy gets its own summary node and the source's colours; a saved copy saves its children too
+            map.RootNodeModel.CurrentBackColor = "#FFFFFF";
+            NodeModel copy = nodes.CopyNodeModel(map.RootNodeModel, false);
+            Assert.Equal("s", bracket.subNodeId);
+            Assert.NotEqual("s", copy.BracketData.Single().subNodeId);
+            Assert.Equal("#FFFFFF", copy.CurrentBackColor);
+            Assert.Equal("#FFFFFF", nodes.CopySelf(map.RootNodeModel).CurrentBackColor);
+            NodeModel copyA = nodes.CopyNodeModel(map.RootNodeModel.Children.Single(n => n.Text == "a"), true);
+            Assert.Equal("a1", nodes.GetModel(copyA.Children.Single().Identifier)?.Text);
+
             nodes.DeleteBracketforAttachNode(map.RootNodeModel, bracket, bracket.SubNode);
             Assert.Empty(Reopen(maps, nodes).RootNodeModel.BracketData);
             Assert.Null(nodes.GetModel("s"));
@@ -210,8 +222,18 @@ namespace ELLEDEX.Tests.Repository
             }
             Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, DataInstanceManager.ReorderMapsByModifyTime(folder).ChildFileModels.Select(m => m.Name));
             Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, DataInstanceManager.ReorderMapsByCreateTime(folder).ChildFileModels.Select(m => m.Name));
-            // as the code orders it: names descending
-            Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, DataInstanceManager.ReorderMapsByName(folder).ChildFileModels.Select(m => m.Name));
+            Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, DataInstanceManager.ReorderMapsByName(folder).ChildFileModels.Select(m => m.Name));
+
+            // a failing change is reported as failed, once
+            bool? failed = null;
+            Assert.Throws<InvalidOperationException>(() => DataInstanceManager.DataTransactionChangeAction(() => throw new InvalidOperationException(), ok => failed = ok));
+            Assert.False(failed);
+            NewHome("j9-damaged");
+            File.WriteAllText(SqliteDatabase.GetPath(SqliteDatabase.GetFileName(DatabaseType.Local), false), "not a database");
+            var results = new List<bool>();
+            DataInstanceManager.DataTransactionChangeAction(() => DataInstanceManager.GetInstance().UpdateDataSource(map1), ok => results.Add(ok));
+            Assert.True(SpinWait.SpinUntil(() => ORMDataManager.GetInstance().IsDataTaskComplete(), 10000));
+            Assert.Equal(new[] { false }, results);
         }
 
         [Fact]
