@@ -220,7 +220,7 @@ namespace ELLEDEX.Business.Repository
             catch (Exception) {
                 dataInstance.DataChangeCount -= 1;
                 taskResult?.Invoke(false);
-                throw;
+                return;
             }
             dataInstance.DataChangeCount -= 1;
             if (dataInstance.DataChangeCount <= 0 && manager.currentChangedDataInfos != null && manager.currentChangedDataInfos.Any()) {

@@ -226,7 +226,7 @@ namespace ELLEDEX.Tests.Repository
 
             // a failing change is reported as failed, once
             bool? failed = null;
-            Assert.Throws<InvalidOperationException>(() => DataInstanceManager.DataTransactionChangeAction(() => throw new InvalidOperationException(), ok => failed = ok));
+            DataInstanceManager.DataTransactionChangeAction(() => throw new InvalidOperationException(), ok => failed = ok);
             Assert.False(failed);
             NewHome("j9-damaged");
             File.WriteAllText(SqliteDatabase.GetPath(SqliteDatabase.GetFileName(DatabaseType.Local), false), "not a database");
