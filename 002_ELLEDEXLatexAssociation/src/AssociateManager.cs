@@ -438,7 +438,7 @@ namespace ELLEDEX.LatexAssociation
                     string type = null;
                     int matchLocation = 0;
 
-                    for (int i = start; i < len; i++)
+                    for (int i = start; i < start + len; i++)
                     {
                         if (brackets.Contains(processedText[i]) && !isMatching)
                         {
@@ -469,7 +469,7 @@ namespace ELLEDEX.LatexAssociation
                                 }
                                 else
                                 {
-                                    if (i == len - 1)
+                                    if (i == start + len - 1)
                                     {
                                         //不是这种括号
                                         isMatching = false;
@@ -595,7 +595,7 @@ namespace ELLEDEX.LatexAssociation
                 {
                     var items = _sol.SolutionItems.ToList();
 
-                    var item = items[0];
+                    var item = items[0].Clone();
 
                     if (items.Count > 1)
                     {

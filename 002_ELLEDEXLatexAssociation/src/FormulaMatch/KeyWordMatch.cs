@@ -59,7 +59,7 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                             if (item == keyWordItem)
                                 continue;
 
-                            text = item.StringReplace(srcText, '#');
+                            text = item.StringReplace(text, '#');
                         }
 
                         List<SpecialMatchItem> matchItems = this.BuildTrigonometryLatex(keyWordItem, text);
@@ -188,7 +188,7 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
 
 
             //判定是否为单number型单词
-            string right = _SrcText.Substring(assumeLength);
+            string right = _SrcText.Substring(keywordRange.Location + assumeLength);
             List<SpecialMatchItem> pureNumItems;
             if (!right.Contains("du") && !right.Contains("度") && this.PureNumMatch(targetString, keyword, keywordRange, out pureNumItems))
             {
@@ -433,7 +433,7 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                     latexStr = latexTrigonDictionary[latexStr];
                     if (!string.IsNullOrEmpty(latexStr))
                     {
-                        SpecialMatchItem item = new SpecialMatchItem(targetStr.Substring(0, match.Length - 1) + latexStr + " ", new Range(match), _SrcText);
+                        SpecialMatchItem item = new SpecialMatchItem(targetStr.Substring(0, match.Length - 1) + latexStr + " ", new Range(keywordRange.Location, match.Length), _SrcText);
                         item.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Greek, -1);
                         item.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Trigonometry, 32);
                         matchItems.Add(item);

@@ -34,13 +34,10 @@ namespace ELLEDEX.LatexAssociation.Process
             for (int i = 0; i < keyWords.Count; ++i)
             {
                 KeyWordItem singleKeyItem = keyWords[i];
-                string patterString = singleKeyItem.KeyWordString;
-                if (patterString.Contains("$"))
-                {
-                    patterString = patterString.Replace("$", "\\$");
-                }
+                string patterString = Regex.Escape(singleKeyItem.KeyWordString);
                 var regex = new Regex(patterString);
                 MatchCollection matchs = regex.Matches(copyStr);
+                int boxStart = 0;
                 foreach (Match m in matchs)
                 {
                     Range range = new Range(m);
@@ -49,9 +46,10 @@ namespace ELLEDEX.LatexAssociation.Process
                     if (keyString == "$$StructBox$$")
                     {
                         string searchStr = "[A-Za-z0-9\\u0370-\\u03ff]*" + patterString;
-                        Match findM = System.Text.RegularExpressions.Regex.Match(copyStr, searchStr);
+                        Match findM = new Regex(searchStr).Match(copyStr, boxStart);
                         if (findM.Success)
                         {
+                            boxStart = findM.Index + findM.Length;
                             range = new Range(findM);
                             matchItem = new KeyWordMatchItem(new KeyWordItem(new List<string>() { findM.Value, KeyWordType.BoxType.ToString() }), range, srcText);
                             if (rtnMatchItems.Count == 0)
@@ -68,17 +66,16 @@ namespace ELLEDEX.LatexAssociation.Process
                                     if (matchItem.Range.IntersectWithRange(item.Range))
                                     {
                                         Range overRange = RangeOverlapChoose(matchItem.Range, item.Range);
-                                        if (overRange.Equals(matchItem.Range))
+                                        if (!overRange.Equals(matchItem.Range))
                                         {
-                                            rtnMatchItems.Remove(item);
-                                            rtnMatchItems.Add(matchItem);
+                                            isMatchOverlap = true;
+                                            break;
                                         }
-                                        isMatchOverlap = true;
-                                        break;
                                     }
                                 }
                                 if (!isMatchOverlap)
                                 {
+                                    rtnMatchItems.RemoveAll(item => matchItem.Range.IntersectWithRange(item.Range));
                                     rtnMatchItems.Add(matchItem);
                                 }
                             }
@@ -101,17 +98,16 @@ namespace ELLEDEX.LatexAssociation.Process
                             if (matchItem.Range.IntersectWithRange(item.Range))
                             {
                                 Range overRange = RangeOverlapChoose(matchItem.Range, item.Range);
-                                if (overRange.Equals(matchItem.Range))
+                                if (!overRange.Equals(matchItem.Range))
                                 {
-                                    rtnMatchItems.Remove(item);
-                                    rtnMatchItems.Add(matchItem);
+                                    isMatchOverlap = true;
+                                    break;
                                 }
-                                isMatchOverlap = true;
-                                break;
                             }
                         }
                         if (!isMatchOverlap)
                         {
+                            rtnMatchItems.RemoveAll(item => matchItem.Range.IntersectWithRange(item.Range));
                             rtnMatchItems.Add(matchItem);
                         }
                     }

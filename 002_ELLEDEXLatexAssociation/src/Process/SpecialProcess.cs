@@ -48,11 +48,7 @@ namespace ELLEDEX.LatexAssociation.Process
                 for (int keyIndex = 0; keyIndex < items.Count; keyIndex++)
                 {
                     string replaceString = "$#{" + keyIndex.ToString() + "}";
-                    string pattern = items[keyIndex].KeyItem.KeyWordString;
-                    if (pattern.Contains("$"))
-                    {
-                        pattern = pattern.Replace("$", "\\$");
-                    }
+                    string pattern = Regex.Escape(items[keyIndex].KeyItem.KeyWordString);
                     Regex regex = new Regex(pattern);
                     source = regex.Replace(source, replaceString, 1);
                 }
@@ -128,11 +124,7 @@ namespace ELLEDEX.LatexAssociation.Process
             foreach (KeyWordMatchItem item in matchItems)
             {
                 //重新生成range
-                string pattern = item.KeyItem.KeyWordString;
-                if (pattern.Contains("$"))
-                {
-                    pattern = pattern.Replace("$", "\\$");
-                }
+                string pattern = Regex.Escape(item.KeyItem.KeyWordString);
                 Match findMatch = Regex.Match(copyStr, pattern);
                 item.Range = new Range(findMatch.Index, findMatch.Length);
                 copyStr = item.StringReplace(copyStr, '#');
@@ -149,7 +141,7 @@ namespace ELLEDEX.LatexAssociation.Process
             foreach (var item in standPairs)
             {
                 MatchCollection srcMatch = Regex.Matches(srcText, item.Key);
-                MatchCollection destMatch = Regex.Matches(changedText, item.Value);
+                MatchCollection destMatch = Regex.Matches(changedText, Regex.Escape(item.Value));
 
                 if (srcMatch.Count == destMatch.Count)
                 {

@@ -3,6 +3,7 @@ using System.Linq;
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.LatexAssociation;
 using ELLEDEX.LatexAssociation.Model;
+using ELLEDEX.LatexAssociation.Process;
 using Xunit;
 
 namespace ELLEDEX.Tests.Latex
@@ -50,6 +51,50 @@ namespace ELLEDEX.Tests.Latex
         {
             Assert.Contains(@"(a\times b)", Latexs("(a*b)"));
             Assert.Contains(@"[a\times b]", Latexs("[a*b]"));
+        }
+
+        [Fact]
+        public void TrigKeywordIsReadAtItsOwnPlace()
+        {
+            // Every other keyword is masked, not only the last one.
+            Assert.Contains("{sin}\\lim_{\u2B1A}\\lim_{\u2B1A}", Latexs("sinlimlim"));
+            // A keyword after other text keeps its place and reads only the text after itself.
+            Assert.Contains("x+sin2\\alpha ", Latexs("x+sin2alpha"));
+            Assert.Contains("a+b+30du+sin45\u00B0", Latexs("a+b+30du+sin45"));
+        }
+
+        [Fact]
+        public void NestedBracketContentIsMatched()
+        {
+            var solution = new AssociateSolution();
+            AssociateManager.ShareInstance().BracketMatch("[a+(b*c)]", new Range(), solution);
+            Assert.Contains(solution.SolutionItems, item => item.Latex == @"(b\times c)");
+        }
+
+        [Fact]
+        public void AdjoinedSolutionsKeepTheirOwnLatex()
+        {
+            MatchItemBase Item(string latex, int location) => new MatchItemBase { Latex = latex, Range = new Range(location, 1) };
+            var items = AssociateManager.ShareInstance().ItemAdjoin(new List<MatchItemBase> { Item("p", 0), Item("q", 1), Item("r", 1) }, "ab");
+            Assert.Equal(new[] { "pq", "pr" }, items.Select(item => item.Latex));
+        }
+
+        [Fact]
+        public void StructBoxMarkersAreEachFoundOnceAndReplaceTheKeywordsTheyCover()
+        {
+            var keyWords = AssociateLibrary.ShareInstance().KeyWordItems;
+            var box = new KeyWordItem(new List<string> { AssociateManager.StructBox, "BoxType" });
+            keyWords.Add(box);
+            try
+            {
+                var process = new KeyWordProcess();
+                Assert.Equal(new[] { "a$$StructBox$$", "b$$StructBox$$" }, process.ProcessKeyWord("a$$StructBox$$+b$$StructBox$$").Select(item => item.KeyWord));
+                Assert.Equal(new[] { "sinxcos$$StructBox$$" }, process.ProcessKeyWord("sinxcos$$StructBox$$").Select(item => item.KeyWord));
+            }
+            finally
+            {
+                keyWords.Remove(box);
+            }
         }
 
         [Fact]
