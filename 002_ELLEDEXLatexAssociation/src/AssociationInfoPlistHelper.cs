@@ -44,7 +44,7 @@ namespace ELLEDEX.LatexAssociation
             resourceName = assemblyName + ".Data." + resourceName + ".plist";
 
             var plistDic = new PListArray();
-            Stream xmlStream = assembly.GetManifestResourceStream(resourceName);
+            using Stream xmlStream = assembly.GetManifestResourceStream(resourceName);
 
             try
             {

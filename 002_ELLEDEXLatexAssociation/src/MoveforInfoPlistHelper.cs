@@ -31,7 +31,7 @@ namespace ELLEDEX.LatexAssociation
             var plistDic = new PListArray();
 
             string resouce_name = "ELLEDEX.LatexAssociation.Data.moveforList.plist";
-            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resouce_name);
+            using var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resouce_name);
 
             var root = PListRoot.Load(stream);
             PListDict item = root.Root as PListDict;
