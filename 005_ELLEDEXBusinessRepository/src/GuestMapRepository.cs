@@ -66,17 +66,23 @@ namespace ELLEDEX.Business.Repository
 
         public override void SaveToDatabase(List<MapModel> list, string uploadTime, CallBack callBack = null)
         {
+            bool result = false;
             try
             {
                 if (list != null && list.Any() && !String.IsNullOrEmpty(uploadTime) && _databaseType == DatabaseType.EDS)
                 {
                     list.ForEach(mapModel => mapModel.UploadTime = uploadTime);
                 }
-                new GuestFileTableDAL(_databaseType).Save(list.ToTableList());
+                result = new GuestFileTableDAL(_databaseType).Save(list.ToTableList());
             }
             catch (Exception ex)
             {
                 Logger.LogException("批量保存Map至数据库时出错！", ex);
+            }
+
+            if (callBack != null)
+            {
+                callBack(result);
             }
         }
 
@@ -579,7 +585,7 @@ namespace ELLEDEX.Business.Repository
         {
             try
             {
-                Task.Run<NodeModel>(() =>
+                return Task.Run<NodeModel>(() =>
                 {
                     var nodeRepository = new GuestNodeRepository(_databaseType);
                     var result = nodeRepository.GetModel(identifier);
@@ -604,9 +610,7 @@ namespace ELLEDEX.Business.Repository
                         result.MapModel = source;
                     }
                     return result;
-                });
-
-                return null;
+                }).Result;
             }
             catch (Exception ex)
             {
@@ -647,7 +651,7 @@ namespace ELLEDEX.Business.Repository
                     children.AddRange(subModel.ChildFileModels);
                     foreach (var item in children)
                     {
-                        DeleteSubModel(item, true, source);
+                        DeleteSubModel(item, true, subModel);
                     }
                 }
                 //删除记录内容图片的节点中对应的数据
@@ -657,15 +661,15 @@ namespace ELLEDEX.Business.Repository
                     {
                         subModel.SourceNodeModel.ContentMapModels.Remove(subModel);
                     }
-                    if (source.SourceNodeModel != null)
+                    if (subModel.SourceNodeModel != null)
                     {
-                        if (source.SourceNodeModel.ContentMapIds.Count > 0)
+                        if (subModel.SourceNodeModel.ContentMapIds.Count > 0)
                         {
-                            source.SourceNodeModel.ContentMapIds.Remove(subModel.Identifier);
-                            var contentMapInfo = source.SourceNodeModel.ContentMapInfos.FirstOrDefault(p => subModel.identifier.Equals(p.ContentMapId));
+                            subModel.SourceNodeModel.ContentMapIds.Remove(subModel.Identifier);
+                            var contentMapInfo = subModel.SourceNodeModel.ContentMapInfos.FirstOrDefault(p => subModel.identifier.Equals(p.ContentMapId));
                             if (contentMapInfo != null)
                             {
-                                source.SourceNodeModel.ContentMapInfos.Remove(contentMapInfo);
+                                subModel.SourceNodeModel.ContentMapInfos.Remove(contentMapInfo);
                             }
                         }
                     }

@@ -247,9 +247,9 @@ namespace ELLEDEX.Business.Repository
                 target.Alignment = source.Alignment;
                 target.ImageUrl = source.ImageUrl;
                 target.IsFolded = source.IsFolded;
-                target.CustomWidth = source.CustomWidth;
+                target.CustomWidth = source.CustomWidth == null ? null : new Dictionary<string, int>(source.CustomWidth);
                 target.MapModel = source.MapModel;
-                target.FormulaModels = source.FormulaModels;
+                target.FormulaModels = new ObservableCollection<FormulaModel>(CopyFormulaModels(source));
                 target.CurrentBorderColor = source.CurrentBorderColor;
                 target.CurrentBackColor = source.CurrentBackColor;
                 target.CurrentFontName = source.CurrentFontName;
@@ -680,9 +680,9 @@ namespace ELLEDEX.Business.Repository
 
             if (nodeModel.FormulaModels != null)
             {
-                model.FormulaModels.AddRange(nodeModel.FormulaModels);
+                model.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
             }
-            model.CustomWidth = nodeModel.CustomWidth;
+            model.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
             model.CurrentBorderColor = nodeModel.CurrentBorderColor;
             model.CurrentBackColor = nodeModel.CurrentBackColor;
             model.CurrentFontName = nodeModel.CurrentFontName;
@@ -1182,8 +1182,11 @@ namespace ELLEDEX.Business.Repository
                 int length = 1024 * 1024 * size;
                 if (node.ContentImage.Length > length)
                 {
-                    node.ContentImage = CompressBytesToLessThanOneMB(node.ContentImage);
-                    File.WriteAllBytes(contentImagePath, node.ContentImage);
+                    node.ContentImage = CompressBytesToLessThanOneMB(node.ContentImage) ?? node.ContentImage;
+                    if (!string.IsNullOrEmpty(contentImagePath))
+                    {
+                        File.WriteAllBytes(contentImagePath, node.ContentImage);
+                    }
                 }
                 File.WriteAllBytes(filePath, node.ContentImage);
 
@@ -1209,7 +1212,7 @@ namespace ELLEDEX.Business.Repository
                         EncoderParameters encoderParameters = new EncoderParameters(1);
                         encoderParameters.Param[0] = encoderParameter;
                         bmp.Save(stream, codec, encoderParameters);
-                        return stream.GetBuffer();
+                        return stream.ToArray();
                     }
                 }
             }
@@ -1542,6 +1545,7 @@ namespace ELLEDEX.Business.Repository
                     formula2.formulaId = formula.formulaId;
                     formula2.formulaLocation = formula.formulaLocation;
                     formula2.formulaBase64 = formula.formulaBase64;
+                    formula2.formulaSvgBase64 = formula.formulaSvgBase64;
                     list.Add(formula2);
                 }
             }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Bracket;
+using ELLEDEX.Business.Model.ContentMap;
 using ELLEDEX.Business.Model.Formula;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
@@ -116,6 +117,44 @@ namespace ELLEDEX.Tests.Repository
             MapModel made = guestMaps.CreateMapModel(MMMapType.MMap, "Made", PageLayoutType.Default, 0, MMLineType.Default, listed[0]);
             new GuestNodeRepository(DatabaseType.Guest).CreateRootModel(made, true).Text = "findme";
             Assert.Equal("findme", guestMaps.SearchResultForNodeWithKey("find", made).Single().nodeModels.Single().Text);
+        }
+
+        [Fact]
+        public void GuestNodesAreBuiltCopiedAndMovedAndSubMapsDeleted()
+        {
+            NewHome("j6b");
+            var guestMaps = new GuestMapRepository(DatabaseType.Guest);
+            var guestNodes = new GuestNodeRepository(DatabaseType.Guest);
+            MapModel map = MakeTree(new NodeRepository(DatabaseType.Guest)).ChildFileModels[0];
+            guestMaps.SaveData(map.ParentFileModel);
+            bool? saved = null;
+            guestMaps.SaveToDatabase(new List<MapModel> { map }, "1700000000000", ok => saved = ok);
+            Assert.True(saved);
+            NodeModel tree = guestMaps.CreateNodeTreeFromDB(map.RootNodeId, map);
+            Assert.Equal(new[] { "a", "b" }, Texts(tree));
+            Assert.Equal(new[] { "a1" }, Texts(tree.Children[0]));
+
+            NodeModel a = map.RootNodeModel.Children[0];
+            a.CustomWidth = new Dictionary<string, int> { { "w", 1 } };
+            guestNodes.AddFormulaModel("x", "f1", 0, "png", a);
+            foreach (NodeModel copy in new[] { guestNodes.CopyNodeModel(a, false), guestNodes.CopySelf(a) })
+            {
+                guestNodes.UpdateFormulaModel("y", "f1", 0, "png", copy);
+                guestNodes.AddCustomContentWidth("w", 2, copy);
+            }
+            Assert.Equal("x", a.FormulaModels.Single().formulaLatex);
+            Assert.Equal(1, a.CustomWidth["w"]);
+
+            guestNodes.MoveToParentModel(map.RootNodeModel.Children[1], null, true, a.Children[0]);
+            Assert.Equal("b", guestNodes.GetModel("a1").ParentId);
+
+            MapModel sub = guestMaps.CreateMapModel(MMMapType.MMap, "Sub", PageLayoutType.Default, 0, MMLineType.Default, map);
+            guestNodes.AddContentMapModel(sub, a, ContentMapType.Migrated, map);
+            MapModel inner = guestMaps.CreateMapModel(MMMapType.MMap, "Inner", PageLayoutType.Default, 0, MMLineType.Default, sub);
+            guestMaps.DeleteByRecursion(sub);
+            Assert.Empty(sub.ChildIds);
+            Assert.Empty(a.ContentMapIds);
+            Assert.Null(guestMaps.GetModel(inner.Identifier));
         }
 
         [Fact]
