@@ -301,9 +301,9 @@ public partial class NodeRepository {
                 newNodeModel.Alignment = source.Alignment;
                 newNodeModel.ImageUrl = source.ImageUrl;
                 newNodeModel.IsFolded = source.IsFolded;
-                newNodeModel.CustomWidth = source.CustomWidth;
+                newNodeModel.CustomWidth = source.CustomWidth == null ? null : new Dictionary<string, int>(source.CustomWidth);
                 newNodeModel.MapModel = source.MapModel;
-                newNodeModel.FormulaModels = source.FormulaModels;
+                newNodeModel.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>(CopyFormulaModels(source));
                 newNodeModel.CurrentBorderColor = source.CurrentBorderColor;
                 newNodeModel.CurrentBackColor = source.CurrentBackColor;
                 newNodeModel.CurrentFontName = source.CurrentFontName;
@@ -827,10 +827,10 @@ public partial class NodeRepository {
         nodeModel2.Alignment = nodeModel.Alignment;
         nodeModel2.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
         if (nodeModel.FormulaModels != null) {
-            nodeModel2.FormulaModels.AddRange(nodeModel.FormulaModels);
+            nodeModel2.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
         }
 
-        nodeModel2.CustomWidth = nodeModel.CustomWidth;
+        nodeModel2.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
         nodeModel2.CurrentBorderColor = nodeModel.CurrentBorderColor;
         nodeModel2.CurrentBackColor = nodeModel.CurrentBackColor;
         nodeModel2.CurrentFontName = nodeModel.CurrentFontName;
@@ -1798,7 +1798,8 @@ public partial class NodeRepository {
                     formulaLatex = formulaModel.formulaLatex,
                     formulaId = formulaModel.formulaId,
                     formulaLocation = formulaModel.formulaLocation,
-                    formulaBase64 = formulaModel.formulaBase64
+                    formulaBase64 = formulaModel.formulaBase64,
+                    formulaSvgBase64 = formulaModel.formulaSvgBase64
                 };
                 list.Add(item);
             }

@@ -71,6 +71,12 @@ namespace ELLEDEX.Tests.Clone
             nodes.DeleteNodeByMap(map);
             Assert.Equal(copy.NodeModels.Select(n => n.Identifier).OrderBy(id => id), nodes.GetAll().Select(n => n.Identifier).OrderBy(id => id));
             Assert.Empty(map.RootNodeModel.CloneNodeModel(false).Children[0].ContentMapModels);
+            nodes.AddFormulaModel("x", "f1", 0, "png", a);
+            a.CustomWidth = new Dictionary<string, int> { { "w", 1 } };
+            NodeModel aCopy = a.CloneNodeModel(false);
+            nodes.UpdateFormulaModel("y", "f1", 0, "png", aCopy);
+            aCopy.CustomWidth["w"] = 2;
+            Assert.Equal(("x", 1), (a.FormulaModels.Single().formulaLatex, a.CustomWidth["w"]));
 
             MapModelClone.RemoveModel(subCopy, copy);
             Assert.Empty(copy.ChildIds);

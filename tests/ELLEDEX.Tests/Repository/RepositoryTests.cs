@@ -82,6 +82,14 @@ namespace ELLEDEX.Tests.Repository
             Assert.NotEqual("s", copy.BracketData.Single().subNodeId);
             Assert.Equal("#FFFFFF", copy.CurrentBackColor);
             Assert.Equal("#FFFFFF", nodes.CopySelf(map.RootNodeModel).CurrentBackColor);
+            map.RootNodeModel.CustomWidth = new Dictionary<string, int> { { "w", 1 } };
+            nodes.AddFormulaModel("x", "f1", 0, "png", map.RootNodeModel);
+            foreach (NodeModel each in new[] { nodes.CopyNodeModel(map.RootNodeModel, false), nodes.CopySelf(map.RootNodeModel) })
+            {
+                nodes.UpdateFormulaModel("y", "f1", 0, "png", each);
+                each.CustomWidth["w"] = 2;
+            }
+            Assert.Equal(("x", 1), (map.RootNodeModel.FormulaModels.Single().formulaLatex, map.RootNodeModel.CustomWidth["w"]));
             NodeModel copyA = nodes.CopyNodeModel(map.RootNodeModel.Children.Single(n => n.Text == "a"), true);
             Assert.Equal("a1", nodes.GetModel(copyA.Children.Single().Identifier)?.Text);
 

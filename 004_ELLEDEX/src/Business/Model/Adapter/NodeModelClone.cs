@@ -58,9 +58,9 @@ namespace ELLEDEX.Business.Model.Adapter
                 newModel.Alignment = source.Alignment;
                 newModel.ImageUrl = source.ImageUrl;
                 newModel.IsFolded = source.IsFolded;
-                newModel.CustomWidth = source.CustomWidth;
+                newModel.CustomWidth = source.CustomWidth == null ? null : new Dictionary<string, int>(source.CustomWidth);
                 newModel.MapModel = source.MapModel;
-                newModel.FormulaModels = source.FormulaModels;
+                newModel.FormulaModels = new ObservableCollection<Formula.FormulaModel>(new NodeRepository(DatabaseType.SQLite).CopyFormulaModels(source));
                 newModel.CurrentBorderColor = source.CurrentBorderColor;
                 newModel.CurrentBackColor = source.CurrentBackColor;
                 newModel.CurrentFontName = source.CurrentFontName;
