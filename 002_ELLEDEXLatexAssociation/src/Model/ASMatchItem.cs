@@ -154,7 +154,8 @@ namespace ELLEDEX.LatexAssociation.Model
                         if (SubMatchItems[nOffsetSub].Range.Location == tempRange.Location)
                         {
                             //此时绝对吻合
-                            subItem = SubMatchItems.ToArray()[nOffsetSub];
+                            subItem.Latex = SubMatchItems[nOffsetSub].Latex;
+                            subItem.Range = SubMatchItems[nOffsetSub].Range;
                             nOffsetSub++;
                         }
                         else
@@ -191,7 +192,8 @@ namespace ELLEDEX.LatexAssociation.Model
                         i = nOffsetSub;
                         // Appends each following sub-match reported as contained in the token,
                         // bridging gaps with source text. The first one that is not contained
-                        // stops the loop and becomes the cursor for the next token. Example:
+                        // stops the loop and becomes the cursor for the next token; when all are
+                        // used, the cursor moves past the last one. Example:
                         // SourceText "2a+b" at offset 0 with a sub-match at (1,1). Token "2a" gets
                         // the prefix "2" with range (0,1). If the relation is Contain, the
                         // sub-match starts where the prefix ends, so its LaTeX is appended and the
@@ -230,6 +232,7 @@ namespace ELLEDEX.LatexAssociation.Model
                                 break;
                             }
                         }
+                        nOffsetSub = i;
                         // If the assembled range still differs from the token, the rest of the
                         // token's length is copied from SourceText after the assembled end. A tail
                         // that runs past the end of SourceText is logged instead.
@@ -332,31 +335,27 @@ namespace ELLEDEX.LatexAssociation.Model
             {
                 return results;
             }
-            foreach (var item in combineLatexs)
+            if (combineLatexs != null && combineLatexs.Any())
             {
-                List<String> subLatexs = new List<String>();
-                if (combineLatexs != null && combineLatexs.Any())
+                foreach (var subLatex in combineLatexs)
                 {
-                    foreach (var subLatex in combineLatexs)
-                    {
-                        if (string.IsNullOrEmpty(subLatex)) continue;
-                        List<String> tempLatexs = new List<String>();
+                    if (string.IsNullOrEmpty(subLatex)) continue;
+                    List<String> tempLatexs = new List<String>();
 
-                        // Templates with "{" or "[" are split on spaces into pieces. The others
-                        // are wrapped as an empty left piece, the template and an empty right
-                        // piece, so a fill can go before it (slot 0) or after it (slot 1).
-                        if (subLatex.Contains("{") || subLatex.Contains("["))
-                        {
-                            tempLatexs = subLatex.Split(new string[] { " " }, StringSplitOptions.None).ToList();
-                            CombineLatex(tempLatexs, combinedReplaceStringList, latexLocation, ref results);
-                            continue;
-                        }
-                        //加入未经latex语法矫正的latex中不含{、[的
-                        tempLatexs.Add("");//左
-                        tempLatexs.Add(subLatex);//当前
-                        tempLatexs.Add("");//右
-                        CombineLatex(tempLatexs, combinedReplaceStringList, latexLocation, ref results, true);
+                    // Templates with "{" or "[" are split on spaces into pieces. The others
+                    // are wrapped as an empty left piece, the template and an empty right
+                    // piece, so a fill can go before it (slot 0) or after it (slot 1).
+                    if (subLatex.Contains("{") || subLatex.Contains("["))
+                    {
+                        tempLatexs = subLatex.Split(new string[] { " " }, StringSplitOptions.None).ToList();
+                        CombineLatex(tempLatexs, combinedReplaceStringList, latexLocation, ref results);
+                        continue;
                     }
+                    //加入未经latex语法矫正的latex中不含{、[的
+                    tempLatexs.Add("");//左
+                    tempLatexs.Add(subLatex);//当前
+                    tempLatexs.Add("");//右
+                    CombineLatex(tempLatexs, combinedReplaceStringList, latexLocation, ref results, true);
                 }
             }
             return results;

@@ -274,7 +274,7 @@ namespace ELLEDEX.LatexAssociation.Model
 
         /// <summary>
         /// Rebuilds through the constructor, which clones the Range again, then copies the score
-        /// and deep-copies sub-items as the base Clone does. BackupItem and StandardItem inherit
+        /// and ContextEnable and deep-copies sub-items as the base Clone does. BackupItem and StandardItem inherit
         /// this, so their clones come back as SpecialMatchItem.
         /// </summary>
         public override MatchItemBase Clone()
@@ -282,6 +282,7 @@ namespace ELLEDEX.LatexAssociation.Model
             SpecialMatchItem rtnItem = new SpecialMatchItem(this.Latex, this.Range, this.SourceText);
             rtnItem.AssocScore = this.AssocScore.Clone();
             rtnItem.DebugAttach = this.DebugAttach;
+            rtnItem.ContextEnable = this.ContextEnable;
 
             if (this.SubMatchItems != null)
             {
@@ -437,7 +438,7 @@ namespace ELLEDEX.LatexAssociation.Model
         public AssociateSolution Clone()
         {
             // Deep-copies each item through its virtual Clone and drops null entries, so the copy
-            // can hold fewer items than the original. Score is cloned too.
+            // can hold fewer items than the original. Score is cloned and IsContextSolution kept.
             AssociateSolution rtnSolution = new AssociateSolution();
 
             List<MatchItemBase> solutionItems = new List<MatchItemBase>();
@@ -454,6 +455,7 @@ namespace ELLEDEX.LatexAssociation.Model
 
             rtnSolution.SolutionItems = solutionItems;
             rtnSolution.Score = this.Score.Clone();
+            rtnSolution.IsContextSolution = this.IsContextSolution;
             
             return rtnSolution;
         }

@@ -84,7 +84,7 @@ namespace ELLEDEX.LatexAssociation.Order
                 int nextLength = associate.latex.LastIndexOf(latexStartChar, loc, size + 1);
                 if (nextLength != -1)
                 {
-                    strLeft = associate.latex.Substring(nextLength, loc - lastplaceholderindex);
+                    strLeft = associate.latex.Substring(nextLength, loc - nextLength);
                 }
                 else
                 {
@@ -189,10 +189,11 @@ namespace ELLEDEX.LatexAssociation.Order
         /// candidate and skips the one character after it, which the code treats as the opening
         /// brace. It then reads up to the next closing brace. The slot passes when that content is
         /// only letters, digits, "(" or "{", or when it holds the struct box. Slots with an empty
-        /// Left are ignored, and no source filter is applied here.
+        /// Left are ignored, and no source filter is applied here. A candidate without latex fails.
         /// </summary>
         protected bool IsPlaceholderMatchContain(Associate associate, List<AssociatePlaceHolder> listPlaceholder)
         {
+            if (string.IsNullOrEmpty(associate.latex)) return false;
             string mathLatex = "";
             int index = 0;
             int index2 = 0;
