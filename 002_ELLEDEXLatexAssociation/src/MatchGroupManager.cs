@@ -90,13 +90,9 @@ namespace ELLEDEX.LatexAssociation
             resultGroups.Add(groups[0]);
             foreach (List<MatchItemBase> list2 in groups)
             {
-                foreach (List<MatchItemBase> resultGroup in resultGroups)
+                if (resultGroups.All(resultGroup => resultGroup[0] != list2[0]))
                 {
-                    if (resultGroup[0] != list2[0])
-                    {
-                        resultGroups.Add(list2);
-                        break;
-                    }
+                    resultGroups.Add(list2);
                 }
             }
             return resultGroups;

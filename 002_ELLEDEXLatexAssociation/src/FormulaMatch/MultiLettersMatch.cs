@@ -324,7 +324,8 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                     string value = null;
                     if (matchValue.EndsWith("'"))
                     {
-                        value = matchValue.Substring(0, 2) + "_{" + matchValue.Substring(2, matchValue.Length - 3) + "}'";
+                        int primeIndex = matchValue.IndexOf('\'');
+                        value = matchValue.Substring(0, 2) + "_{" + matchValue.Substring(2, primeIndex - 2) + "}" + matchValue.Substring(primeIndex);
                     }
                     else
                     {
@@ -348,7 +349,8 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                     string value = null;
                     if (matchValue.EndsWith("'"))
                     {
-                        value = matchValue.Substring(0, 1) + "_{" + matchValue.Substring(1, matchValue.Length - 2) + "}'";
+                        int primeIndex = matchValue.IndexOf('\'');
+                        value = matchValue.Substring(0, 1) + "_{" + matchValue.Substring(1, primeIndex - 1) + "}" + matchValue.Substring(primeIndex);
                     }
                     else
                     {
