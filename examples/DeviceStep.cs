@@ -11,7 +11,7 @@ using ELLEDEX.Mind.DeviceControl;
 namespace ELLEDEX.Example
 {
     /// <summary>
-    /// J1: photo from a phone, with the stand-in adb (stubs/adb) and a photo in its fake device folder.
+    /// Photo from a phone, with the stand-in adb (stubs/adb) and a photo in its fake device folder.
     /// </summary>
     internal static class DeviceStep
     {

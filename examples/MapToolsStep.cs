@@ -19,7 +19,7 @@ using MM.Constant.Enums;
 namespace ELLEDEX.Example
 {
     /// <summary>
-    /// 004 map tools: restore from the recycle bin side (J7), clone (J13), links (J14), image export (J15).
+    /// 004 map tools: restore from the recycle bin side, clone, links, image export.
     /// Each step works in its own temporary data folder.
     /// </summary>
     internal static class MapToolsStep

@@ -16,13 +16,13 @@ namespace ELLEDEX.Example
         public static int Main()
         {
             int failed = 0;
-            failed += Step("J4 model rules", () =>
+            failed += Step("model rules", () =>
             {
                 var a = new Range(2, 5);
                 var b = new Range(5, 5);
                 return $"{a} vs {b}: {a.rangeRelation(b)}, intersection {a.IntersectRangeWithRange(b)}";
             });
-            failed += Step("J3 map and node conversions", () =>
+            failed += Step("map and node conversions", () =>
             {
                 var node = new NodeModel { Identifier = "n1", MapId = "m1", Text = "x^2", ChildIds = { "c1", "c2" }, FontName = "Arial", FontSize = 12, TextColor = "#1E90FFFF" };
                 NodeTable row = node.ToTable();
@@ -32,20 +32,20 @@ namespace ELLEDEX.Example
                 return $"node row childIds={row.childIds} font={row.font}; server childIds={json.childIds}; map back: {map.Name} children {string.Join(",", map.ChildIds)}; " +
                        $"node from its export model: {back.Text} colour {back.TextColor}";
             });
-            failed += Step("J2 formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
+            failed += Step("formula suggestions", () => string.Join("; ", new[] { "alpha", "sin", "frac", "x^2+", "a/b" }.Select(text =>
                 text + " -> " + string.Join(" | ", ELLEDEX.LatexAssociation.AssociateManager.ShareInstance().AssociaText(text, false).Select(a => a.latex)))));
-            failed += Step("J1 photo from a phone", DeviceStep.Run);
-            failed += Step("J11 cloud server (stand-in)", ServerStep.Run);
-            failed += Step("J12 cloud data into the local store", ServerStep.RunDownload);
-            failed += Step("J5/J7 local maps: save, list, recycle, restore", RepositoryStep.Run);
-            failed += Step("J16 message box closing by itself", UiStep.MessageBox);
-            failed += Step("J17 UI helpers (J6 guest folder copy)", UiStep.Helpers);
-            failed += Step("J18 language strings", UiStep.Language);
-            failed += Step("J19 enum description", UiStep.EnumDescription);
-            failed += Step("J7 restore (local data to the recycle bin)", MapToolsStep.Restore);
-            failed += Step("J13 clone a map with sub-map and image", MapToolsStep.Clone);
-            failed += Step("J14 node and url links", MapToolsStep.Links);
-            failed += Step("J15 export node images", MapToolsStep.Export);
+            failed += Step("photo from a phone", DeviceStep.Run);
+            failed += Step("cloud server (stand-in)", ServerStep.Run);
+            failed += Step("cloud data into the local store", ServerStep.RunDownload);
+            failed += Step("local maps: save, list, recycle, restore", RepositoryStep.Run);
+            failed += Step("message box closing by itself", UiStep.MessageBox);
+            failed += Step("UI helpers (guest folder copy)", UiStep.Helpers);
+            failed += Step("language strings", UiStep.Language);
+            failed += Step("enum description", UiStep.EnumDescription);
+            failed += Step("restore (local data to the recycle bin)", MapToolsStep.Restore);
+            failed += Step("clone a map with sub-map and image", MapToolsStep.Clone);
+            failed += Step("node and url links", MapToolsStep.Links);
+            failed += Step("export node images", MapToolsStep.Export);
             Console.WriteLine(failed == 0 ? "all jobs ran" : failed + " job(s) failed");
             return failed;
         }

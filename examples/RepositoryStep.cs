@@ -11,7 +11,7 @@ using MM.Constant.Enums;
 namespace ELLEDEX.Example
 {
     /// <summary>
-    /// J5/J7: saves a map with nodes in the local database, lists it, recycles it and restores it from the recycle bin.
+    /// Saves a map with nodes in the local database, lists it, recycles it and restores it from the recycle bin.
     /// </summary>
     internal static class RepositoryStep
     {

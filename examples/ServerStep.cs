@@ -21,7 +21,7 @@ using Newtonsoft.Json;
 namespace ELLEDEX.Example
 {
     /// <summary>
-    /// J11/J12: starts the stand-in cloud server (stubs/server/cloud_server.py), talks to it through ServerHelp, stops it.
+    /// Starts the stand-in cloud server (stubs/server/cloud_server.py), talks to it through ServerHelp, stops it.
     /// </summary>
     internal static class ServerStep
     {
@@ -65,7 +65,7 @@ namespace ELLEDEX.Example
         }
 
         /// <summary>
-        /// J12: a map with sub-map, content map and node tree goes up, comes down into the local database and is read back.
+        /// A map with sub-map, content map and node tree goes up, comes down into the local database and is read back.
         /// </summary>
         public static string RunDownload()
         {
