@@ -1540,18 +1540,18 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 }
 
                 string result = new NetworkHelp().Post4GZipStream(url, attrDic);
-                string message = "";
                 string state = "";
+                string token = "";
                 Dictionary<string, string> resultInfo = JsonConvert.DeserializeObject
                     <Dictionary<string, string>>(result);
                 if (resultInfo.ContainsKey("state")) {
-                    message = resultInfo["state"];
+                    state = resultInfo["state"];
                 }
                 else {
                     throw new Exception("服务器数据异常");
                 }
 
-                if (message.Equals("200")) {
+                if (state.Equals("200")) {
                     dataUploadResult.Success = true;
                     if (resultInfo.ContainsKey("uploadTime")) {
                         dataUploadResult.UploadTime = resultInfo["uploadTime"];
@@ -1567,11 +1567,11 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                     }
 
                     if (resultInfo.ContainsKey("token")) {
-                        state = resultInfo["token"];
+                        token = resultInfo["token"];
                     }
 
-                    if (!string.IsNullOrEmpty(state) && message.Equals("200") && User.Instance.isOnline)
-                        User.Instance.token = state;
+                    if (!string.IsNullOrEmpty(token) && state.Equals("200") && User.Instance.isOnline)
+                        User.Instance.token = token;
                 }
                 else {
                     dataUploadResult.Success = false;
