@@ -259,8 +259,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 string result = new NetworkHelp().Post(url, attrDic);
                 if (result != null) {
                     Dictionary<string, string> resultInfo = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
-                    string token = this.UserInfoDicConvert(resultInfo, ref state);
-                    return token;
+                    return this.UserInfoDicConvert(resultInfo, ref state);
                 }
 
                 return null;
@@ -371,8 +370,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 string result = new NetworkHelp().Post(url, attrDic);
                 if (result == null) { return null; }
                 Dictionary<string, string> resultInfo = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
-                string token = this.UserInfoDicConvert(resultInfo, ref state);
-                return token;
+                return this.UserInfoDicConvert(resultInfo, ref state);
             }
             catch (Exception ex) {
                 Logger.LogException("用户登录时出错！", ex);
@@ -938,8 +936,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 attrDic.Add("token", user.token);
                 string result = new NetworkHelp().Post(url, attrDic);
 
-                CloudBackupInfo backupInfo = JsonConvert.DeserializeObject<CloudBackupInfo>(result);
-                return backupInfo;
+                return JsonConvert.DeserializeObject<CloudBackupInfo>(result);
             }
             catch (Exception ex) {
                 Logger.LogException("请求云端备份记录列表时出错！", ex);
@@ -1034,8 +1031,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 attrDic.Add("lineId", lineId);
                 string result = new NetworkHelp().Post(url, attrDic, ref httpWebRequest);
 
-                CloudBackupProjectInfo projectInfo = JsonConvert.DeserializeObject<CloudBackupProjectInfo>(result);
-                return projectInfo;
+                return JsonConvert.DeserializeObject<CloudBackupProjectInfo>(result);
             }
             catch (Exception ex) {
                 Logger.LogException("请求云端备份记录列表时出错！", ex);
@@ -1069,8 +1065,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 attrDic.Add("identifier", fileId);
                 string result = new NetworkHelp().Post(url, attrDic, ref httpWebRequest);
 
-                CloudBackupFileInfo projectInfo = JsonConvert.DeserializeObject<CloudBackupFileInfo>(result);
-                return projectInfo;
+                return JsonConvert.DeserializeObject<CloudBackupFileInfo>(result);
             }
             catch (Exception ex) {
                 Logger.LogException("请求云端备份记录列表时出错！", ex);
@@ -1133,7 +1128,6 @@ namespace ELLEDEX.Business.Model.Adapter.Server
         /// <param name="state"></param>
         /// <returns></returns>
         public List<string> RequestKnowledgeLibDirectory(User user, ref String state) {
-            CloudDataInfo cloudDataInfo = new CloudDataInfo();
             string url = _baseKnowledgeUrlStr + "/paperMenu/getPaperMenuRootNode";
             string result = new NetworkHelp().Post(url);
             JObject resultInfo = (JObject)JsonConvert.DeserializeObject(result);
@@ -1180,7 +1174,6 @@ namespace ELLEDEX.Business.Model.Adapter.Server
             string sourceName, List<Dictionary<string, string>> data, ref String state) {
             try {
                 List<KnowledgeUploadResultModel> returnList = new List<KnowledgeUploadResultModel>();
-                CloudDataInfo cloudDataInfo = new CloudDataInfo();
                 string url = _baseKnowledgeUrlStr + "/paperMenu/automaticCreateData";
                 Dictionary<string, object> attrDic = new Dictionary<string, object>();
                 attrDic.Add("token", user.token);
@@ -1603,8 +1596,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 }
 
                 string uploadUrl = _baseUrlStr + "/file/up";
-                string result = networkHelp.PostImage(user.token, paramDic, objectList, uploadUrl);
-                return result;
+                return networkHelp.PostImage(user.token, paramDic, objectList, uploadUrl);
             }
             catch (Exception ex) {
                 Logger.LogException("上传图片至云端(上传二进制)时出错！", ex);
@@ -1633,8 +1625,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 }
 
                 attrDic.Add("data", mediaList);
-                string result = new NetworkHelp().Post(uploadUrl, attrDic);
-                return result;
+                return new NetworkHelp().Post(uploadUrl, attrDic);
             }
             catch (Exception ex) {
                 Logger.LogException("上传图片至云端(通过Url云端拷贝图片)时出错!", ex);
@@ -1755,8 +1746,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                 string url = _baseUrlStr + "/user/checkUserSync";
                 Dictionary<string, string> attrDic = new Dictionary<string, string>();
                 attrDic.Add("username", User.Instance.Email);
-                string result = new NetworkHelp().Post(url, attrDic);
-                return result;
+                return new NetworkHelp().Post(url, attrDic);
             }
             catch (Exception ex) {
                 Logger.LogException("验证知识库权限出错！", ex);
@@ -1963,7 +1953,6 @@ namespace ELLEDEX.Business.Model.Adapter.Server
             out List<ServerMapModel> mapModels, out List<ServerNodeModel> nodeModels) {
             mapModels = new List<ServerMapModel>();
             nodeModels = new List<ServerNodeModel>();
-            DataRecycleListItemInfo dataRecycleList = new DataRecycleListItemInfo();
             string url = _baseUrlStr + "/recycle/dataRecycleGzipDownload";
             Dictionary<string, object> attrDic = new Dictionary<string, object>();
             attrDic.Add("token", User.Instance.token);
