@@ -1741,7 +1741,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
         /// 验证知识库同步权限
         /// </summary>
         /// <returns></returns>
-        public string KnowledgeSnycRightVerify() {
+        public string KnowledgeSyncRightVerify() {
             try {
                 string url = _baseUrlStr + "/user/checkUserSync";
                 Dictionary<string, string> attrDic = new Dictionary<string, string>();
