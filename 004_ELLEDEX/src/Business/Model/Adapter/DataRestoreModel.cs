@@ -33,7 +33,7 @@ namespace ELLEDEX.Business.Model.Adapter
 
         public void Restore(RestoreComplete callback)
         {
-            Task.Run((Action)(() =>
+            Task.Run(() =>
             {
                 try
                 {
@@ -58,17 +58,17 @@ namespace ELLEDEX.Business.Model.Adapter
                     {
                         mapRepository.SaveToDatabase(mapModels);
                         nodeRepository.SaveToDatabase(nodeModels);
-                    }, (DataInstanceManager.CompleteCallBack)((success1) =>
+                    }, (success) =>
                     {
-                        callback?.Invoke(success1);
-                    }), true);
+                        callback?.Invoke(success);
+                    }, true);
                 }
                 catch (Exception ex)
                 {
                     Logger.LogException("恢复用户数据时出错！", ex);
                     callback?.Invoke(false);
                 }
-            }));
+            });
         }
     }
 }
