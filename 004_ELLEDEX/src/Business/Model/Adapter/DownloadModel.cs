@@ -108,9 +108,7 @@ namespace ELLEDEX.Business.Model.Adapter
                         nodeRepository.SaveToDatabase(nodeModels);
                     }, null);
 
-                    var files = RebuildRelationship(mapModels, nodeModels);
-
-                    return files;
+                    return RebuildRelationship(mapModels, nodeModels);
                 });
             }
             catch (Exception ex)
