@@ -59,11 +59,11 @@ namespace ELLEDEX.Business.Model.Adapter
 
                 #region Clone 根节点
 
-                var newRootNodeModel = mapModel.RootNodeModel;
-                if (newRootNodeModel != null)
+                var sourceRootNodeModel = mapModel.RootNodeModel;
+                if (sourceRootNodeModel != null)
                 {
-                    newRootNodeModel.MapModel = mapModel;
-                    var rootNodeModel = newRootNodeModel.CloneNodeModel(true);
+                    sourceRootNodeModel.MapModel = mapModel;
+                    var rootNodeModel = sourceRootNodeModel.CloneNodeModel(true);
                     foreach (NodeModel nodeModel in rootNodeModel.GetAllNodes())
                     {
                         nodeModel.MapModel = newMap;
