@@ -96,11 +96,11 @@ namespace ELLEDEX.Business.Model.Adapter
                             int index = source.Children.IndexOf(source.Children.FirstOrDefault(p => p.Identifier == leftNodeID));
                             var newIdForLeftNodeId = index >= 0 ? childIds[index] : Guid.NewGuid().ToString();
                             leftNodeIDs.Add(newIdForLeftNodeId);
-                            foreach (NodeModel chidModel in children)
+                            foreach (NodeModel childModel in children)
                             {
-                                if (chidModel.Identifier.Equals(newIdForLeftNodeId))
+                                if (childModel.Identifier.Equals(newIdForLeftNodeId))
                                 {
-                                    leftChildNodes.Add(chidModel);
+                                    leftChildNodes.Add(childModel);
                                     break;
                                 }
                             }
@@ -112,24 +112,24 @@ namespace ELLEDEX.Business.Model.Adapter
                     if (source.RightNodeIDs != null && source.RightNodeIDs.Count > 0)
                     {
                         var rightNodeIDs = new List<string>();
-                        var rightChidrenIDs = new ObservableCollection<NodeModel>();
+                        var rightChildNodes = new ObservableCollection<NodeModel>();
                         foreach (var rightNodeID in source.RightNodeIDs)
                         {
                             //每个标识对应的新标识：同位置克隆子节点的标识
                             int index = source.Children.IndexOf(source.Children.FirstOrDefault(p => p.Identifier == rightNodeID));
                             var newIdForRightNodeId = index >= 0 ? childIds[index] : Guid.NewGuid().ToString();
                             rightNodeIDs.Add(newIdForRightNodeId);
-                            foreach (NodeModel chidModel in children)
+                            foreach (NodeModel childModel in children)
                             {
-                                if (chidModel.Identifier.Equals(newIdForRightNodeId))
+                                if (childModel.Identifier.Equals(newIdForRightNodeId))
                                 {
-                                    rightChidrenIDs.Add(chidModel);
+                                    rightChildNodes.Add(childModel);
                                     break;
                                 }
                             }
                         }
                         newModel.RightNodeIDs = new ObservableCollection<string>(rightNodeIDs);
-                        newModel.RightChildren = rightChidrenIDs;
+                        newModel.RightChildren = rightChildNodes;
                     }
                     #endregion
 
