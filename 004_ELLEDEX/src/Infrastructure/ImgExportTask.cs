@@ -57,8 +57,8 @@ namespace ELLEDEX.Infrastructure
                     try
                     {
                         var sourcePath = GetContentImagePath(NodeModel);
-                        var result = int.TryParse(ConfigHelper.GetImageMaxSize(), out int maxFilelByte);
-                        int maxSize = 1048576 * maxFilelByte;
+                        int.TryParse(ConfigHelper.GetImageMaxSize(), out int maxFileMB);
+                        int maxSize = 1048576 * maxFileMB;
                         if (NodeModel.ContentImage != null && NodeModel.ContentImage.Length > 0)
                         {
                             if (NodeModel.ContentImage.Length > maxSize)
