@@ -39,18 +39,18 @@ namespace ELLEDEX.Business.Model.Link
             }
 
             List<MapModel> allMapModels = rootMap.GetAllMapModel();
-            List<NodeModel> totalNoteModels = new List<NodeModel>();
+            List<NodeModel> totalNodeModels = new List<NodeModel>();
 
             foreach (var map in allMapModels)
             {
                 var nodes = map.GetNodeModels().ToList();
-                totalNoteModels.AddRange(nodes);
+                totalNodeModels.AddRange(nodes);
             }
 
             List<string> nameList = text.Split('.').ToList();
             string linkText = nameList.LastOrDefault();
             nameList.RemoveAt(nameList.Count - 1);
-            var findNodes = totalNoteModels.FindAll(p => !string.IsNullOrEmpty(p.Text) && p.Text.Contains(linkText));
+            var findNodes = totalNodeModels.FindAll(p => !string.IsNullOrEmpty(p.Text) && p.Text.Contains(linkText));
             if (nameList.Count > 0)
             {
                 foreach (var findNode in findNodes.ToList())
@@ -218,11 +218,11 @@ namespace ELLEDEX.Business.Model.Link
                 return;
             }
             List<MapModel> allMapModels = mapModel.RootFileModel.GetAllMapModel();
-            List<NodeModel> totalNoteModels = new List<NodeModel>();
+            List<NodeModel> totalNodeModels = new List<NodeModel>();
 
             foreach (var map in allMapModels)
             {
-                totalNoteModels.AddRange(map.GetNodeModels());
+                totalNodeModels.AddRange(map.GetNodeModels());
             }
 
             var allNodes = mapModel.GetNodeModels().ToList();
@@ -244,7 +244,7 @@ namespace ELLEDEX.Business.Model.Link
                     if (string.IsNullOrEmpty(link.LinkUri))
                     {
                         var linkModelId = link.LinkNodeId;
-                        NodeModel matchedNode = totalNoteModels.FirstOrDefault(p => p.Identifier.Equals(linkModelId));
+                        NodeModel matchedNode = totalNodeModels.FirstOrDefault(p => p.Identifier.Equals(linkModelId));
                         if (matchedNode != null)
                         {
                             int level = 0;
@@ -257,7 +257,7 @@ namespace ELLEDEX.Business.Model.Link
                         }
                         else
                         {
-                            matchedNode = GetNodeByNodePath(link.LinkPath, totalNoteModels).FirstOrDefault();
+                            matchedNode = GetNodeByNodePath(link.LinkPath, totalNodeModels).FirstOrDefault();
                             if (matchedNode != null)
                             {
                                 link.LinkNodeId = matchedNode.Identifier;
