@@ -226,7 +226,7 @@ namespace ELLEDEX.Business.Model.Link
             }
 
             var allNodes = mapModel.GetNodeModels().ToList();
-            List<NodeModel> MatchedNodes = new List<NodeModel>();
+            List<NodeModel> repairedNodes = new List<NodeModel>();
             foreach (var node in allNodes)
             {
                 if (string.IsNullOrEmpty(node.Text))
@@ -252,7 +252,7 @@ namespace ELLEDEX.Business.Model.Link
                             if (!nodePath.Equals(link.LinkPath))
                             {
                                 link.LinkPath = nodePath;
-                                MatchedNodes.Add(node);
+                                repairedNodes.Add(node);
                             }
                         }
                         else
@@ -261,7 +261,7 @@ namespace ELLEDEX.Business.Model.Link
                             if (matchedNode != null)
                             {
                                 link.LinkNodeId = matchedNode.Identifier;
-                                MatchedNodes.Add(node);
+                                repairedNodes.Add(node);
                             }
                             else
                             {
@@ -272,10 +272,10 @@ namespace ELLEDEX.Business.Model.Link
                     link.LinkIsLost = isFailed;
                 }
             }
-            if (MatchedNodes.Count > 0)
+            if (repairedNodes.Count > 0)
             {
                 NodeRepository nodeRepository = new NodeRepository(DatabaseType.MMPackageDB);
-                nodeRepository.SaveToDatabase(MatchedNodes);
+                nodeRepository.SaveToDatabase(repairedNodes);
             }
         }
 
