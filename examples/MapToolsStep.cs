@@ -143,7 +143,7 @@ namespace ELLEDEX.Example
             gone.LinkPath = "Plan.B";
             gone.LinkNodeId = "deleted";
             pic.LinkModels.Add(gone);
-            manager.ValiateAndRepairNodeLinkForMap(map);
+            manager.ValidateAndRepairNodeLinkForMap(map);
             manager.DeleteNodeLinkForSourceNode(new Range(11, 4), "site", pic);
             int level = 0;
             return $"search 'A': {string.Join(", ", found.Select(f => f.LinkPath + " (brief " + f.BriefLinkPath + ", level " + f.level + ")"))}; " +

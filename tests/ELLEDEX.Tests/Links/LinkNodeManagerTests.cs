@@ -46,7 +46,7 @@ namespace ELLEDEX.Tests.Links
             pic.LinkModels.Add(gone);
             toNode.LinkPath = "Plan.A.old";
 
-            manager.ValiateAndRepairNodeLinkForMap(map);
+            manager.ValidateAndRepairNodeLinkForMap(map);
             Assert.Equal("Plan.A.A1", toNode.LinkPath);
             Assert.Equal(deep.Identifier, lost.LinkNodeId);
             Assert.False(lost.LinkIsLost || toNode.LinkIsLost || toUrl.LinkIsLost);

@@ -211,7 +211,7 @@ namespace ELLEDEX.Business.Model.Link
         /// 校验思维导图中的所有内部链接是否还可用
         /// </summary>
         /// <param name="mapModel"></param>
-        public void ValiateAndRepairNodeLinkForMap(MapModel mapModel)
+        public void ValidateAndRepairNodeLinkForMap(MapModel mapModel)
         {
             if (null == mapModel)
             {
