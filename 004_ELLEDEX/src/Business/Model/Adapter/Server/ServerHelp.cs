@@ -2174,9 +2174,9 @@ namespace ELLEDEX.Business.Model.Adapter.Server
                         MatchCollection charSetMatches = Regex.Matches(result, "charset=(.+)");
                         if (charSetMatches.Count > 0) {
                             byte[] encoded_bytes = wc.Encoding.GetBytes(result);//获取字符数组  
-                            String sHead = charSetMatches[0].Groups[1].ToString().Trim(new char[] { ' ', '/', '>', '\r', '\"' });
-                            Encoding.Convert(wc.Encoding, Encoding.GetEncoding(sHead), encoded_bytes);
-                            htmlStr = Encoding.GetEncoding(sHead).GetString(encoded_bytes);//从编码后的字节数组获取编码后字符串  
+                            String charSet = charSetMatches[0].Groups[1].ToString().Trim(new char[] { ' ', '/', '>', '\r', '\"' });
+                            Encoding.Convert(wc.Encoding, Encoding.GetEncoding(charSet), encoded_bytes);
+                            htmlStr = Encoding.GetEncoding(charSet).GetString(encoded_bytes);//从编码后的字节数组获取编码后字符串  
                         }
                         else {
                             byte[] encoded_bytes = wc.Encoding.GetBytes(result);
