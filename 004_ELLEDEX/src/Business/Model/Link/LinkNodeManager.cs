@@ -39,18 +39,18 @@ namespace ELLEDEX.Business.Model.Link
             }
 
             List<MapModel> allMapModels = rootMap.GetAllMapModel();
-            List<NodeModel> totalNoteModels = new List<NodeModel>();
+            List<NodeModel> totalNodeModels = new List<NodeModel>();
 
             foreach (var map in allMapModels)
             {
                 var nodes = map.GetNodeModels().ToList();
-                totalNoteModels.AddRange(nodes);
+                totalNodeModels.AddRange(nodes);
             }
 
             List<string> nameList = text.Split('.').ToList();
             string linkText = nameList.LastOrDefault();
             nameList.RemoveAt(nameList.Count - 1);
-            var findNodes = totalNoteModels.FindAll(p => !string.IsNullOrEmpty(p.Text) && p.Text.Contains(linkText));
+            var findNodes = totalNodeModels.FindAll(p => !string.IsNullOrEmpty(p.Text) && p.Text.Contains(linkText));
             if (nameList.Count > 0)
             {
                 foreach (var findNode in findNodes.ToList())
@@ -211,22 +211,22 @@ namespace ELLEDEX.Business.Model.Link
         /// 校验思维导图中的所有内部链接是否还可用
         /// </summary>
         /// <param name="mapModel"></param>
-        public void ValiateAndRepairNodeLinkForMap(MapModel mapModel)
+        public void ValidateAndRepairNodeLinkForMap(MapModel mapModel)
         {
             if (null == mapModel)
             {
                 return;
             }
             List<MapModel> allMapModels = mapModel.RootFileModel.GetAllMapModel();
-            List<NodeModel> totalNoteModels = new List<NodeModel>();
+            List<NodeModel> totalNodeModels = new List<NodeModel>();
 
             foreach (var map in allMapModels)
             {
-                totalNoteModels.AddRange(map.GetNodeModels());
+                totalNodeModels.AddRange(map.GetNodeModels());
             }
 
             var allNodes = mapModel.GetNodeModels().ToList();
-            List<NodeModel> MatchedNodes = new List<NodeModel>();
+            List<NodeModel> repairedNodes = new List<NodeModel>();
             foreach (var node in allNodes)
             {
                 if (string.IsNullOrEmpty(node.Text))
@@ -244,7 +244,7 @@ namespace ELLEDEX.Business.Model.Link
                     if (string.IsNullOrEmpty(link.LinkUri))
                     {
                         var linkModelId = link.LinkNodeId;
-                        NodeModel matchedNode = totalNoteModels.FirstOrDefault(p => p.Identifier.Equals(linkModelId));
+                        NodeModel matchedNode = totalNodeModels.FirstOrDefault(p => p.Identifier.Equals(linkModelId));
                         if (matchedNode != null)
                         {
                             int level = 0;
@@ -252,16 +252,16 @@ namespace ELLEDEX.Business.Model.Link
                             if (!nodePath.Equals(link.LinkPath))
                             {
                                 link.LinkPath = nodePath;
-                                MatchedNodes.Add(node);
+                                repairedNodes.Add(node);
                             }
                         }
                         else
                         {
-                            matchedNode = GetNodeByNodePath(link.LinkPath, totalNoteModels).FirstOrDefault();
+                            matchedNode = GetNodeByNodePath(link.LinkPath, totalNodeModels).FirstOrDefault();
                             if (matchedNode != null)
                             {
                                 link.LinkNodeId = matchedNode.Identifier;
-                                MatchedNodes.Add(node);
+                                repairedNodes.Add(node);
                             }
                             else
                             {
@@ -272,10 +272,10 @@ namespace ELLEDEX.Business.Model.Link
                     link.LinkIsLost = isFailed;
                 }
             }
-            if (MatchedNodes.Count > 0)
+            if (repairedNodes.Count > 0)
             {
                 NodeRepository nodeRepository = new NodeRepository(DatabaseType.MMPackageDB);
-                nodeRepository.SaveToDatabase(MatchedNodes);
+                nodeRepository.SaveToDatabase(repairedNodes);
             }
         }
 
