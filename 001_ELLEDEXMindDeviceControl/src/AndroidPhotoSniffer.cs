@@ -49,7 +49,7 @@ namespace ELLEDEX.Mind.DeviceControl
                     androidDeviceConnector.SearchDeviceCompleteDelegate += OnSearchDeviceCompleteInvoked;
                     androidDeviceConnector.ConnectingDeviceDelegate += OnConnectingDeviceInvoked;
                     androidDeviceConnector.CameraNotInstalledDelegate += OnCameraNotInstalledInvoked;
-                    androidDeviceConnector.InstallingCameraInDeviceDelegate += OnStallingCameraInDeviceInvoked;
+                    androidDeviceConnector.InstallingCameraInDeviceDelegate += OnInstallingCameraInDeviceInvoked;
                     androidDeviceConnector.ConnectorPreparedDelegate += OnConnectorPreparedInvoked;
                     androidDeviceConnector.ImageCapturedDelegate += OnImageCapturedInvoked;
                 }
@@ -69,18 +69,18 @@ namespace ELLEDEX.Mind.DeviceControl
 
         private void DataTransportForm_FormClosed(object sender, FormClosedEventArgs e)
         {
-            KillProgress("adb");
+            KillProcess("adb");
         }
 
-        private static void KillProgress(string strProcessesByName)
+        private static void KillProcess(string processName)
         {
-            System.Diagnostics.Process[] myproc = System.Diagnostics.Process.GetProcesses();
-            foreach (Process item in myproc)
+            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
+            foreach (Process item in processes)
             {
                 // a process may exit while the list is walked: its name then throws too
                 try
                 {
-                    if (item.ProcessName.Equals(strProcessesByName))
+                    if (item.ProcessName.Equals(processName))
                     {
                         item.Kill();
                         item.WaitForExit();
@@ -219,7 +219,7 @@ namespace ELLEDEX.Mind.DeviceControl
             }
         }
 
-        private void OnStallingCameraInDeviceInvoked()
+        private void OnInstallingCameraInDeviceInvoked()
         {
             if (dataTransportForm != null && dataTransportForm.Created)
             {
