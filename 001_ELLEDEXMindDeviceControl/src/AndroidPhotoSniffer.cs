@@ -319,8 +319,7 @@ namespace ELLEDEX.Mind.DeviceControl
                     }
                 }
             }
-            Size size = new Size(width, height);
-            return size;
+            return new Size(width, height);
         }
     }
 }
