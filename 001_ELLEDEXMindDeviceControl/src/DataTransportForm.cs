@@ -49,7 +49,7 @@ namespace ELLEDEX.Mind.DeviceControl
             this.androidDeviceConnector = androidDeviceConnector;
             UsbNotification.RegisterUsbDeviceNotification(this.Handle);
             this.FormClosing += DataTransportForm_FormClosing;
-            deviceNameCombox.SelectedValueChanged += DeviceNumCombox_SelectedValueChanged;
+            deviceNameCombox.SelectedValueChanged += DeviceNameCombox_SelectedValueChanged;
         }
 
 
@@ -58,7 +58,7 @@ namespace ELLEDEX.Mind.DeviceControl
             UsbNotification.UnregisterUsbDeviceNotification();
         }
 
-        private void DeviceNumCombox_SelectedValueChanged(object sender, EventArgs e)
+        private void DeviceNameCombox_SelectedValueChanged(object sender, EventArgs e)
         {
             string currentDeviceName = (string)deviceNameCombox.SelectedItem;
             if (this.androidDeviceConnector != null)
@@ -107,9 +107,9 @@ namespace ELLEDEX.Mind.DeviceControl
                     deviceNameCombox.Items.Clear();
                     deviceNameCombox.Items.AddRange(devices);
                     // the selection is set without its change handler, as the device is configured once below
-                    deviceNameCombox.SelectedValueChanged -= DeviceNumCombox_SelectedValueChanged;
+                    deviceNameCombox.SelectedValueChanged -= DeviceNameCombox_SelectedValueChanged;
                     deviceNameCombox.SelectedIndex = 0;
-                    deviceNameCombox.SelectedValueChanged += DeviceNumCombox_SelectedValueChanged;
+                    deviceNameCombox.SelectedValueChanged += DeviceNameCombox_SelectedValueChanged;
                     string currentDeviceName = (string)deviceNameCombox.SelectedItem;
                     if (this.androidDeviceConnector != null)
                     {
