@@ -185,8 +185,7 @@ namespace ELLEDEX.Mind.DeviceControl
                         retryBtn.Visible = false;
                         installBtn.Visible = false;
                         imageView.Image = Resources.photo_img_connect;
-                        string currentDeviceName1 = (string) deviceNameCombox.SelectedItem;
-                        statusLabel.Text = $"正在连接设备 {currentDeviceName1}";
+                        statusLabel.Text = $"正在连接设备 {deviceNameCombox.SelectedItem}";
                         statusLabel.ForeColor = Color.Black;
                         break;
                     case TransportState.InstallingCamera:
@@ -197,8 +196,7 @@ namespace ELLEDEX.Mind.DeviceControl
                         retryBtn.Visible = false;
                         installBtn.Visible = false;
                         imageView.Image = Resources.photo_img_install;
-                        string currentDeviceName2 = (string) deviceNameCombox.SelectedItem;
-                        statusLabel.Text = $"正在设备 \"{currentDeviceName2}\" 上安装幂宝相机,请按照手机屏幕提示操作！";
+                        statusLabel.Text = $"正在设备 \"{deviceNameCombox.SelectedItem}\" 上安装幂宝相机,请按照手机屏幕提示操作！";
                         statusLabel.ForeColor = Color.Black;
                         break;
                     case TransportState.NoCameraInstalled:
@@ -209,8 +207,7 @@ namespace ELLEDEX.Mind.DeviceControl
                         retryBtn.Visible = false;
                         installBtn.Visible = true;
                         imageView.Image = Resources.photo_img_not_install;
-                        string currentDeviceName = (string) deviceNameCombox.SelectedItem;
-                        statusLabel.Text = $"\"{currentDeviceName}\" 设备上未安装幂宝相机！";
+                        statusLabel.Text = $"\"{deviceNameCombox.SelectedItem}\" 设备上未安装幂宝相机！";
                         statusLabel.ForeColor = Color.Red;
                         break;
                     case TransportState.Prepared:
@@ -221,8 +218,7 @@ namespace ELLEDEX.Mind.DeviceControl
                         retryBtn.Visible = false;
                         installBtn.Visible = false;
                         imageView.Image = Resources.photo_img_camera;
-                        string currentDeviceName3 = (string) deviceNameCombox.SelectedItem;
-                        statusLabel.Text = $"请在\"{currentDeviceName3}\"设备上使用幂宝相机拍照！";
+                        statusLabel.Text = $"请在\"{deviceNameCombox.SelectedItem}\"设备上使用幂宝相机拍照！";
                         statusLabel.ForeColor = Color.Black;
                         break;
                 }
