@@ -21,10 +21,10 @@ namespace ELLEDEX.Business.Repository
     {
         private static ORMDataManager dataInstance;
         private static object lockObject;
-        private static readonly object loadQueueLock1 = new object();
-        private static readonly ObservableCollection<LocalLoadTask> loadQueue1 = new ObservableCollection<LocalLoadTask>();
-        private static readonly object loadPoolLock1 = new object();
-        private static readonly ObservableCollection<LocalLoadTask> loadPool1 = new ObservableCollection<LocalLoadTask>();
+        private static readonly object loadQueueLock = new object();
+        private static readonly ObservableCollection<LocalLoadTask> loadQueue = new ObservableCollection<LocalLoadTask>();
+        private static readonly object loadPoolLock = new object();
+        private static readonly ObservableCollection<LocalLoadTask> loadPool = new ObservableCollection<LocalLoadTask>();
         private List<ORMDataInfo> ChangedDatas;
         private Dictionary<string, FileTable> MapDictionary;
         private Dictionary<string, NodeTable> NodeDictionary;
@@ -88,8 +88,8 @@ namespace ELLEDEX.Business.Repository
 
             WpfCall.IfPresent(() =>
             {
-                BindingOperations.EnableCollectionSynchronization(loadQueue1, loadQueueLock1);
-                BindingOperations.EnableCollectionSynchronization(loadPool1, loadPoolLock1);
+                BindingOperations.EnableCollectionSynchronization(loadQueue, loadQueueLock);
+                BindingOperations.EnableCollectionSynchronization(loadPool, loadPoolLock);
             });
 
             task = new Task(() =>
@@ -164,10 +164,10 @@ namespace ELLEDEX.Business.Repository
             {
                 try
                 {
-                    MapRepository mapTableDal = new MapRepository();
+                    MapRepository mapRepository = new MapRepository();
                     List<FileTable> fileTables;
                     List<NodeTable> nodeTables;
-                    MapModel mapModel = mapTableDal.LoadAllData(out fileTables, out nodeTables, ignoreNodes);
+                    MapModel mapModel = mapRepository.LoadAllData(out fileTables, out nodeTables, ignoreNodes);
                     if (mapModel != null)
                     {
                         RootMapModel = mapModel;
@@ -184,21 +184,21 @@ namespace ELLEDEX.Business.Repository
 
         private LocalLoadTask GetLocalLoadTask()
         {
-            LocalLoadTask task = loadQueue1.FirstOrDefault();
+            LocalLoadTask task = loadQueue.FirstOrDefault();
             if (task != null)
             {
-                lock (loadPoolLock1)
+                lock (loadPoolLock)
                 {
-                    if (!loadPool1.Contains(task))
+                    if (!loadPool.Contains(task))
                     {
-                        loadPool1.Add(task);
+                        loadPool.Add(task);
                     }
                 }
-                lock (loadQueueLock1)
+                lock (loadQueueLock)
                 {
-                    if (loadQueue1.Contains(task))
+                    if (loadQueue.Contains(task))
                     {
-                        loadQueue1.Remove(task);
+                        loadQueue.Remove(task);
                     }
                 }
             }
