@@ -18,8 +18,7 @@ namespace ELLEDEX.Business.Repository
         {
             try
             {
-                var result = new FormulaGroupTableDAL().GetAllOrderByIndex(true).ToList().ToFormulaGroupList();
-                return result;
+                return new FormulaGroupTableDAL().GetAllOrderByIndex(true).ToList().ToFormulaGroupList();
             }
             catch (Exception ex)
             {
@@ -36,8 +35,7 @@ namespace ELLEDEX.Business.Repository
         {
             try
             {
-                var result = new FormulaGroupTableDAL().GetModel(identifier).ToFormulaGroup();
-                return result;
+                return new FormulaGroupTableDAL().GetModel(identifier).ToFormulaGroup();
             }
             catch (Exception ex)
             {
@@ -89,8 +87,8 @@ namespace ELLEDEX.Business.Repository
             try
             {
                 var dal = new FormulaGroupTableDAL();
-                var list2 = list.ToFormulaGroupTableList();
-                return dal.Save(list2);
+                var tables = list.ToFormulaGroupTableList();
+                return dal.Save(tables);
             }
             catch (Exception ex)
             {

@@ -20,8 +20,7 @@ namespace ELLEDEX.Business.Repository
         {
             try
             {
-                var result = new FormulaItemTableDAL().GetAllOrderByIndex(groupId, true).ToList();
-                return result;
+                return new FormulaItemTableDAL().GetAllOrderByIndex(groupId, true).ToList();
             }
             catch (Exception ex)
             {
@@ -33,8 +32,7 @@ namespace ELLEDEX.Business.Repository
 
         public bool DeleteByGroupFile(string groupId)
         {
-            var result = new FormulaItemTableDAL().DeleteByGroup(groupId);
-            return result;
+            return new FormulaItemTableDAL().DeleteByGroup(groupId);
         }
 
         /// <summary>
@@ -63,8 +61,8 @@ namespace ELLEDEX.Business.Repository
             try
             {
                 var dal = new FormulaItemTableDAL();
-                var list2 = list.ToFormulaItemTableList();
-                return dal.Save(list2);
+                var tables = list.ToFormulaItemTableList();
+                return dal.Save(tables);
             }
             catch (Exception ex)
             {
