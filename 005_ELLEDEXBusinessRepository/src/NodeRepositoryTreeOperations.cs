@@ -49,8 +49,8 @@ public partial class NodeRepository {
         }
         else {
             new NodeTableDal(_databaseType).Delete(obj.Identifier);
-            foreach (NodeModel child2 in obj.Children) {
-                RemoveData(child2);
+            foreach (NodeModel child in obj.Children) {
+                RemoveData(child);
             }
         }
     }
@@ -188,17 +188,17 @@ public partial class NodeRepository {
 
     public List<NodeModel> CopyNodeModelsWithoutSave(List<NodeModel> nodeModels, ref Dictionary<string, string> idPairs, bool copySubMap = true, bool buildNewId = true) {
         if (nodeModels != null && nodeModels.Count > 0) {
-            List<NodeModel> list = new List<NodeModel>();
+            List<NodeModel> copies = new List<NodeModel>();
             foreach (NodeModel nodeModel in nodeModels) {
-                NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
-                list.Add(item);
+                NodeModel copy = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                copies.Add(copy);
             }
 
-            foreach (NodeModel item2 in list) {
-                UpdateNodeModelLineIDs(item2, idPairs);
+            foreach (NodeModel copy in copies) {
+                UpdateNodeModelLineIDs(copy, idPairs);
             }
 
-            return list;
+            return copies;
         }
 
         return null;
@@ -210,8 +210,8 @@ public partial class NodeRepository {
             DataInstanceManager.DataTransactionChangeAction(delegate {
                 Dictionary<string, string> idPairs = new Dictionary<string, string>();
                 foreach (NodeModel nodeModel in nodeModels) {
-                    NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
-                    newNodeModels.Add(item);
+                    NodeModel copy = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                    newNodeModels.Add(copy);
                 }
 
                 foreach (NodeModel newNodeModel in newNodeModels) {
@@ -243,10 +243,10 @@ public partial class NodeRepository {
 
     public NodeModel CopyNodeModel(NodeModel source, bool saveToDatabase, bool copySubMap = true, bool buildNewId = true) {
         if (source != null) {
-            List<NodeModel> source2 = new List<NodeModel> { source };
-            List<NodeModel> list = CopyNodeModels(source2, saveToDatabase, copySubMap, buildNewId);
-            if (list != null && list.Count > 0) {
-                return list[0];
+            List<NodeModel> sources = new List<NodeModel> { source };
+            List<NodeModel> copies = CopyNodeModels(sources, saveToDatabase, copySubMap, buildNewId);
+            if (copies != null && copies.Count > 0) {
+                return copies[0];
             }
         }
 
@@ -279,12 +279,12 @@ public partial class NodeRepository {
                 }
 
                 newNodeModel.MapId = source.MapId;
-                string text = null;
+                string newId = null;
                 if (buildNewId) {
-                    text = Guid.NewGuid().ToString();
+                    newId = Guid.NewGuid().ToString();
                 }
 
-                source.CopyTo(newNodeModel, text);
+                source.CopyTo(newNodeModel, newId);
                 if (tempIDPairs != null && source.identifier != null && !tempIDPairs.ContainsKey(source.identifier)) {
                     tempIDPairs.Add(source.identifier, newNodeModel.identifier);
                 }
@@ -315,67 +315,67 @@ public partial class NodeRepository {
                 }
 
                 if (source.Children.Count > 0 || (source.ChildIds != null && source.ChildIds.Any())) {
-                    ObservableCollection<NodeModel> observableCollection = new ObservableCollection<NodeModel>();
-                    List<string> list = new List<string>();
+                    ObservableCollection<NodeModel> children = new ObservableCollection<NodeModel>();
+                    List<string> childIds = new List<string>();
                     foreach (NodeModel child in source.Children) {
-                        NodeModel nodeModel = CopyNodeModel(child, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
-                        nodeModel.ParentId = newNodeModel.Identifier;
-                        nodeModel.Parent = newNodeModel;
-                        observableCollection.Add(nodeModel);
-                        list.Add(nodeModel.Identifier);
+                        NodeModel childCopy = CopyNodeModel(child, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                        childCopy.ParentId = newNodeModel.Identifier;
+                        childCopy.Parent = newNodeModel;
+                        children.Add(childCopy);
+                        childIds.Add(childCopy.Identifier);
                     }
 
                     if (source.LeftNodeIDs != null && source.LeftNodeIDs.Count > 0) {
-                        List<string> list2 = new List<string>();
-                        ObservableCollection<NodeModel> observableCollection2 = new ObservableCollection<NodeModel>();
+                        List<string> leftNodeIds = new List<string>();
+                        ObservableCollection<NodeModel> leftChildren = new ObservableCollection<NodeModel>();
                         foreach (string leftNodeID in source.LeftNodeIDs) {
-                            if (tempIDPairs.TryGetValue(leftNodeID, out var value)) {
-                                list2.Add(value);
-                                foreach (NodeModel item in observableCollection) {
-                                    if (item.Identifier.Equals(value)) {
-                                        observableCollection2.Add(item);
+                            if (tempIDPairs.TryGetValue(leftNodeID, out var copyId)) {
+                                leftNodeIds.Add(copyId);
+                                foreach (NodeModel childCopy in children) {
+                                    if (childCopy.Identifier.Equals(copyId)) {
+                                        leftChildren.Add(childCopy);
                                         break;
                                     }
                                 }
                             }
                         }
 
-                        newNodeModel.LeftNodeIDs = new ObservableCollection<string>(list2);
-                        newNodeModel.LeftChildren = observableCollection2;
+                        newNodeModel.LeftNodeIDs = new ObservableCollection<string>(leftNodeIds);
+                        newNodeModel.LeftChildren = leftChildren;
                     }
 
                     if (source.RightNodeIDs != null && source.RightNodeIDs.Count > 0) {
-                        List<string> list3 = new List<string>();
-                        ObservableCollection<NodeModel> observableCollection3 = new ObservableCollection<NodeModel>();
+                        List<string> rightNodeIds = new List<string>();
+                        ObservableCollection<NodeModel> rightChildren = new ObservableCollection<NodeModel>();
                         foreach (string rightNodeID in source.RightNodeIDs) {
-                            if (tempIDPairs.TryGetValue(rightNodeID, out var value2)) {
-                                list3.Add(value2);
-                                foreach (NodeModel item2 in observableCollection) {
-                                    if (item2.Identifier.Equals(value2)) {
-                                        observableCollection3.Add(item2);
+                            if (tempIDPairs.TryGetValue(rightNodeID, out var copyId)) {
+                                rightNodeIds.Add(copyId);
+                                foreach (NodeModel childCopy in children) {
+                                    if (childCopy.Identifier.Equals(copyId)) {
+                                        rightChildren.Add(childCopy);
                                         break;
                                     }
                                 }
                             }
                         }
 
-                        newNodeModel.RightNodeIDs = new ObservableCollection<string>(list3);
-                        newNodeModel.RightChildren = observableCollection3;
+                        newNodeModel.RightNodeIDs = new ObservableCollection<string>(rightNodeIds);
+                        newNodeModel.RightChildren = rightChildren;
                     }
 
-                    newNodeModel.ChildIds = new ObservableCollection<string>(list);
-                    newNodeModel.Children = observableCollection;
+                    newNodeModel.ChildIds = new ObservableCollection<string>(childIds);
+                    newNodeModel.Children = children;
                 }
 
                 if (source.BracketData != null && source.BracketData.Any()) {
                     List<BracketModel> bracketData = source.BracketData.Select(p => p == null ? null : new BracketModel { subNodeId = p.subNodeId, attachedNodeId = p.attachedNodeId, SubNode = p.SubNode, BracketDictionary = p.BracketDictionary }).ToList();
-                    foreach (BracketModel item3 in bracketData) {
-                        NodeModel nodeModel2 = item3?.SubNode;
-                        if (nodeModel2 != null) {
-                            NodeModel nodeModel3 = CopyNodeModel(nodeModel2, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
-                            item3.subNodeId = nodeModel3.identifier;
-                            item3.SubNode = nodeModel3;
-                            item3.attachedNodeId = newNodeModel.identifier;
+                    foreach (BracketModel bracket in bracketData) {
+                        NodeModel subNode = bracket?.SubNode;
+                        if (subNode != null) {
+                            NodeModel subNodeCopy = CopyNodeModel(subNode, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                            bracket.subNodeId = subNodeCopy.identifier;
+                            bracket.SubNode = subNodeCopy;
+                            bracket.attachedNodeId = newNodeModel.identifier;
                         }
                     }
 
@@ -384,36 +384,36 @@ public partial class NodeRepository {
                 }
 
                 if (source.ContentMapModels != null && source.ContentMapModels.Count > 0 && copySubMap) {
-                    ObservableCollection<MapModel> observableCollection4 = new ObservableCollection<MapModel>();
-                    ObservableCollection<ContentMapInfo> observableCollection5 = new ObservableCollection<ContentMapInfo>();
-                    List<string> list4 = new List<string>();
+                    ObservableCollection<MapModel> contentMaps = new ObservableCollection<MapModel>();
+                    ObservableCollection<ContentMapInfo> contentMapInfos = new ObservableCollection<ContentMapInfo>();
+                    List<string> contentMapIds = new List<string>();
                     foreach (MapModel contentMapModel in source.ContentMapModels) {
                         MapRepository mapRepository = new MapRepository(_databaseType);
                         MapModel mapModel = mapRepository.CopyMapModel(contentMapModel, saveToDatabase, buildNewId);
-                        observableCollection4.Add(mapModel);
-                        list4.Add(mapModel.Identifier);
+                        contentMaps.Add(mapModel);
+                        contentMapIds.Add(mapModel.Identifier);
                         mapModel.SourceNodeModel = newNodeModel;
                         ContentMapInfo contentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
                         if (contentMapInfo != null) {
-                            ContentMapInfo contentMapInfo2 = new ContentMapInfo(mapModel.identifier, contentMapInfo.ContentMapType);
-                            contentMapInfo2.ParentPath = new List<string>(contentMapInfo.ParentPath);
-                            observableCollection5.Add(contentMapInfo2);
+                            ContentMapInfo newContentMapInfo = new ContentMapInfo(mapModel.identifier, contentMapInfo.ContentMapType);
+                            newContentMapInfo.ParentPath = new List<string>(contentMapInfo.ParentPath);
+                            contentMapInfos.Add(newContentMapInfo);
                         }
                     }
 
-                    newNodeModel.ContentMapModels = observableCollection4;
-                    newNodeModel.ContentMapIds = new ObservableCollection<string>(list4);
-                    newNodeModel.ContentMapInfos = observableCollection5;
+                    newNodeModel.ContentMapModels = contentMaps;
+                    newNodeModel.ContentMapIds = new ObservableCollection<string>(contentMapIds);
+                    newNodeModel.ContentMapInfos = contentMapInfos;
                 }
 
                 if (source.LinkModels != null && source.LinkModels.Count > 0) {
-                    List<Model.Link.LinkModel> list5 = new List<Model.Link.LinkModel>();
+                    List<Model.Link.LinkModel> linkModels = new List<Model.Link.LinkModel>();
                     foreach (Model.Link.LinkModel linkModel in source.LinkModels) {
-                        Model.Link.LinkModel item4 = linkModel.CopyedLinkModel();
-                        list5.Add(item4);
+                        Model.Link.LinkModel linkCopy = linkModel.CopyedLinkModel();
+                        linkModels.Add(linkCopy);
                     }
 
-                    newNodeModel.LinkModels = new ObservableCollection<Model.Link.LinkModel>(list5);
+                    newNodeModel.LinkModels = new ObservableCollection<Model.Link.LinkModel>(linkModels);
                 }
 
                 if (saveToDatabase) {
