@@ -477,61 +477,61 @@ public partial class NodeRepository {
         nodeModel.SourceImageID = nodeModel.identifier;
         nodeModel.identifier = prefix + nodeModel.identifier;
         if (nodeModel.ContentMapIds != null && nodeModel.ContentMapIds.Count > 0) {
-            List<string> collection = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string contentMapId in nodeModel.ContentMapIds) {
-                string item = prefix + contentMapId;
-                collection.Add(item);
+                string prefixedId = prefix + contentMapId;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.ContentMapIds.Clear();
-            nodeModel.ContentMapIds.AddRange(collection);
+            nodeModel.ContentMapIds.AddRange(prefixedIds);
         }
 
         if (nodeModel.ContentMapInfos != null && nodeModel.ContentMapInfos.Count > 0) {
             foreach (ContentMapInfo contentMapInfo in nodeModel.ContentMapInfos) {
-                string contentMapId2 = prefix + contentMapInfo.ContentMapId;
-                contentMapInfo.ContentMapId = contentMapId2;
-                List<string> list = new List<string>();
-                foreach (string item2 in contentMapInfo.ParentPath) {
-                    string item3 = prefix + item2;
-                    list.Add(item3);
+                string prefixedMapId = prefix + contentMapInfo.ContentMapId;
+                contentMapInfo.ContentMapId = prefixedMapId;
+                List<string> parentPath = new List<string>();
+                foreach (string parentId in contentMapInfo.ParentPath) {
+                    string prefixedId = prefix + parentId;
+                    parentPath.Add(prefixedId);
                 }
 
-                contentMapInfo.ParentPath = list;
+                contentMapInfo.ParentPath = parentPath;
             }
         }
 
         if (nodeModel.LeftNodeIDs != null && nodeModel.LeftNodeIDs.Any()) {
-            List<string> collection2 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string leftNodeID in nodeModel.LeftNodeIDs) {
-                string item4 = prefix + leftNodeID;
-                collection2.Add(item4);
+                string prefixedId = prefix + leftNodeID;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.LeftNodeIDs.Clear();
-            nodeModel.LeftNodeIDs.AddRange(collection2);
+            nodeModel.LeftNodeIDs.AddRange(prefixedIds);
         }
 
         if (nodeModel.RightNodeIDs != null && nodeModel.RightNodeIDs.Any()) {
-            List<string> collection3 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string rightNodeID in nodeModel.RightNodeIDs) {
-                string item5 = prefix + rightNodeID;
-                collection3.Add(item5);
+                string prefixedId = prefix + rightNodeID;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.RightNodeIDs.Clear();
-            nodeModel.RightNodeIDs.AddRange(collection3);
+            nodeModel.RightNodeIDs.AddRange(prefixedIds);
         }
 
         if (nodeModel.ChildIds != null && nodeModel.ChildIds.Count > 0) {
-            List<string> collection4 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string childId in nodeModel.ChildIds) {
-                string item6 = prefix + childId;
-                collection4.Add(item6);
+                string prefixedId = prefix + childId;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.ChildIds.Clear();
-            nodeModel.ChildIds.AddRange(collection4);
+            nodeModel.ChildIds.AddRange(prefixedIds);
         }
 
         nodeModel.UpdateLineDataIDWithPrefix(prefix);
@@ -543,18 +543,18 @@ public partial class NodeRepository {
 
         if (nodeModel.BracketData != null && nodeModel.BracketData.Any()) {
             List<BracketModel> bracketData = nodeModel.BracketData;
-            foreach (BracketModel item7 in bracketData) {
-                if (item7 == null) {
+            foreach (BracketModel bracket in bracketData) {
+                if (bracket == null) {
                     break;
                 }
 
-                if (item7.SubNode == null) {
+                if (bracket.SubNode == null) {
                     break;
                 }
 
-                AddPrefixForNodeModel(item7.SubNode, prefix);
-                item7.subNodeId = item7.SubNode.identifier;
-                item7.attachedNodeId = nodeModel.identifier;
+                AddPrefixForNodeModel(bracket.SubNode, prefix);
+                bracket.subNodeId = bracket.SubNode.identifier;
+                bracket.attachedNodeId = nodeModel.identifier;
             }
 
             nodeModel.BracketData = bracketData;
@@ -617,9 +617,9 @@ public partial class NodeRepository {
     public override List<NodeModel> GetListByIdList(List<string> idlist) {
         NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
         List<NodeModel> list = new List<NodeModel>();
-        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
+        List<NodeTable> tables = nodeTableDal.GetListByIdList(idlist);
         foreach (string id in idlist) {
-            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            NodeTable nodeTable = tables.FirstOrDefault((NodeTable p) => p.identifier == id);
             if (nodeTable != null) {
                 NodeModel item = nodeTable.ToModel();
                 list.Add(item);
@@ -630,40 +630,40 @@ public partial class NodeRepository {
     }
 
     private List<NodeModel> GetBracketNodeForNode(NodeModel nodeModel, List<NodeModel> list, MapModel mapModel) {
-        List<NodeModel> list2 = new List<NodeModel>();
+        List<NodeModel> bracketNodes = new List<NodeModel>();
         if (nodeModel == null) {
-            return list2;
+            return bracketNodes;
         }
 
         List<BracketModel> bracketData = nodeModel.BracketData;
         if (bracketData != null && bracketData.Any()) {
             NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
-            foreach (BracketModel db in bracketData) {
-                NodeTable model = nodeTableDal.GetModel(db.subNodeId);
-                if (model != null) {
-                    NodeModel nodeModel2 = model.ToModel();
-                    nodeModel2.isBracketNode = true;
-                    nodeModel2.MapModel = mapModel;
-                    db.SubNode = nodeModel2;
-                    GetBracketNodeForNode(nodeModel2, list, mapModel);
-                    GetListByIdList(nodeModel2.ChildIds.ToList(), list, nodeModel2, mapModel);
-                    list2.Add(nodeModel2);
-                    list.Add(nodeModel2);
+            foreach (BracketModel bracket in bracketData) {
+                NodeTable nodeTable = nodeTableDal.GetModel(bracket.subNodeId);
+                if (nodeTable != null) {
+                    NodeModel subNode = nodeTable.ToModel();
+                    subNode.isBracketNode = true;
+                    subNode.MapModel = mapModel;
+                    bracket.SubNode = subNode;
+                    GetBracketNodeForNode(subNode, list, mapModel);
+                    GetListByIdList(subNode.ChildIds.ToList(), list, subNode, mapModel);
+                    bracketNodes.Add(subNode);
+                    list.Add(subNode);
                 }
             }
         }
 
-        return list2;
+        return bracketNodes;
     }
 
     public List<NodeModel> GetListByIdList(List<string> idlist, out List<NodeTable> nodeTables) {
         nodeTables = new List<NodeTable>();
         NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
         List<NodeModel> list = new List<NodeModel>();
-        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
-        nodeTables.AddRange(listByIdList);
+        List<NodeTable> tables = nodeTableDal.GetListByIdList(idlist);
+        nodeTables.AddRange(tables);
         foreach (string id in idlist) {
-            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            NodeTable nodeTable = tables.FirstOrDefault((NodeTable p) => p.identifier == id);
             if (nodeTable != null) {
                 NodeModel item = nodeTable.ToModel();
                 list.Add(item);
@@ -690,57 +690,56 @@ public partial class NodeRepository {
     }
 
     private void GetListByIdList(List<string> idlist, NodeModel parentModel) {
-        List<NodeModel> listByIdList = GetListByIdList(idlist);
-        new List<NodeModel>();
-        foreach (NodeModel item in listByIdList) {
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), item);
+        List<NodeModel> children = GetListByIdList(idlist);
+        foreach (NodeModel child in children) {
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), child);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
     }
 
     private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel) {
-        List<NodeModel> listByIdList = GetListByIdList(idlist);
-        foreach (NodeModel item in listByIdList) {
-            GetBracketNodeForNode(item, list, mapModel);
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel);
+        List<NodeModel> children = GetListByIdList(idlist);
+        foreach (NodeModel child in children) {
+            GetBracketNodeForNode(child, list, mapModel);
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), list, child, mapModel);
             }
             else {
-                relateLeftAndRightChild(item, mapModel);
+                relateLeftAndRightChild(child, mapModel);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
         relateLeftAndRightChild(parentModel, mapModel);
-        list.AddRange(listByIdList);
+        list.AddRange(children);
     }
 
     private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel, ref List<NodeTable> nodetables) {
         List<NodeTable> nodeTables = new List<NodeTable>();
-        List<NodeModel> listByIdList = GetListByIdList(idlist, out nodeTables);
+        List<NodeModel> children = GetListByIdList(idlist, out nodeTables);
         nodetables.AddRange(nodeTables);
-        foreach (NodeModel item in listByIdList) {
-            GetBracketNodeForNode(item, list, mapModel);
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel, ref nodetables);
+        foreach (NodeModel child in children) {
+            GetBracketNodeForNode(child, list, mapModel);
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), list, child, mapModel, ref nodetables);
             }
             else {
-                relateLeftAndRightChild(item, mapModel);
+                relateLeftAndRightChild(child, mapModel);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
         relateLeftAndRightChild(parentModel, mapModel);
-        list.AddRange(listByIdList);
+        list.AddRange(children);
     }
 
     private void relateLeftAndRightChild(NodeModel node, MapModel mapModel) {
@@ -757,9 +756,9 @@ public partial class NodeRepository {
 
         if (node.RightNodeIDs.Any()) {
             foreach (string rightNodeID in node.RightNodeIDs) {
-                foreach (NodeModel child2 in node.Children) {
-                    if (child2.Identifier == rightNodeID) {
-                        node.RightChildren.Add(child2);
+                foreach (NodeModel child in node.Children) {
+                    if (child.Identifier == rightNodeID) {
+                        node.RightChildren.Add(child);
                         break;
                     }
                 }
@@ -782,17 +781,17 @@ public partial class NodeRepository {
     public List<NodeModel> GetAllChildren(NodeModel parentModel) {
         try {
             List<NodeModel> list = new List<NodeModel>();
-            List<NodeModel> listByIdList = GetListByIdList(parentModel.Identifier);
-            list.AddRange(listByIdList);
+            List<NodeModel> children = GetListByIdList(parentModel.Identifier);
+            list.AddRange(children);
             parentModel.ChildIds = new ObservableCollection<string>();
-            foreach (NodeModel item in listByIdList) {
+            foreach (NodeModel child in children) {
                 if (parentModel != null) {
-                    item.Parent = parentModel;
-                    item.MapModel = parentModel.MapModel;
-                    parentModel.ChildIds.Add(item.Identifier);
+                    child.Parent = parentModel;
+                    child.MapModel = parentModel.MapModel;
+                    parentModel.ChildIds.Add(child.Identifier);
                 }
 
-                list.AddRange(GetAllChildren(item));
+                list.AddRange(GetAllChildren(child));
             }
 
             return list;
