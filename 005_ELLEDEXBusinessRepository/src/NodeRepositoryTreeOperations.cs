@@ -117,12 +117,12 @@ public partial class NodeRepository {
         try {
             if (obj.NodeType == MMNodeType.Image) {
                 string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-                string text = obj.Identifier + ".png";
+                string fileName = obj.Identifier + ".png";
                 if (!Directory.Exists(imageResFolder)) {
                     Directory.CreateDirectory(imageResFolder);
                 }
 
-                string path = Path.Combine(imageResFolder, text);
+                string path = Path.Combine(imageResFolder, fileName);
                 if (!File.Exists(path)) {
                     if (obj.ContentImage != null) {
                         File.WriteAllBytes(path, obj.ContentImage);
@@ -1294,10 +1294,10 @@ public partial class NodeRepository {
         try {
             if (File.Exists(filePath)) {
                 FileStream fileStream = new FileStream(filePath, FileMode.Open);
-                byte[] array = new byte[fileStream.Length];
-                fileStream.Read(array, 0, array.Length);
+                byte[] bytes = new byte[fileStream.Length];
+                fileStream.Read(bytes, 0, bytes.Length);
                 fileStream.Close();
-                node.ContentImage = array;
+                node.ContentImage = bytes;
             }
         }
         catch (Exception ex) {
@@ -1317,10 +1317,10 @@ public partial class NodeRepository {
         }
 
         if (node.ContentImage != null && node.ContentImage.Length != 0) {
-            int num = Convert.ToInt32(ConfigHelper.GetImageMaxSize());
-            long num2 = 1048576 * num;
-            if (node.ContentImage.Length > num2) {
-                node.ContentImage = CompressBytesToLessNumMB(node.ContentImage, num);
+            int maxSizeMB = Convert.ToInt32(ConfigHelper.GetImageMaxSize());
+            long maxBytes = 1048576 * maxSizeMB;
+            if (node.ContentImage.Length > maxBytes) {
+                node.ContentImage = CompressBytesToLessNumMB(node.ContentImage, maxSizeMB);
                 File.WriteAllBytes(contentImagePath, node.ContentImage);
             }
 
@@ -1333,36 +1333,36 @@ public partial class NodeRepository {
             return;
         }
 
-        int num = 2097152;
-        long num2 = 100L;
+        int maxBytes = 2097152;
+        long quality = 100L;
         try {
             Bitmap bitmap = ToBitmap(bitmapSource);
-            byte[] array = BitmapToByte(bitmap);
-            long num3 = array.Length;
-            if ((long)((float)num3 * (float)num2 * 1f / 100f) > num) {
-                num2 = num * 100 / num3;
+            byte[] bytes = BitmapToByte(bitmap);
+            long length = bytes.Length;
+            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num2 >= 100) {
+            if (quality >= 100) {
                 using (FileStream fileStream = new FileStream(imagePath, FileMode.Create)) {
-                    fileStream.Write(array, 0, array.Length);
+                    fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Dispose();
                 }
 
                 return;
             }
 
-            using Bitmap bitmap2 = new Bitmap(bitmap);
+            using Bitmap image = new Bitmap(bitmap);
             using MemoryStream memoryStream = new MemoryStream();
-            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, num2);
+            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, quality);
             ImageCodecInfo encoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault((ImageCodecInfo o) => o.FormatID == ImageFormat.Jpeg.Guid);
             EncoderParameters encoderParameters = new EncoderParameters(1);
             encoderParameters.Param[0] = encoderParameter;
-            bitmap2.Save(memoryStream, encoder, encoderParameters);
+            image.Save(memoryStream, encoder, encoderParameters);
             byte[] buffer = memoryStream.GetBuffer();
-            using FileStream fileStream2 = new FileStream(imagePath, FileMode.Create);
-            fileStream2.Write(buffer, 0, buffer.Length);
-            fileStream2.Dispose();
+            using FileStream outputStream = new FileStream(imagePath, FileMode.Create);
+            outputStream.Write(buffer, 0, buffer.Length);
+            outputStream.Dispose();
         }
         catch (Exception) {
         }
@@ -1380,21 +1380,21 @@ public partial class NodeRepository {
                 return new BitmapImage(new Uri(imagePath));
             }
 
-            int num = 2097152;
-            long num2 = 100L;
+            int maxBytes = 2097152;
+            long quality = 100L;
             if (importQuality == ImageImportQuality.Low) {
-                num2 = 30L;
+                quality = 30L;
             }
 
-            if ((long)((float)length * (float)num2 * 1f / 100f) > num) {
-                num2 = num * 100 / length;
+            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num2 >= 100) {
+            if (quality >= 100) {
                 return new BitmapImage(new Uri(imagePath));
             }
 
-            return CompressImage2BitmapSource(imagePath, num2);
+            return CompressImage2BitmapSource(imagePath, quality);
         }
         catch (Exception) {
             return null;
@@ -1409,26 +1409,26 @@ public partial class NodeRepository {
 
             BitmapImage bitmapImage = new BitmapImage(new Uri(imagePath));
             Bitmap bitmap = ToBitmap(bitmapImage);
-            long num = BitmapToByte(bitmap).Length;
+            long length = BitmapToByte(bitmap).Length;
             if (importQuality == ImageImportQuality.High) {
                 return bitmapImage;
             }
 
-            int num2 = 2097152;
-            long num3 = 100L;
+            int maxBytes = 2097152;
+            long quality = 100L;
             if (importQuality == ImageImportQuality.Low) {
-                num3 = 30L;
+                quality = 30L;
             }
 
-            if ((long)((float)num * (float)num3 * 1f / 100f) > num2) {
-                num3 = num2 * 100 / num;
+            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num3 >= 100) {
+            if (quality >= 100) {
                 return bitmapImage;
             }
 
-            return ToBitmapSource(ByteToBitmap(CompressImage(bitmap, num3)));
+            return ToBitmapSource(ByteToBitmap(CompressImage(bitmap, quality)));
         }
         catch (Exception) {
             return null;
@@ -1481,10 +1481,10 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            byte[] array = BitmapToByte(bitmap);
-            long num = 1048576 * numMB;
-            if (array.Length > num) {
-                int quality = (int)(num * 100 / array.Length);
+            byte[] bytes = BitmapToByte(bitmap);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
                 return ByteToBitmap(CompressImage(bitmap, quality));
             }
 
@@ -1502,12 +1502,12 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            Bitmap bitmap2 = ToBitmap(bitmap);
-            byte[] array = BitmapToByte(bitmap2);
-            long num = 1048576 * numMB;
-            if (array.Length > num) {
-                int quality = (int)(num * 100 / array.Length);
-                return CompressImage(bitmap2, quality);
+            Bitmap image = ToBitmap(bitmap);
+            byte[] bytes = BitmapToByte(image);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
+                return CompressImage(image, quality);
             }
 
             return null;
@@ -1524,9 +1524,9 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            long num = 1048576 * numMB;
-            if (bytes.Length > num) {
-                int quality = (int)(num * 100 / bytes.Length);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
                 return CompressImage(ByteToBitmap(bytes), quality);
             }
 
@@ -1597,21 +1597,21 @@ public partial class NodeRepository {
 
     public static string GetContentImagePath(NodeModel node) {
         string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-        string text = node.Identifier + ".png";
+        string fileName = node.Identifier + ".png";
         if (!Directory.Exists(imageResFolder)) {
             Directory.CreateDirectory(imageResFolder);
         }
 
-        string path = Path.Combine(imageResFolder, text);
+        string path = Path.Combine(imageResFolder, fileName);
         if (File.Exists(path)) {
             return path;
         }
 
         if (!string.IsNullOrEmpty(node.SourceImageID)) {
-            text = node.SourceImageID + ".png";
+            fileName = node.SourceImageID + ".png";
         }
 
-        path = Path.Combine(imageResFolder, text);
+        path = Path.Combine(imageResFolder, fileName);
         if (File.Exists(path)) {
             return path;
         }
@@ -1621,12 +1621,12 @@ public partial class NodeRepository {
 
     public static bool IsImageName(string id) {
         string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-        string text = id + ".png";
+        string fileName = id + ".png";
         if (!Directory.Exists(imageResFolder)) {
             Directory.CreateDirectory(imageResFolder);
         }
 
-        if (File.Exists(Path.Combine(imageResFolder, text))) {
+        if (File.Exists(Path.Combine(imageResFolder, fileName))) {
             return true;
         }
 
@@ -1635,16 +1635,16 @@ public partial class NodeRepository {
 
     public static byte[] ReadFileToByte(string imagePath) {
         FileStream fileStream = null;
-        byte[] array = new byte[0];
+        byte[] bytes = new byte[0];
         try {
             fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
             BinaryReader binaryReader = new BinaryReader(fileStream);
             binaryReader.BaseStream.Seek(0L, SeekOrigin.Begin);
-            return array = binaryReader.ReadBytes((int)binaryReader.BaseStream.Length);
+            return binaryReader.ReadBytes((int)binaryReader.BaseStream.Length);
         }
         catch (Exception ex) {
             Logger.LogException("从指定目录读取图片时出错！", ex);
-            return array;
+            return bytes;
         }
         finally {
             fileStream?.Close();
@@ -1653,8 +1653,7 @@ public partial class NodeRepository {
 
     public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, MapModel mapModel, bool recursively = true) {
         nodeModel.MapModel = mapModel;
-        string text = mapModel?.identifier;
-        UpdateNodesMapInfoRecursively(nodeModel, text, recursively);
+        UpdateNodesMapInfoRecursively(nodeModel, mapModel?.identifier, recursively);
     }
 
     public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, string mapId, bool recursively = true) {
