@@ -888,7 +888,6 @@ public partial class NodeRepository {
                     NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
                     FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
                     source.RemoveBracketModelbyId(preDeleteModel.subNodeId);
-                    _ = preDeleteModel.subNodeId;
                     if (subModel != null) {
                         DeleteByRecursion(subModel);
                     }
@@ -921,8 +920,8 @@ public partial class NodeRepository {
                 NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
                 FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
                 if (subModel.Parent != null && subModel.Parent.Children != null && subModel.Parent.Children.Contains(subModel)) {
-                    NodeModel source2 = subModel.Parent;
-                    RemoveSubModel(subModel, source2);
+                    NodeModel oldParent = subModel.Parent;
+                    RemoveSubModel(subModel, oldParent);
                 }
 
                 if (source.LeftChildren == null) {
@@ -1042,9 +1041,9 @@ public partial class NodeRepository {
                         source.BracketData = new List<BracketModel>();
                     }
 
-                    BracketModel bracketModel2 = source.BracketData.Find((BracketModel p) => p.subNodeId == bracketModel.subNodeId);
-                    if (bracketModel2 != null) {
-                        source.BracketData.Remove(bracketModel2);
+                    BracketModel oldBracketModel = source.BracketData.Find((BracketModel p) => p.subNodeId == bracketModel.subNodeId);
+                    if (oldBracketModel != null) {
+                        source.BracketData.Remove(oldBracketModel);
                     }
 
                     source.BracketData.Add(bracketModel);
@@ -1210,15 +1209,15 @@ public partial class NodeRepository {
         source.ContentMapModels.Add(contentMapModel);
         contentMapModel.SourceNodeModel = source;
         ContentMapInfo contentMapInfo = new ContentMapInfo(contentMapModel.identifier, contentMapType);
-        List<string> list = new List<string>();
+        List<string> parentPath = new List<string>();
         for (MapModel mapModel = oldParentMap; mapModel != null; mapModel = mapModel.ParentFileModel) {
-            list.Insert(0, mapModel.identifier);
+            parentPath.Insert(0, mapModel.identifier);
         }
 
-        contentMapInfo.ParentPath = list;
-        ContentMapInfo contentMapInfo2 = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
-        if (contentMapInfo2 != null) {
-            source.ContentMapInfos.Remove(contentMapInfo2);
+        contentMapInfo.ParentPath = parentPath;
+        ContentMapInfo oldContentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
+        if (oldContentMapInfo != null) {
+            source.ContentMapInfos.Remove(oldContentMapInfo);
         }
 
         source.ContentMapInfos.Add(contentMapInfo);
@@ -1229,7 +1228,6 @@ public partial class NodeRepository {
         if (source.ContentMapIds.Contains(contentMapModel.Identifier)) {
             source.ContentMapIds.Remove(contentMapModel.Identifier);
             source.ContentMapModels.Remove(contentMapModel);
-            _ = source.ContentMapModels.Count;
         }
 
         if (source.ContentMapInfos != null) {
@@ -1680,9 +1678,9 @@ public partial class NodeRepository {
 
             if (source.Children != null) {
                 foreach (NodeModel child in source.Children) {
-                    List<NodeModel> list2 = SearchResultForNodeWithKey(key, child);
-                    if (list2.Count > 0) {
-                        list.AddRange(list2);
+                    List<NodeModel> childMatches = SearchResultForNodeWithKey(key, child);
+                    if (childMatches.Count > 0) {
+                        list.AddRange(childMatches);
                     }
                 }
             }
@@ -1697,7 +1695,7 @@ public partial class NodeRepository {
 
     public void ValidateChildModel(NodeModel nodeModel) {
         try {
-            bool flag = true;
+            bool intact = true;
             if (nodeModel.Children != null && nodeModel.Children.Count > 0) {
                 if (nodeModel.LeftNodeIDs == null) {
                     nodeModel.LeftNodeIDs = new ObservableCollection<string>();
@@ -1707,54 +1705,54 @@ public partial class NodeRepository {
                     nodeModel.RightNodeIDs = new ObservableCollection<string>();
                 }
 
-                List<string> list = new List<string>();
+                List<string> unplacedIds = new List<string>();
                 foreach (string childId in nodeModel.ChildIds) {
-                    bool flag2 = nodeModel.LeftNodeIDs.Contains(childId);
+                    bool found = nodeModel.LeftNodeIDs.Contains(childId);
                     if (nodeModel.RightNodeIDs.Contains(childId)) {
-                        if (flag2) {
+                        if (found) {
                             nodeModel.RightNodeIDs.Remove(childId);
-                            List<NodeModel> list2 = new List<NodeModel>();
-                            list2.AddRange(nodeModel.RightChildren);
-                            foreach (NodeModel item in list2) {
-                                if (item.Identifier.Equals(childId)) {
-                                    nodeModel.RightChildren.Remove(item);
-                                    flag = false;
+                            List<NodeModel> rightChildren = new List<NodeModel>();
+                            rightChildren.AddRange(nodeModel.RightChildren);
+                            foreach (NodeModel rightChild in rightChildren) {
+                                if (rightChild.Identifier.Equals(childId)) {
+                                    nodeModel.RightChildren.Remove(rightChild);
+                                    intact = false;
                                 }
                             }
 
                             continue;
                         }
 
-                        flag2 = true;
+                        found = true;
                     }
 
-                    if (!flag2) {
-                        list.Add(childId);
-                        flag = false;
+                    if (!found) {
+                        unplacedIds.Add(childId);
+                        intact = false;
                     }
                 }
 
-                foreach (string item2 in list) {
+                foreach (string id in unplacedIds) {
                     if (nodeModel.RightNodeIDs.Count >= 2 && nodeModel.RightNodeIDs.Count > nodeModel.LeftNodeIDs.Count) {
-                        nodeModel.LeftNodeIDs.Add(item2);
+                        nodeModel.LeftNodeIDs.Add(id);
                         foreach (NodeModel child in nodeModel.Children) {
-                            if (child.Identifier.Equals(item2)) {
+                            if (child.Identifier.Equals(id)) {
                                 nodeModel.LeftChildren.Add(child);
                             }
                         }
                     }
                     else {
-                        nodeModel.RightNodeIDs.Add(item2);
-                        foreach (NodeModel child2 in nodeModel.Children) {
-                            if (child2.Identifier.Equals(item2)) {
-                                nodeModel.RightChildren.Add(child2);
+                        nodeModel.RightNodeIDs.Add(id);
+                        foreach (NodeModel child in nodeModel.Children) {
+                            if (child.Identifier.Equals(id)) {
+                                nodeModel.RightChildren.Add(child);
                             }
                         }
                     }
                 }
             }
 
-            if (!flag) {
+            if (!intact) {
                 SaveToDatabase(nodeModel);
             }
         }
@@ -1780,10 +1778,10 @@ public partial class NodeRepository {
         }
 
         node.RightChildren = new ObservableCollection<NodeModel>();
-        foreach (string subID2 in node.RightNodeIDs) {
-            NodeModel nodeModel2 = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID2));
-            if (nodeModel2 != null) {
-                node.RightChildren.Add(nodeModel2);
+        foreach (string subID in node.RightNodeIDs) {
+            NodeModel nodeModel = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID));
+            if (nodeModel != null) {
+                node.RightChildren.Add(nodeModel);
             }
         }
     }
@@ -1792,14 +1790,14 @@ public partial class NodeRepository {
         List<Model.Formula.FormulaModel> list = new List<Model.Formula.FormulaModel>();
         if (model.FormulaModels != null && model.FormulaModels.Count > 0) {
             foreach (Model.Formula.FormulaModel formulaModel in model.FormulaModels) {
-                Model.Formula.FormulaModel item = new Model.Formula.FormulaModel {
+                Model.Formula.FormulaModel copy = new Model.Formula.FormulaModel {
                     formulaLatex = formulaModel.formulaLatex,
                     formulaId = formulaModel.formulaId,
                     formulaLocation = formulaModel.formulaLocation,
                     formulaBase64 = formulaModel.formulaBase64,
                     formulaSvgBase64 = formulaModel.formulaSvgBase64
                 };
-                list.Add(item);
+                list.Add(copy);
             }
         }
 
@@ -1848,12 +1846,12 @@ public partial class NodeRepository {
             nodeModel.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
         }
 
-        Model.Formula.FormulaModel item = new Model.Formula.FormulaModel();
-        item.formulaLatex = formulaCode;
-        item.formulaId = imageID;
-        item.formulaLocation = location;
-        item.formulaBase64 = image;
-        nodeModel.FormulaModels.Add(item);
+        Model.Formula.FormulaModel formulaModel = new Model.Formula.FormulaModel();
+        formulaModel.formulaLatex = formulaCode;
+        formulaModel.formulaId = imageID;
+        formulaModel.formulaLocation = location;
+        formulaModel.formulaBase64 = image;
+        nodeModel.FormulaModels.Add(formulaModel);
     }
 
     public NodeModel CreateRootModel(MapModel mapModel, bool isSave, bool needCreateDefaultChild = false, string text = null) {
@@ -1864,23 +1862,23 @@ public partial class NodeRepository {
         mapModel.RootNodeId = nodeModel.Identifier;
         if (needCreateDefaultChild) {
             if (!string.IsNullOrEmpty(text)) {
-                string value = LanguageHelper.GetValue("Theme");
-                string value2 = LanguageHelper.GetValue("ChildTheme");
+                string themeText = LanguageHelper.GetValue("Theme");
+                string childThemeText = LanguageHelper.GetValue("ChildTheme");
                 for (int i = 0; i < 2; i++) {
-                    NodeModel nodeModel2 = CreateNodeModel(mapModel);
-                    nodeModel2.NodeType = MMNodeType.Branch;
-                    nodeModel2.Text = value;
-                    AddSubModel(nodeModel2, null, saveData: false, nodeModel);
-                    NodeModel nodeModel3 = CreateNodeModel(mapModel);
-                    nodeModel3.NodeType = MMNodeType.Topic;
-                    nodeModel3.Text = value2;
-                    AddSubModel(nodeModel3, null, saveData: false, nodeModel2);
+                    NodeModel branch = CreateNodeModel(mapModel);
+                    branch.NodeType = MMNodeType.Branch;
+                    branch.Text = themeText;
+                    AddSubModel(branch, null, saveData: false, nodeModel);
+                    NodeModel topic = CreateNodeModel(mapModel);
+                    topic.NodeType = MMNodeType.Topic;
+                    topic.Text = childThemeText;
+                    AddSubModel(topic, null, saveData: false, branch);
                 }
             }
             else {
-                NodeModel nodeModel4 = CreateNodeModel(mapModel);
-                nodeModel4.NodeType = MMNodeType.Branch;
-                AddSubModel(nodeModel4, null, saveData: false, nodeModel);
+                NodeModel branch = CreateNodeModel(mapModel);
+                branch.NodeType = MMNodeType.Branch;
+                AddSubModel(branch, null, saveData: false, nodeModel);
             }
         }
 
