@@ -803,43 +803,43 @@ public partial class NodeRepository {
     }
 
     public NodeModel CopySelf(NodeModel nodeModel) {
-        NodeModel nodeModel2 = new NodeModel();
-        nodeModel.CopyTo(nodeModel2, Guid.NewGuid().ToString());
+        NodeModel copy = new NodeModel();
+        nodeModel.CopyTo(copy, Guid.NewGuid().ToString());
         if (nodeModel.NodeType == MMNodeType.Image) {
             if (!string.IsNullOrEmpty(nodeModel.SourceImageID)) {
-                nodeModel2.SourceImageID = nodeModel.SourceImageID;
+                copy.SourceImageID = nodeModel.SourceImageID;
             }
             else {
-                nodeModel2.SourceImageID = nodeModel.Identifier;
+                copy.SourceImageID = nodeModel.Identifier;
             }
         }
 
-        nodeModel2.NodeType = nodeModel.NodeType;
-        nodeModel2.Text = nodeModel.Text;
-        nodeModel2.FontName = nodeModel.FontName;
-        nodeModel2.FontSize = nodeModel.FontSize;
-        nodeModel2.FontStyle = nodeModel.FontStyle;
-        nodeModel2.TextColor = nodeModel.TextColor;
-        nodeModel2.BackColor = nodeModel.BackColor;
-        nodeModel2.BorderColor = nodeModel.BorderColor;
-        nodeModel2.ImageSize = nodeModel.ImageSize;
-        nodeModel2.Alignment = nodeModel.Alignment;
-        nodeModel2.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
+        copy.NodeType = nodeModel.NodeType;
+        copy.Text = nodeModel.Text;
+        copy.FontName = nodeModel.FontName;
+        copy.FontSize = nodeModel.FontSize;
+        copy.FontStyle = nodeModel.FontStyle;
+        copy.TextColor = nodeModel.TextColor;
+        copy.BackColor = nodeModel.BackColor;
+        copy.BorderColor = nodeModel.BorderColor;
+        copy.ImageSize = nodeModel.ImageSize;
+        copy.Alignment = nodeModel.Alignment;
+        copy.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
         if (nodeModel.FormulaModels != null) {
-            nodeModel2.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
+            copy.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
         }
 
-        nodeModel2.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
-        nodeModel2.CurrentBorderColor = nodeModel.CurrentBorderColor;
-        nodeModel2.CurrentBackColor = nodeModel.CurrentBackColor;
-        nodeModel2.CurrentFontName = nodeModel.CurrentFontName;
-        nodeModel2.CurrentFontSize = nodeModel.CurrentFontSize;
-        nodeModel2.CurrentFontStyle = nodeModel.CurrentFontStyle;
-        nodeModel2.CurrentTextColor = nodeModel.CurrentTextColor;
+        copy.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
+        copy.CurrentBorderColor = nodeModel.CurrentBorderColor;
+        copy.CurrentBackColor = nodeModel.CurrentBackColor;
+        copy.CurrentFontName = nodeModel.CurrentFontName;
+        copy.CurrentFontSize = nodeModel.CurrentFontSize;
+        copy.CurrentFontStyle = nodeModel.CurrentFontStyle;
+        copy.CurrentTextColor = nodeModel.CurrentTextColor;
         if (nodeModel.ContentImage != null) {
-            nodeModel2.ContentImage = nodeModel.ContentImage;
+            copy.ContentImage = nodeModel.ContentImage;
         }
-        return nodeModel2;
+        return copy;
     }
 
     private void DeleteSubModel(NodeModel subModel, NodeModel source) {
@@ -1003,20 +1003,20 @@ public partial class NodeRepository {
                 }
 
                 MapModel mapModel = source.MapModel;
-                List<MapModel> list = new List<MapModel>();
+                List<MapModel> tempMaps = new List<MapModel>();
                 if (saveData) {
                     SaveData(subModel);
                     SaveToDatabase(source);
-                    List<MapModel> list2 = new List<MapModel>();
+                    List<MapModel> mapsToSave = new List<MapModel>();
                     MapRepository mapRepository = new MapRepository(_databaseType);
                     if (mapModel != null) {
-                        list2.Add(mapModel);
+                        mapsToSave.Add(mapModel);
                         FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
                     }
 
-                    list2.AddRange(list);
-                    if (list2.Count > 0) {
-                        mapRepository.SaveToDatabase(list2);
+                    mapsToSave.AddRange(tempMaps);
+                    if (mapsToSave.Count > 0) {
+                        mapRepository.SaveToDatabase(mapsToSave);
                     }
                 }
             });
@@ -1056,20 +1056,20 @@ public partial class NodeRepository {
                     }
 
                     MapModel mapModel = source.MapModel;
-                    List<MapModel> list = new List<MapModel>();
+                    List<MapModel> tempMaps = new List<MapModel>();
                     if (saveData) {
                         SaveData(bracketNodeModel);
                         SaveToDatabase(source);
-                        List<MapModel> list2 = new List<MapModel>();
+                        List<MapModel> mapsToSave = new List<MapModel>();
                         MapRepository mapRepository = new MapRepository(_databaseType);
                         if (mapModel != null) {
-                            list2.Add(mapModel);
+                            mapsToSave.Add(mapModel);
                             FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
                         }
 
-                        list2.AddRange(list);
-                        if (list2.Count > 0) {
-                            mapRepository.SaveToDatabase(list2);
+                        mapsToSave.AddRange(tempMaps);
+                        if (mapsToSave.Count > 0) {
+                            mapRepository.SaveToDatabase(mapsToSave);
                         }
                     }
                 }
@@ -1337,7 +1337,7 @@ public partial class NodeRepository {
             Bitmap bitmap = ToBitmap(bitmapSource);
             byte[] bytes = BitmapToByte(bitmap);
             long length = bytes.Length;
-            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
                 quality = maxBytes * 100 / length;
             }
 
@@ -1384,7 +1384,7 @@ public partial class NodeRepository {
                 quality = 30L;
             }
 
-            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
                 quality = maxBytes * 100 / length;
             }
 
@@ -1418,7 +1418,7 @@ public partial class NodeRepository {
                 quality = 30L;
             }
 
-            if ((long)((float)length * (float)quality * 1f / 100f) > maxBytes) {
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
                 quality = maxBytes * 100 / length;
             }
 
