@@ -266,11 +266,11 @@ namespace ELLEDEX.Business.Repository
                     ObservableCollection<NodeModel> list = new ObservableCollection<NodeModel>();
                     foreach (NodeModel sourceSubModel in source.Children)
                     {
-                        NodeModel sourceSubModel1 = CopyNodeModel(sourceSubModel, saveToDatabase);
-                        sourceSubModel1.ParentId = target.Identifier;
-                        sourceSubModel1.Parent = target;
-                        list.Add(sourceSubModel1);
-                        list1.Add(sourceSubModel1.Identifier);
+                        NodeModel childCopy = CopyNodeModel(sourceSubModel, saveToDatabase);
+                        childCopy.ParentId = target.Identifier;
+                        childCopy.Parent = target;
+                        list.Add(childCopy);
+                        list1.Add(childCopy.Identifier);
                     }
 
                     if (source.LeftNodeIDs != null && source.LeftNodeIDs.Count > 0)
@@ -734,10 +734,10 @@ namespace ELLEDEX.Business.Repository
 
                     SaveToDatabase(source);
 
-                    MapModel source2 = source.MapModel;
-                    if (source2 != null)
+                    MapModel mapModel = source.MapModel;
+                    if (mapModel != null)
                     {
-                        FileModifyCheckManager.GetInstance().CheckFileModifyState(source2, _databaseType);
+                        FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
                     }
                 }
             }
@@ -1540,13 +1540,13 @@ namespace ELLEDEX.Business.Repository
             {
                 foreach (FormulaModel formula in model.FormulaModels)
                 {
-                    FormulaModel formula2 = new FormulaModel();
-                    formula2.formulaLatex = formula.formulaLatex;
-                    formula2.formulaId = formula.formulaId;
-                    formula2.formulaLocation = formula.formulaLocation;
-                    formula2.formulaBase64 = formula.formulaBase64;
-                    formula2.formulaSvgBase64 = formula.formulaSvgBase64;
-                    list.Add(formula2);
+                    FormulaModel copy = new FormulaModel();
+                    copy.formulaLatex = formula.formulaLatex;
+                    copy.formulaId = formula.formulaId;
+                    copy.formulaLocation = formula.formulaLocation;
+                    copy.formulaBase64 = formula.formulaBase64;
+                    copy.formulaSvgBase64 = formula.formulaSvgBase64;
+                    list.Add(copy);
                 }
             }
             return list;
