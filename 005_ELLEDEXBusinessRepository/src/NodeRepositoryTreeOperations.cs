@@ -722,9 +722,8 @@ public partial class NodeRepository {
     }
 
     private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel, ref List<NodeTable> nodetables) {
-        List<NodeTable> nodeTables = new List<NodeTable>();
-        List<NodeModel> children = GetListByIdList(idlist, out nodeTables);
-        nodetables.AddRange(nodeTables);
+        List<NodeModel> children = GetListByIdList(idlist, out List<NodeTable> childTables);
+        nodetables.AddRange(childTables);
         foreach (NodeModel child in children) {
             GetBracketNodeForNode(child, list, mapModel);
             child.Parent = parentModel;
