@@ -49,8 +49,8 @@ public partial class NodeRepository {
         }
         else {
             new NodeTableDal(_databaseType).Delete(obj.Identifier);
-            foreach (NodeModel child2 in obj.Children) {
-                RemoveData(child2);
+            foreach (NodeModel child in obj.Children) {
+                RemoveData(child);
             }
         }
     }
@@ -117,12 +117,12 @@ public partial class NodeRepository {
         try {
             if (obj.NodeType == MMNodeType.Image) {
                 string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-                string text = obj.Identifier + ".png";
+                string fileName = obj.Identifier + ".png";
                 if (!Directory.Exists(imageResFolder)) {
                     Directory.CreateDirectory(imageResFolder);
                 }
 
-                string path = Path.Combine(imageResFolder, text);
+                string path = Path.Combine(imageResFolder, fileName);
                 if (!File.Exists(path)) {
                     if (obj.ContentImage != null) {
                         File.WriteAllBytes(path, obj.ContentImage);
@@ -188,17 +188,17 @@ public partial class NodeRepository {
 
     public List<NodeModel> CopyNodeModelsWithoutSave(List<NodeModel> nodeModels, ref Dictionary<string, string> idPairs, bool copySubMap = true, bool buildNewId = true) {
         if (nodeModels != null && nodeModels.Count > 0) {
-            List<NodeModel> list = new List<NodeModel>();
+            List<NodeModel> copies = new List<NodeModel>();
             foreach (NodeModel nodeModel in nodeModels) {
-                NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
-                list.Add(item);
+                NodeModel copy = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                copies.Add(copy);
             }
 
-            foreach (NodeModel item2 in list) {
-                UpdateNodeModelLineIDs(item2, idPairs);
+            foreach (NodeModel copy in copies) {
+                UpdateNodeModelLineIDs(copy, idPairs);
             }
 
-            return list;
+            return copies;
         }
 
         return null;
@@ -210,8 +210,8 @@ public partial class NodeRepository {
             DataInstanceManager.DataTransactionChangeAction(delegate {
                 Dictionary<string, string> idPairs = new Dictionary<string, string>();
                 foreach (NodeModel nodeModel in nodeModels) {
-                    NodeModel item = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
-                    newNodeModels.Add(item);
+                    NodeModel copy = CopyNodeModel(nodeModel, ref idPairs, saveToDatabase: false, copySubMap, buildNewId);
+                    newNodeModels.Add(copy);
                 }
 
                 foreach (NodeModel newNodeModel in newNodeModels) {
@@ -243,10 +243,10 @@ public partial class NodeRepository {
 
     public NodeModel CopyNodeModel(NodeModel source, bool saveToDatabase, bool copySubMap = true, bool buildNewId = true) {
         if (source != null) {
-            List<NodeModel> source2 = new List<NodeModel> { source };
-            List<NodeModel> list = CopyNodeModels(source2, saveToDatabase, copySubMap, buildNewId);
-            if (list != null && list.Count > 0) {
-                return list[0];
+            List<NodeModel> sources = new List<NodeModel> { source };
+            List<NodeModel> copies = CopyNodeModels(sources, saveToDatabase, copySubMap, buildNewId);
+            if (copies != null && copies.Count > 0) {
+                return copies[0];
             }
         }
 
@@ -279,12 +279,12 @@ public partial class NodeRepository {
                 }
 
                 newNodeModel.MapId = source.MapId;
-                string text = null;
+                string newId = null;
                 if (buildNewId) {
-                    text = Guid.NewGuid().ToString();
+                    newId = Guid.NewGuid().ToString();
                 }
 
-                source.CopyTo(newNodeModel, text);
+                source.CopyTo(newNodeModel, newId);
                 if (tempIDPairs != null && source.identifier != null && !tempIDPairs.ContainsKey(source.identifier)) {
                     tempIDPairs.Add(source.identifier, newNodeModel.identifier);
                 }
@@ -315,67 +315,67 @@ public partial class NodeRepository {
                 }
 
                 if (source.Children.Count > 0 || (source.ChildIds != null && source.ChildIds.Any())) {
-                    ObservableCollection<NodeModel> observableCollection = new ObservableCollection<NodeModel>();
-                    List<string> list = new List<string>();
+                    ObservableCollection<NodeModel> children = new ObservableCollection<NodeModel>();
+                    List<string> childIds = new List<string>();
                     foreach (NodeModel child in source.Children) {
-                        NodeModel nodeModel = CopyNodeModel(child, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
-                        nodeModel.ParentId = newNodeModel.Identifier;
-                        nodeModel.Parent = newNodeModel;
-                        observableCollection.Add(nodeModel);
-                        list.Add(nodeModel.Identifier);
+                        NodeModel childCopy = CopyNodeModel(child, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                        childCopy.ParentId = newNodeModel.Identifier;
+                        childCopy.Parent = newNodeModel;
+                        children.Add(childCopy);
+                        childIds.Add(childCopy.Identifier);
                     }
 
                     if (source.LeftNodeIDs != null && source.LeftNodeIDs.Count > 0) {
-                        List<string> list2 = new List<string>();
-                        ObservableCollection<NodeModel> observableCollection2 = new ObservableCollection<NodeModel>();
+                        List<string> leftNodeIds = new List<string>();
+                        ObservableCollection<NodeModel> leftChildren = new ObservableCollection<NodeModel>();
                         foreach (string leftNodeID in source.LeftNodeIDs) {
-                            if (tempIDPairs.TryGetValue(leftNodeID, out var value)) {
-                                list2.Add(value);
-                                foreach (NodeModel item in observableCollection) {
-                                    if (item.Identifier.Equals(value)) {
-                                        observableCollection2.Add(item);
+                            if (tempIDPairs.TryGetValue(leftNodeID, out var copyId)) {
+                                leftNodeIds.Add(copyId);
+                                foreach (NodeModel childCopy in children) {
+                                    if (childCopy.Identifier.Equals(copyId)) {
+                                        leftChildren.Add(childCopy);
                                         break;
                                     }
                                 }
                             }
                         }
 
-                        newNodeModel.LeftNodeIDs = new ObservableCollection<string>(list2);
-                        newNodeModel.LeftChildren = observableCollection2;
+                        newNodeModel.LeftNodeIDs = new ObservableCollection<string>(leftNodeIds);
+                        newNodeModel.LeftChildren = leftChildren;
                     }
 
                     if (source.RightNodeIDs != null && source.RightNodeIDs.Count > 0) {
-                        List<string> list3 = new List<string>();
-                        ObservableCollection<NodeModel> observableCollection3 = new ObservableCollection<NodeModel>();
+                        List<string> rightNodeIds = new List<string>();
+                        ObservableCollection<NodeModel> rightChildren = new ObservableCollection<NodeModel>();
                         foreach (string rightNodeID in source.RightNodeIDs) {
-                            if (tempIDPairs.TryGetValue(rightNodeID, out var value2)) {
-                                list3.Add(value2);
-                                foreach (NodeModel item2 in observableCollection) {
-                                    if (item2.Identifier.Equals(value2)) {
-                                        observableCollection3.Add(item2);
+                            if (tempIDPairs.TryGetValue(rightNodeID, out var copyId)) {
+                                rightNodeIds.Add(copyId);
+                                foreach (NodeModel childCopy in children) {
+                                    if (childCopy.Identifier.Equals(copyId)) {
+                                        rightChildren.Add(childCopy);
                                         break;
                                     }
                                 }
                             }
                         }
 
-                        newNodeModel.RightNodeIDs = new ObservableCollection<string>(list3);
-                        newNodeModel.RightChildren = observableCollection3;
+                        newNodeModel.RightNodeIDs = new ObservableCollection<string>(rightNodeIds);
+                        newNodeModel.RightChildren = rightChildren;
                     }
 
-                    newNodeModel.ChildIds = new ObservableCollection<string>(list);
-                    newNodeModel.Children = observableCollection;
+                    newNodeModel.ChildIds = new ObservableCollection<string>(childIds);
+                    newNodeModel.Children = children;
                 }
 
                 if (source.BracketData != null && source.BracketData.Any()) {
                     List<BracketModel> bracketData = source.BracketData.Select(p => p == null ? null : new BracketModel { subNodeId = p.subNodeId, attachedNodeId = p.attachedNodeId, SubNode = p.SubNode, BracketDictionary = p.BracketDictionary }).ToList();
-                    foreach (BracketModel item3 in bracketData) {
-                        NodeModel nodeModel2 = item3?.SubNode;
-                        if (nodeModel2 != null) {
-                            NodeModel nodeModel3 = CopyNodeModel(nodeModel2, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
-                            item3.subNodeId = nodeModel3.identifier;
-                            item3.SubNode = nodeModel3;
-                            item3.attachedNodeId = newNodeModel.identifier;
+                    foreach (BracketModel bracket in bracketData) {
+                        NodeModel subNode = bracket?.SubNode;
+                        if (subNode != null) {
+                            NodeModel subNodeCopy = CopyNodeModel(subNode, ref tempIDPairs, saveToDatabase, copySubMap, buildNewId);
+                            bracket.subNodeId = subNodeCopy.identifier;
+                            bracket.SubNode = subNodeCopy;
+                            bracket.attachedNodeId = newNodeModel.identifier;
                         }
                     }
 
@@ -384,36 +384,36 @@ public partial class NodeRepository {
                 }
 
                 if (source.ContentMapModels != null && source.ContentMapModels.Count > 0 && copySubMap) {
-                    ObservableCollection<MapModel> observableCollection4 = new ObservableCollection<MapModel>();
-                    ObservableCollection<ContentMapInfo> observableCollection5 = new ObservableCollection<ContentMapInfo>();
-                    List<string> list4 = new List<string>();
+                    ObservableCollection<MapModel> contentMaps = new ObservableCollection<MapModel>();
+                    ObservableCollection<ContentMapInfo> contentMapInfos = new ObservableCollection<ContentMapInfo>();
+                    List<string> contentMapIds = new List<string>();
                     foreach (MapModel contentMapModel in source.ContentMapModels) {
                         MapRepository mapRepository = new MapRepository(_databaseType);
                         MapModel mapModel = mapRepository.CopyMapModel(contentMapModel, saveToDatabase, buildNewId);
-                        observableCollection4.Add(mapModel);
-                        list4.Add(mapModel.Identifier);
+                        contentMaps.Add(mapModel);
+                        contentMapIds.Add(mapModel.Identifier);
                         mapModel.SourceNodeModel = newNodeModel;
                         ContentMapInfo contentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
                         if (contentMapInfo != null) {
-                            ContentMapInfo contentMapInfo2 = new ContentMapInfo(mapModel.identifier, contentMapInfo.ContentMapType);
-                            contentMapInfo2.ParentPath = new List<string>(contentMapInfo.ParentPath);
-                            observableCollection5.Add(contentMapInfo2);
+                            ContentMapInfo newContentMapInfo = new ContentMapInfo(mapModel.identifier, contentMapInfo.ContentMapType);
+                            newContentMapInfo.ParentPath = new List<string>(contentMapInfo.ParentPath);
+                            contentMapInfos.Add(newContentMapInfo);
                         }
                     }
 
-                    newNodeModel.ContentMapModels = observableCollection4;
-                    newNodeModel.ContentMapIds = new ObservableCollection<string>(list4);
-                    newNodeModel.ContentMapInfos = observableCollection5;
+                    newNodeModel.ContentMapModels = contentMaps;
+                    newNodeModel.ContentMapIds = new ObservableCollection<string>(contentMapIds);
+                    newNodeModel.ContentMapInfos = contentMapInfos;
                 }
 
                 if (source.LinkModels != null && source.LinkModels.Count > 0) {
-                    List<Model.Link.LinkModel> list5 = new List<Model.Link.LinkModel>();
+                    List<Model.Link.LinkModel> linkModels = new List<Model.Link.LinkModel>();
                     foreach (Model.Link.LinkModel linkModel in source.LinkModels) {
-                        Model.Link.LinkModel item4 = linkModel.CopyedLinkModel();
-                        list5.Add(item4);
+                        Model.Link.LinkModel linkCopy = linkModel.CopyedLinkModel();
+                        linkModels.Add(linkCopy);
                     }
 
-                    newNodeModel.LinkModels = new ObservableCollection<Model.Link.LinkModel>(list5);
+                    newNodeModel.LinkModels = new ObservableCollection<Model.Link.LinkModel>(linkModels);
                 }
 
                 if (saveToDatabase) {
@@ -477,61 +477,61 @@ public partial class NodeRepository {
         nodeModel.SourceImageID = nodeModel.identifier;
         nodeModel.identifier = prefix + nodeModel.identifier;
         if (nodeModel.ContentMapIds != null && nodeModel.ContentMapIds.Count > 0) {
-            List<string> collection = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string contentMapId in nodeModel.ContentMapIds) {
-                string item = prefix + contentMapId;
-                collection.Add(item);
+                string prefixedId = prefix + contentMapId;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.ContentMapIds.Clear();
-            nodeModel.ContentMapIds.AddRange(collection);
+            nodeModel.ContentMapIds.AddRange(prefixedIds);
         }
 
         if (nodeModel.ContentMapInfos != null && nodeModel.ContentMapInfos.Count > 0) {
             foreach (ContentMapInfo contentMapInfo in nodeModel.ContentMapInfos) {
-                string contentMapId2 = prefix + contentMapInfo.ContentMapId;
-                contentMapInfo.ContentMapId = contentMapId2;
-                List<string> list = new List<string>();
-                foreach (string item2 in contentMapInfo.ParentPath) {
-                    string item3 = prefix + item2;
-                    list.Add(item3);
+                string prefixedMapId = prefix + contentMapInfo.ContentMapId;
+                contentMapInfo.ContentMapId = prefixedMapId;
+                List<string> parentPath = new List<string>();
+                foreach (string parentId in contentMapInfo.ParentPath) {
+                    string prefixedId = prefix + parentId;
+                    parentPath.Add(prefixedId);
                 }
 
-                contentMapInfo.ParentPath = list;
+                contentMapInfo.ParentPath = parentPath;
             }
         }
 
         if (nodeModel.LeftNodeIDs != null && nodeModel.LeftNodeIDs.Any()) {
-            List<string> collection2 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string leftNodeID in nodeModel.LeftNodeIDs) {
-                string item4 = prefix + leftNodeID;
-                collection2.Add(item4);
+                string prefixedId = prefix + leftNodeID;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.LeftNodeIDs.Clear();
-            nodeModel.LeftNodeIDs.AddRange(collection2);
+            nodeModel.LeftNodeIDs.AddRange(prefixedIds);
         }
 
         if (nodeModel.RightNodeIDs != null && nodeModel.RightNodeIDs.Any()) {
-            List<string> collection3 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string rightNodeID in nodeModel.RightNodeIDs) {
-                string item5 = prefix + rightNodeID;
-                collection3.Add(item5);
+                string prefixedId = prefix + rightNodeID;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.RightNodeIDs.Clear();
-            nodeModel.RightNodeIDs.AddRange(collection3);
+            nodeModel.RightNodeIDs.AddRange(prefixedIds);
         }
 
         if (nodeModel.ChildIds != null && nodeModel.ChildIds.Count > 0) {
-            List<string> collection4 = new List<string>();
+            List<string> prefixedIds = new List<string>();
             foreach (string childId in nodeModel.ChildIds) {
-                string item6 = prefix + childId;
-                collection4.Add(item6);
+                string prefixedId = prefix + childId;
+                prefixedIds.Add(prefixedId);
             }
 
             nodeModel.ChildIds.Clear();
-            nodeModel.ChildIds.AddRange(collection4);
+            nodeModel.ChildIds.AddRange(prefixedIds);
         }
 
         nodeModel.UpdateLineDataIDWithPrefix(prefix);
@@ -543,18 +543,18 @@ public partial class NodeRepository {
 
         if (nodeModel.BracketData != null && nodeModel.BracketData.Any()) {
             List<BracketModel> bracketData = nodeModel.BracketData;
-            foreach (BracketModel item7 in bracketData) {
-                if (item7 == null) {
+            foreach (BracketModel bracket in bracketData) {
+                if (bracket == null) {
                     break;
                 }
 
-                if (item7.SubNode == null) {
+                if (bracket.SubNode == null) {
                     break;
                 }
 
-                AddPrefixForNodeModel(item7.SubNode, prefix);
-                item7.subNodeId = item7.SubNode.identifier;
-                item7.attachedNodeId = nodeModel.identifier;
+                AddPrefixForNodeModel(bracket.SubNode, prefix);
+                bracket.subNodeId = bracket.SubNode.identifier;
+                bracket.attachedNodeId = nodeModel.identifier;
             }
 
             nodeModel.BracketData = bracketData;
@@ -617,9 +617,9 @@ public partial class NodeRepository {
     public override List<NodeModel> GetListByIdList(List<string> idlist) {
         NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
         List<NodeModel> list = new List<NodeModel>();
-        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
+        List<NodeTable> tables = nodeTableDal.GetListByIdList(idlist);
         foreach (string id in idlist) {
-            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            NodeTable nodeTable = tables.FirstOrDefault((NodeTable p) => p.identifier == id);
             if (nodeTable != null) {
                 NodeModel item = nodeTable.ToModel();
                 list.Add(item);
@@ -630,40 +630,40 @@ public partial class NodeRepository {
     }
 
     private List<NodeModel> GetBracketNodeForNode(NodeModel nodeModel, List<NodeModel> list, MapModel mapModel) {
-        List<NodeModel> list2 = new List<NodeModel>();
+        List<NodeModel> bracketNodes = new List<NodeModel>();
         if (nodeModel == null) {
-            return list2;
+            return bracketNodes;
         }
 
         List<BracketModel> bracketData = nodeModel.BracketData;
         if (bracketData != null && bracketData.Any()) {
             NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
-            foreach (BracketModel db in bracketData) {
-                NodeTable model = nodeTableDal.GetModel(db.subNodeId);
-                if (model != null) {
-                    NodeModel nodeModel2 = model.ToModel();
-                    nodeModel2.isBracketNode = true;
-                    nodeModel2.MapModel = mapModel;
-                    db.SubNode = nodeModel2;
-                    GetBracketNodeForNode(nodeModel2, list, mapModel);
-                    GetListByIdList(nodeModel2.ChildIds.ToList(), list, nodeModel2, mapModel);
-                    list2.Add(nodeModel2);
-                    list.Add(nodeModel2);
+            foreach (BracketModel bracket in bracketData) {
+                NodeTable nodeTable = nodeTableDal.GetModel(bracket.subNodeId);
+                if (nodeTable != null) {
+                    NodeModel subNode = nodeTable.ToModel();
+                    subNode.isBracketNode = true;
+                    subNode.MapModel = mapModel;
+                    bracket.SubNode = subNode;
+                    GetBracketNodeForNode(subNode, list, mapModel);
+                    GetListByIdList(subNode.ChildIds.ToList(), list, subNode, mapModel);
+                    bracketNodes.Add(subNode);
+                    list.Add(subNode);
                 }
             }
         }
 
-        return list2;
+        return bracketNodes;
     }
 
     public List<NodeModel> GetListByIdList(List<string> idlist, out List<NodeTable> nodeTables) {
         nodeTables = new List<NodeTable>();
         NodeTableDal nodeTableDal = new NodeTableDal(_databaseType);
         List<NodeModel> list = new List<NodeModel>();
-        List<NodeTable> listByIdList = nodeTableDal.GetListByIdList(idlist);
-        nodeTables.AddRange(listByIdList);
+        List<NodeTable> tables = nodeTableDal.GetListByIdList(idlist);
+        nodeTables.AddRange(tables);
         foreach (string id in idlist) {
-            NodeTable nodeTable = listByIdList.FirstOrDefault((NodeTable p) => p.identifier == id);
+            NodeTable nodeTable = tables.FirstOrDefault((NodeTable p) => p.identifier == id);
             if (nodeTable != null) {
                 NodeModel item = nodeTable.ToModel();
                 list.Add(item);
@@ -690,57 +690,55 @@ public partial class NodeRepository {
     }
 
     private void GetListByIdList(List<string> idlist, NodeModel parentModel) {
-        List<NodeModel> listByIdList = GetListByIdList(idlist);
-        new List<NodeModel>();
-        foreach (NodeModel item in listByIdList) {
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), item);
+        List<NodeModel> children = GetListByIdList(idlist);
+        foreach (NodeModel child in children) {
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), child);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
     }
 
     private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel) {
-        List<NodeModel> listByIdList = GetListByIdList(idlist);
-        foreach (NodeModel item in listByIdList) {
-            GetBracketNodeForNode(item, list, mapModel);
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel);
+        List<NodeModel> children = GetListByIdList(idlist);
+        foreach (NodeModel child in children) {
+            GetBracketNodeForNode(child, list, mapModel);
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), list, child, mapModel);
             }
             else {
-                relateLeftAndRightChild(item, mapModel);
+                relateLeftAndRightChild(child, mapModel);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
         relateLeftAndRightChild(parentModel, mapModel);
-        list.AddRange(listByIdList);
+        list.AddRange(children);
     }
 
     private void GetListByIdList(List<string> idlist, List<NodeModel> list, NodeModel parentModel, MapModel mapModel, ref List<NodeTable> nodetables) {
-        List<NodeTable> nodeTables = new List<NodeTable>();
-        List<NodeModel> listByIdList = GetListByIdList(idlist, out nodeTables);
-        nodetables.AddRange(nodeTables);
-        foreach (NodeModel item in listByIdList) {
-            GetBracketNodeForNode(item, list, mapModel);
-            item.Parent = parentModel;
-            item.MapModel = parentModel.MapModel;
-            if (item.ChildIds.Any()) {
-                GetListByIdList(item.ChildIds.ToList(), list, item, mapModel, ref nodetables);
+        List<NodeModel> children = GetListByIdList(idlist, out List<NodeTable> childTables);
+        nodetables.AddRange(childTables);
+        foreach (NodeModel child in children) {
+            GetBracketNodeForNode(child, list, mapModel);
+            child.Parent = parentModel;
+            child.MapModel = parentModel.MapModel;
+            if (child.ChildIds.Any()) {
+                GetListByIdList(child.ChildIds.ToList(), list, child, mapModel, ref nodetables);
             }
             else {
-                relateLeftAndRightChild(item, mapModel);
+                relateLeftAndRightChild(child, mapModel);
             }
         }
 
-        parentModel.Children.AddRange(listByIdList);
+        parentModel.Children.AddRange(children);
         relateLeftAndRightChild(parentModel, mapModel);
-        list.AddRange(listByIdList);
+        list.AddRange(children);
     }
 
     private void relateLeftAndRightChild(NodeModel node, MapModel mapModel) {
@@ -757,9 +755,9 @@ public partial class NodeRepository {
 
         if (node.RightNodeIDs.Any()) {
             foreach (string rightNodeID in node.RightNodeIDs) {
-                foreach (NodeModel child2 in node.Children) {
-                    if (child2.Identifier == rightNodeID) {
-                        node.RightChildren.Add(child2);
+                foreach (NodeModel child in node.Children) {
+                    if (child.Identifier == rightNodeID) {
+                        node.RightChildren.Add(child);
                         break;
                     }
                 }
@@ -782,17 +780,17 @@ public partial class NodeRepository {
     public List<NodeModel> GetAllChildren(NodeModel parentModel) {
         try {
             List<NodeModel> list = new List<NodeModel>();
-            List<NodeModel> listByIdList = GetListByIdList(parentModel.Identifier);
-            list.AddRange(listByIdList);
+            List<NodeModel> children = GetListByIdList(parentModel.Identifier);
+            list.AddRange(children);
             parentModel.ChildIds = new ObservableCollection<string>();
-            foreach (NodeModel item in listByIdList) {
+            foreach (NodeModel child in children) {
                 if (parentModel != null) {
-                    item.Parent = parentModel;
-                    item.MapModel = parentModel.MapModel;
-                    parentModel.ChildIds.Add(item.Identifier);
+                    child.Parent = parentModel;
+                    child.MapModel = parentModel.MapModel;
+                    parentModel.ChildIds.Add(child.Identifier);
                 }
 
-                list.AddRange(GetAllChildren(item));
+                list.AddRange(GetAllChildren(child));
             }
 
             return list;
@@ -804,43 +802,43 @@ public partial class NodeRepository {
     }
 
     public NodeModel CopySelf(NodeModel nodeModel) {
-        NodeModel nodeModel2 = new NodeModel();
-        nodeModel.CopyTo(nodeModel2, Guid.NewGuid().ToString());
+        NodeModel copy = new NodeModel();
+        nodeModel.CopyTo(copy, Guid.NewGuid().ToString());
         if (nodeModel.NodeType == MMNodeType.Image) {
             if (!string.IsNullOrEmpty(nodeModel.SourceImageID)) {
-                nodeModel2.SourceImageID = nodeModel.SourceImageID;
+                copy.SourceImageID = nodeModel.SourceImageID;
             }
             else {
-                nodeModel2.SourceImageID = nodeModel.Identifier;
+                copy.SourceImageID = nodeModel.Identifier;
             }
         }
 
-        nodeModel2.NodeType = nodeModel.NodeType;
-        nodeModel2.Text = nodeModel.Text;
-        nodeModel2.FontName = nodeModel.FontName;
-        nodeModel2.FontSize = nodeModel.FontSize;
-        nodeModel2.FontStyle = nodeModel.FontStyle;
-        nodeModel2.TextColor = nodeModel.TextColor;
-        nodeModel2.BackColor = nodeModel.BackColor;
-        nodeModel2.BorderColor = nodeModel.BorderColor;
-        nodeModel2.ImageSize = nodeModel.ImageSize;
-        nodeModel2.Alignment = nodeModel.Alignment;
-        nodeModel2.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
+        copy.NodeType = nodeModel.NodeType;
+        copy.Text = nodeModel.Text;
+        copy.FontName = nodeModel.FontName;
+        copy.FontSize = nodeModel.FontSize;
+        copy.FontStyle = nodeModel.FontStyle;
+        copy.TextColor = nodeModel.TextColor;
+        copy.BackColor = nodeModel.BackColor;
+        copy.BorderColor = nodeModel.BorderColor;
+        copy.ImageSize = nodeModel.ImageSize;
+        copy.Alignment = nodeModel.Alignment;
+        copy.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
         if (nodeModel.FormulaModels != null) {
-            nodeModel2.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
+            copy.FormulaModels.AddRange(CopyFormulaModels(nodeModel));
         }
 
-        nodeModel2.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
-        nodeModel2.CurrentBorderColor = nodeModel.CurrentBorderColor;
-        nodeModel2.CurrentBackColor = nodeModel.CurrentBackColor;
-        nodeModel2.CurrentFontName = nodeModel.CurrentFontName;
-        nodeModel2.CurrentFontSize = nodeModel.CurrentFontSize;
-        nodeModel2.CurrentFontStyle = nodeModel.CurrentFontStyle;
-        nodeModel2.CurrentTextColor = nodeModel.CurrentTextColor;
+        copy.CustomWidth = nodeModel.CustomWidth == null ? null : new Dictionary<string, int>(nodeModel.CustomWidth);
+        copy.CurrentBorderColor = nodeModel.CurrentBorderColor;
+        copy.CurrentBackColor = nodeModel.CurrentBackColor;
+        copy.CurrentFontName = nodeModel.CurrentFontName;
+        copy.CurrentFontSize = nodeModel.CurrentFontSize;
+        copy.CurrentFontStyle = nodeModel.CurrentFontStyle;
+        copy.CurrentTextColor = nodeModel.CurrentTextColor;
         if (nodeModel.ContentImage != null) {
-            nodeModel2.ContentImage = nodeModel.ContentImage;
+            copy.ContentImage = nodeModel.ContentImage;
         }
-        return nodeModel2;
+        return copy;
     }
 
     private void DeleteSubModel(NodeModel subModel, NodeModel source) {
@@ -889,7 +887,6 @@ public partial class NodeRepository {
                     NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
                     FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
                     source.RemoveBracketModelbyId(preDeleteModel.subNodeId);
-                    _ = preDeleteModel.subNodeId;
                     if (subModel != null) {
                         DeleteByRecursion(subModel);
                     }
@@ -922,8 +919,8 @@ public partial class NodeRepository {
                 NodeModel preModifiedNodeModel = FileModifyCheckManager.GetInstance().GetPreModifiedNodeModel(source);
                 FileModifyCheckManager.GetInstance().UpdateNodesModifyCheckPool(source?.MapModel, new List<NodeModel> { preModifiedNodeModel });
                 if (subModel.Parent != null && subModel.Parent.Children != null && subModel.Parent.Children.Contains(subModel)) {
-                    NodeModel source2 = subModel.Parent;
-                    RemoveSubModel(subModel, source2);
+                    NodeModel oldParent = subModel.Parent;
+                    RemoveSubModel(subModel, oldParent);
                 }
 
                 if (source.LeftChildren == null) {
@@ -1005,20 +1002,20 @@ public partial class NodeRepository {
                 }
 
                 MapModel mapModel = source.MapModel;
-                List<MapModel> list = new List<MapModel>();
+                List<MapModel> tempMaps = new List<MapModel>();
                 if (saveData) {
                     SaveData(subModel);
                     SaveToDatabase(source);
-                    List<MapModel> list2 = new List<MapModel>();
+                    List<MapModel> mapsToSave = new List<MapModel>();
                     MapRepository mapRepository = new MapRepository(_databaseType);
                     if (mapModel != null) {
-                        list2.Add(mapModel);
+                        mapsToSave.Add(mapModel);
                         FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
                     }
 
-                    list2.AddRange(list);
-                    if (list2.Count > 0) {
-                        mapRepository.SaveToDatabase(list2);
+                    mapsToSave.AddRange(tempMaps);
+                    if (mapsToSave.Count > 0) {
+                        mapRepository.SaveToDatabase(mapsToSave);
                     }
                 }
             });
@@ -1043,9 +1040,9 @@ public partial class NodeRepository {
                         source.BracketData = new List<BracketModel>();
                     }
 
-                    BracketModel bracketModel2 = source.BracketData.Find((BracketModel p) => p.subNodeId == bracketModel.subNodeId);
-                    if (bracketModel2 != null) {
-                        source.BracketData.Remove(bracketModel2);
+                    BracketModel oldBracketModel = source.BracketData.Find((BracketModel p) => p.subNodeId == bracketModel.subNodeId);
+                    if (oldBracketModel != null) {
+                        source.BracketData.Remove(oldBracketModel);
                     }
 
                     source.BracketData.Add(bracketModel);
@@ -1058,20 +1055,20 @@ public partial class NodeRepository {
                     }
 
                     MapModel mapModel = source.MapModel;
-                    List<MapModel> list = new List<MapModel>();
+                    List<MapModel> tempMaps = new List<MapModel>();
                     if (saveData) {
                         SaveData(bracketNodeModel);
                         SaveToDatabase(source);
-                        List<MapModel> list2 = new List<MapModel>();
+                        List<MapModel> mapsToSave = new List<MapModel>();
                         MapRepository mapRepository = new MapRepository(_databaseType);
                         if (mapModel != null) {
-                            list2.Add(mapModel);
+                            mapsToSave.Add(mapModel);
                             FileModifyCheckManager.GetInstance().CheckFileModifyState(mapModel, _databaseType);
                         }
 
-                        list2.AddRange(list);
-                        if (list2.Count > 0) {
-                            mapRepository.SaveToDatabase(list2);
+                        mapsToSave.AddRange(tempMaps);
+                        if (mapsToSave.Count > 0) {
+                            mapRepository.SaveToDatabase(mapsToSave);
                         }
                     }
                 }
@@ -1211,15 +1208,15 @@ public partial class NodeRepository {
         source.ContentMapModels.Add(contentMapModel);
         contentMapModel.SourceNodeModel = source;
         ContentMapInfo contentMapInfo = new ContentMapInfo(contentMapModel.identifier, contentMapType);
-        List<string> list = new List<string>();
+        List<string> parentPath = new List<string>();
         for (MapModel mapModel = oldParentMap; mapModel != null; mapModel = mapModel.ParentFileModel) {
-            list.Insert(0, mapModel.identifier);
+            parentPath.Insert(0, mapModel.identifier);
         }
 
-        contentMapInfo.ParentPath = list;
-        ContentMapInfo contentMapInfo2 = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
-        if (contentMapInfo2 != null) {
-            source.ContentMapInfos.Remove(contentMapInfo2);
+        contentMapInfo.ParentPath = parentPath;
+        ContentMapInfo oldContentMapInfo = source.ContentMapInfos.FirstOrDefault((ContentMapInfo p) => contentMapModel.identifier.Equals(p.ContentMapId));
+        if (oldContentMapInfo != null) {
+            source.ContentMapInfos.Remove(oldContentMapInfo);
         }
 
         source.ContentMapInfos.Add(contentMapInfo);
@@ -1230,7 +1227,6 @@ public partial class NodeRepository {
         if (source.ContentMapIds.Contains(contentMapModel.Identifier)) {
             source.ContentMapIds.Remove(contentMapModel.Identifier);
             source.ContentMapModels.Remove(contentMapModel);
-            _ = source.ContentMapModels.Count;
         }
 
         if (source.ContentMapInfos != null) {
@@ -1295,10 +1291,10 @@ public partial class NodeRepository {
         try {
             if (File.Exists(filePath)) {
                 FileStream fileStream = new FileStream(filePath, FileMode.Open);
-                byte[] array = new byte[fileStream.Length];
-                fileStream.Read(array, 0, array.Length);
+                byte[] bytes = new byte[fileStream.Length];
+                fileStream.Read(bytes, 0, bytes.Length);
                 fileStream.Close();
-                node.ContentImage = array;
+                node.ContentImage = bytes;
             }
         }
         catch (Exception ex) {
@@ -1318,10 +1314,10 @@ public partial class NodeRepository {
         }
 
         if (node.ContentImage != null && node.ContentImage.Length != 0) {
-            int num = Convert.ToInt32(ConfigHelper.GetImageMaxSize());
-            long num2 = 1048576 * num;
-            if (node.ContentImage.Length > num2) {
-                node.ContentImage = CompressBytesToLessNumMB(node.ContentImage, num);
+            int maxSizeMB = Convert.ToInt32(ConfigHelper.GetImageMaxSize());
+            long maxBytes = 1048576 * maxSizeMB;
+            if (node.ContentImage.Length > maxBytes) {
+                node.ContentImage = CompressBytesToLessNumMB(node.ContentImage, maxSizeMB);
                 File.WriteAllBytes(contentImagePath, node.ContentImage);
             }
 
@@ -1334,36 +1330,36 @@ public partial class NodeRepository {
             return;
         }
 
-        int num = 2097152;
-        long num2 = 100L;
+        int maxBytes = 2097152;
+        long quality = 100L;
         try {
             Bitmap bitmap = ToBitmap(bitmapSource);
-            byte[] array = BitmapToByte(bitmap);
-            long num3 = array.Length;
-            if ((long)((float)num3 * (float)num2 * 1f / 100f) > num) {
-                num2 = num * 100 / num3;
+            byte[] bytes = BitmapToByte(bitmap);
+            long length = bytes.Length;
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num2 >= 100) {
+            if (quality >= 100) {
                 using (FileStream fileStream = new FileStream(imagePath, FileMode.Create)) {
-                    fileStream.Write(array, 0, array.Length);
+                    fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Dispose();
                 }
 
                 return;
             }
 
-            using Bitmap bitmap2 = new Bitmap(bitmap);
+            using Bitmap image = new Bitmap(bitmap);
             using MemoryStream memoryStream = new MemoryStream();
-            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, num2);
+            EncoderParameter encoderParameter = new EncoderParameter(Encoder.Quality, quality);
             ImageCodecInfo encoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault((ImageCodecInfo o) => o.FormatID == ImageFormat.Jpeg.Guid);
             EncoderParameters encoderParameters = new EncoderParameters(1);
             encoderParameters.Param[0] = encoderParameter;
-            bitmap2.Save(memoryStream, encoder, encoderParameters);
+            image.Save(memoryStream, encoder, encoderParameters);
             byte[] buffer = memoryStream.GetBuffer();
-            using FileStream fileStream2 = new FileStream(imagePath, FileMode.Create);
-            fileStream2.Write(buffer, 0, buffer.Length);
-            fileStream2.Dispose();
+            using FileStream outputStream = new FileStream(imagePath, FileMode.Create);
+            outputStream.Write(buffer, 0, buffer.Length);
+            outputStream.Dispose();
         }
         catch (Exception) {
         }
@@ -1381,21 +1377,21 @@ public partial class NodeRepository {
                 return new BitmapImage(new Uri(imagePath));
             }
 
-            int num = 2097152;
-            long num2 = 100L;
+            int maxBytes = 2097152;
+            long quality = 100L;
             if (importQuality == ImageImportQuality.Low) {
-                num2 = 30L;
+                quality = 30L;
             }
 
-            if ((long)((float)length * (float)num2 * 1f / 100f) > num) {
-                num2 = num * 100 / length;
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num2 >= 100) {
+            if (quality >= 100) {
                 return new BitmapImage(new Uri(imagePath));
             }
 
-            return CompressImage2BitmapSource(imagePath, num2);
+            return CompressImage2BitmapSource(imagePath, quality);
         }
         catch (Exception) {
             return null;
@@ -1410,26 +1406,26 @@ public partial class NodeRepository {
 
             BitmapImage bitmapImage = new BitmapImage(new Uri(imagePath));
             Bitmap bitmap = ToBitmap(bitmapImage);
-            long num = BitmapToByte(bitmap).Length;
+            long length = BitmapToByte(bitmap).Length;
             if (importQuality == ImageImportQuality.High) {
                 return bitmapImage;
             }
 
-            int num2 = 2097152;
-            long num3 = 100L;
+            int maxBytes = 2097152;
+            long quality = 100L;
             if (importQuality == ImageImportQuality.Low) {
-                num3 = 30L;
+                quality = 30L;
             }
 
-            if ((long)((float)num * (float)num3 * 1f / 100f) > num2) {
-                num3 = num2 * 100 / num;
+            if ((long)((float)length * quality * 1f / 100f) > maxBytes) {
+                quality = maxBytes * 100 / length;
             }
 
-            if (num3 >= 100) {
+            if (quality >= 100) {
                 return bitmapImage;
             }
 
-            return ToBitmapSource(ByteToBitmap(CompressImage(bitmap, num3)));
+            return ToBitmapSource(ByteToBitmap(CompressImage(bitmap, quality)));
         }
         catch (Exception) {
             return null;
@@ -1482,10 +1478,10 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            byte[] array = BitmapToByte(bitmap);
-            long num = 1048576 * numMB;
-            if (array.Length > num) {
-                int quality = (int)(num * 100 / array.Length);
+            byte[] bytes = BitmapToByte(bitmap);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
                 return ByteToBitmap(CompressImage(bitmap, quality));
             }
 
@@ -1503,12 +1499,12 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            Bitmap bitmap2 = ToBitmap(bitmap);
-            byte[] array = BitmapToByte(bitmap2);
-            long num = 1048576 * numMB;
-            if (array.Length > num) {
-                int quality = (int)(num * 100 / array.Length);
-                return CompressImage(bitmap2, quality);
+            Bitmap image = ToBitmap(bitmap);
+            byte[] bytes = BitmapToByte(image);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
+                return CompressImage(image, quality);
             }
 
             return null;
@@ -1525,9 +1521,9 @@ public partial class NodeRepository {
                 numMB = 2;
             }
 
-            long num = 1048576 * numMB;
-            if (bytes.Length > num) {
-                int quality = (int)(num * 100 / bytes.Length);
+            long maxBytes = 1048576 * numMB;
+            if (bytes.Length > maxBytes) {
+                int quality = (int)(maxBytes * 100 / bytes.Length);
                 return CompressImage(ByteToBitmap(bytes), quality);
             }
 
@@ -1598,21 +1594,21 @@ public partial class NodeRepository {
 
     public static string GetContentImagePath(NodeModel node) {
         string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-        string text = node.Identifier + ".png";
+        string fileName = node.Identifier + ".png";
         if (!Directory.Exists(imageResFolder)) {
             Directory.CreateDirectory(imageResFolder);
         }
 
-        string path = Path.Combine(imageResFolder, text);
+        string path = Path.Combine(imageResFolder, fileName);
         if (File.Exists(path)) {
             return path;
         }
 
         if (!string.IsNullOrEmpty(node.SourceImageID)) {
-            text = node.SourceImageID + ".png";
+            fileName = node.SourceImageID + ".png";
         }
 
-        path = Path.Combine(imageResFolder, text);
+        path = Path.Combine(imageResFolder, fileName);
         if (File.Exists(path)) {
             return path;
         }
@@ -1622,12 +1618,12 @@ public partial class NodeRepository {
 
     public static bool IsImageName(string id) {
         string imageResFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MindMaker\\1.0.0.0\\Images";
-        string text = id + ".png";
+        string fileName = id + ".png";
         if (!Directory.Exists(imageResFolder)) {
             Directory.CreateDirectory(imageResFolder);
         }
 
-        if (File.Exists(Path.Combine(imageResFolder, text))) {
+        if (File.Exists(Path.Combine(imageResFolder, fileName))) {
             return true;
         }
 
@@ -1636,16 +1632,16 @@ public partial class NodeRepository {
 
     public static byte[] ReadFileToByte(string imagePath) {
         FileStream fileStream = null;
-        byte[] array = new byte[0];
+        byte[] bytes = new byte[0];
         try {
             fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
             BinaryReader binaryReader = new BinaryReader(fileStream);
             binaryReader.BaseStream.Seek(0L, SeekOrigin.Begin);
-            return array = binaryReader.ReadBytes((int)binaryReader.BaseStream.Length);
+            return binaryReader.ReadBytes((int)binaryReader.BaseStream.Length);
         }
         catch (Exception ex) {
             Logger.LogException("从指定目录读取图片时出错！", ex);
-            return array;
+            return bytes;
         }
         finally {
             fileStream?.Close();
@@ -1654,8 +1650,7 @@ public partial class NodeRepository {
 
     public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, MapModel mapModel, bool recursively = true) {
         nodeModel.MapModel = mapModel;
-        string text = mapModel?.identifier;
-        UpdateNodesMapInfoRecursively(nodeModel, text, recursively);
+        UpdateNodesMapInfoRecursively(nodeModel, mapModel?.identifier, recursively);
     }
 
     public static void UpdateNodesMapInfoRecursively(NodeModel nodeModel, string mapId, bool recursively = true) {
@@ -1682,9 +1677,9 @@ public partial class NodeRepository {
 
             if (source.Children != null) {
                 foreach (NodeModel child in source.Children) {
-                    List<NodeModel> list2 = SearchResultForNodeWithKey(key, child);
-                    if (list2.Count > 0) {
-                        list.AddRange(list2);
+                    List<NodeModel> childMatches = SearchResultForNodeWithKey(key, child);
+                    if (childMatches.Count > 0) {
+                        list.AddRange(childMatches);
                     }
                 }
             }
@@ -1699,7 +1694,7 @@ public partial class NodeRepository {
 
     public void ValidateChildModel(NodeModel nodeModel) {
         try {
-            bool flag = true;
+            bool intact = true;
             if (nodeModel.Children != null && nodeModel.Children.Count > 0) {
                 if (nodeModel.LeftNodeIDs == null) {
                     nodeModel.LeftNodeIDs = new ObservableCollection<string>();
@@ -1709,54 +1704,54 @@ public partial class NodeRepository {
                     nodeModel.RightNodeIDs = new ObservableCollection<string>();
                 }
 
-                List<string> list = new List<string>();
+                List<string> unplacedIds = new List<string>();
                 foreach (string childId in nodeModel.ChildIds) {
-                    bool flag2 = nodeModel.LeftNodeIDs.Contains(childId);
+                    bool found = nodeModel.LeftNodeIDs.Contains(childId);
                     if (nodeModel.RightNodeIDs.Contains(childId)) {
-                        if (flag2) {
+                        if (found) {
                             nodeModel.RightNodeIDs.Remove(childId);
-                            List<NodeModel> list2 = new List<NodeModel>();
-                            list2.AddRange(nodeModel.RightChildren);
-                            foreach (NodeModel item in list2) {
-                                if (item.Identifier.Equals(childId)) {
-                                    nodeModel.RightChildren.Remove(item);
-                                    flag = false;
+                            List<NodeModel> rightChildren = new List<NodeModel>();
+                            rightChildren.AddRange(nodeModel.RightChildren);
+                            foreach (NodeModel rightChild in rightChildren) {
+                                if (rightChild.Identifier.Equals(childId)) {
+                                    nodeModel.RightChildren.Remove(rightChild);
+                                    intact = false;
                                 }
                             }
 
                             continue;
                         }
 
-                        flag2 = true;
+                        found = true;
                     }
 
-                    if (!flag2) {
-                        list.Add(childId);
-                        flag = false;
+                    if (!found) {
+                        unplacedIds.Add(childId);
+                        intact = false;
                     }
                 }
 
-                foreach (string item2 in list) {
+                foreach (string id in unplacedIds) {
                     if (nodeModel.RightNodeIDs.Count >= 2 && nodeModel.RightNodeIDs.Count > nodeModel.LeftNodeIDs.Count) {
-                        nodeModel.LeftNodeIDs.Add(item2);
+                        nodeModel.LeftNodeIDs.Add(id);
                         foreach (NodeModel child in nodeModel.Children) {
-                            if (child.Identifier.Equals(item2)) {
+                            if (child.Identifier.Equals(id)) {
                                 nodeModel.LeftChildren.Add(child);
                             }
                         }
                     }
                     else {
-                        nodeModel.RightNodeIDs.Add(item2);
-                        foreach (NodeModel child2 in nodeModel.Children) {
-                            if (child2.Identifier.Equals(item2)) {
-                                nodeModel.RightChildren.Add(child2);
+                        nodeModel.RightNodeIDs.Add(id);
+                        foreach (NodeModel child in nodeModel.Children) {
+                            if (child.Identifier.Equals(id)) {
+                                nodeModel.RightChildren.Add(child);
                             }
                         }
                     }
                 }
             }
 
-            if (!flag) {
+            if (!intact) {
                 SaveToDatabase(nodeModel);
             }
         }
@@ -1782,10 +1777,10 @@ public partial class NodeRepository {
         }
 
         node.RightChildren = new ObservableCollection<NodeModel>();
-        foreach (string subID2 in node.RightNodeIDs) {
-            NodeModel nodeModel2 = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID2));
-            if (nodeModel2 != null) {
-                node.RightChildren.Add(nodeModel2);
+        foreach (string subID in node.RightNodeIDs) {
+            NodeModel nodeModel = node.Children.FirstOrDefault((NodeModel p) => p.Identifier.Equals(subID));
+            if (nodeModel != null) {
+                node.RightChildren.Add(nodeModel);
             }
         }
     }
@@ -1794,14 +1789,14 @@ public partial class NodeRepository {
         List<Model.Formula.FormulaModel> list = new List<Model.Formula.FormulaModel>();
         if (model.FormulaModels != null && model.FormulaModels.Count > 0) {
             foreach (Model.Formula.FormulaModel formulaModel in model.FormulaModels) {
-                Model.Formula.FormulaModel item = new Model.Formula.FormulaModel {
+                Model.Formula.FormulaModel copy = new Model.Formula.FormulaModel {
                     formulaLatex = formulaModel.formulaLatex,
                     formulaId = formulaModel.formulaId,
                     formulaLocation = formulaModel.formulaLocation,
                     formulaBase64 = formulaModel.formulaBase64,
                     formulaSvgBase64 = formulaModel.formulaSvgBase64
                 };
-                list.Add(item);
+                list.Add(copy);
             }
         }
 
@@ -1850,12 +1845,12 @@ public partial class NodeRepository {
             nodeModel.FormulaModels = new ObservableCollection<Model.Formula.FormulaModel>();
         }
 
-        Model.Formula.FormulaModel item = new Model.Formula.FormulaModel();
-        item.formulaLatex = formulaCode;
-        item.formulaId = imageID;
-        item.formulaLocation = location;
-        item.formulaBase64 = image;
-        nodeModel.FormulaModels.Add(item);
+        Model.Formula.FormulaModel formulaModel = new Model.Formula.FormulaModel();
+        formulaModel.formulaLatex = formulaCode;
+        formulaModel.formulaId = imageID;
+        formulaModel.formulaLocation = location;
+        formulaModel.formulaBase64 = image;
+        nodeModel.FormulaModels.Add(formulaModel);
     }
 
     public NodeModel CreateRootModel(MapModel mapModel, bool isSave, bool needCreateDefaultChild = false, string text = null) {
@@ -1866,23 +1861,23 @@ public partial class NodeRepository {
         mapModel.RootNodeId = nodeModel.Identifier;
         if (needCreateDefaultChild) {
             if (!string.IsNullOrEmpty(text)) {
-                string value = LanguageHelper.GetValue("Theme");
-                string value2 = LanguageHelper.GetValue("ChildTheme");
+                string themeText = LanguageHelper.GetValue("Theme");
+                string childThemeText = LanguageHelper.GetValue("ChildTheme");
                 for (int i = 0; i < 2; i++) {
-                    NodeModel nodeModel2 = CreateNodeModel(mapModel);
-                    nodeModel2.NodeType = MMNodeType.Branch;
-                    nodeModel2.Text = value;
-                    AddSubModel(nodeModel2, null, saveData: false, nodeModel);
-                    NodeModel nodeModel3 = CreateNodeModel(mapModel);
-                    nodeModel3.NodeType = MMNodeType.Topic;
-                    nodeModel3.Text = value2;
-                    AddSubModel(nodeModel3, null, saveData: false, nodeModel2);
+                    NodeModel branch = CreateNodeModel(mapModel);
+                    branch.NodeType = MMNodeType.Branch;
+                    branch.Text = themeText;
+                    AddSubModel(branch, null, saveData: false, nodeModel);
+                    NodeModel topic = CreateNodeModel(mapModel);
+                    topic.NodeType = MMNodeType.Topic;
+                    topic.Text = childThemeText;
+                    AddSubModel(topic, null, saveData: false, branch);
                 }
             }
             else {
-                NodeModel nodeModel4 = CreateNodeModel(mapModel);
-                nodeModel4.NodeType = MMNodeType.Branch;
-                AddSubModel(nodeModel4, null, saveData: false, nodeModel);
+                NodeModel branch = CreateNodeModel(mapModel);
+                branch.NodeType = MMNodeType.Branch;
+                AddSubModel(branch, null, saveData: false, nodeModel);
             }
         }
 
