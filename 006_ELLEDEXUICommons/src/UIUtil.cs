@@ -240,29 +240,29 @@ namespace ELLEDEX.UI.Commons
             {
                 return null;
             }
-            var settingz = new JsonSerializerSettings
+            var settings = new JsonSerializerSettings
             {
 
             };
-            User o = null;
+            User user = null;
             try
             {
-                o = JsonConvert.DeserializeObject<User>(json, settingz);
-                User.Instance.GetUserFromFile(o);
+                user = JsonConvert.DeserializeObject<User>(json, settings);
+                User.Instance.GetUserFromFile(user);
             }
             catch (Exception e)
             {
                 Logger.LogException("读取用户信息失败！", e);
             }
-            if (o != null && !string.IsNullOrEmpty(o.Email))
+            if (user != null && !string.IsNullOrEmpty(user.Email))
             {
-                UserAccount.Account = o.Email;
+                UserAccount.Account = user.Email;
             }
             else
             {
                 UserAccount.Account = "guest";
             }
-            return o;
+            return user;
         }
 
         public static void InitUserMark() {
