@@ -506,9 +506,8 @@ namespace ELLEDEX.UI.Commons
             qrCodeWriter.Options.Width = width;
             qrCodeWriter.Options.Margin = 0;
 
-            ZXing.Common.BitMatrix m = qrCodeWriter.Encode(txt);
-            var qr = qrCodeWriter.Write(m);
-            return qr;
+            ZXing.Common.BitMatrix matrix = qrCodeWriter.Encode(txt);
+            return qrCodeWriter.Write(matrix);
         }
 
         public static BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)
