@@ -123,15 +123,15 @@ namespace ELLEDEX.UI.Commons
         {
             try
             {
-                Bitmap bitmap2;
+                Bitmap copy;
                 using (var ms = new MemoryStream(bytes))
                 {
                     var bitmap = new Bitmap(ms);
-                    bitmap2 = (Bitmap)bitmap.Clone();
+                    copy = (Bitmap)bitmap.Clone();
                     bitmap.Dispose();
                     ms.Close();
                 }
-                return bitmap2;
+                return copy;
             }
             catch (Exception ex)
             {
