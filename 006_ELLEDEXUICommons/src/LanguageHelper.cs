@@ -58,9 +58,9 @@ namespace ELLEDEX.UI.Commons
                 {
                     //OS LanguageSetting
                     Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us");
-                    string language1 = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
-                    dic = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + language1 + ".xaml");
-                    Getlanguage = language1;
+                    string sysLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
+                    dic = LanguageResource.LoadComponent("/MindMaker;component/Resource/Language/" + sysLanguage + ".xaml");
+                    Getlanguage = sysLanguage;
                 }
                 else
                 {
