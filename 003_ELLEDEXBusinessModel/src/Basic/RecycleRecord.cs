@@ -57,7 +57,7 @@ namespace ELLEDEX.Business.Model.Basic
                 type = RecycleRecordType.File;
             }
             //文件夹
-            else if (Convert.ToInt32(source.FileType) == 1)
+            else if (source.FileType == MMMapType.Normal)
             {
                 type = RecycleRecordType.FileFolder;
             }
@@ -96,15 +96,15 @@ namespace ELLEDEX.Business.Model.Basic
             //判断数组list1的元素有没有全部在数组list2里面出现
             foreach (var item in list1)
             {
-                bool flag = false;
+                bool found = false;
                 foreach (var m in list2)
                 {
                     if (item.identifier.Equals(m.identifier))
                     {
-                        flag = true;
+                        found = true;
                     }
                 }
-                if (!flag)
+                if (!found)
                 {
                     return false;
                 }
