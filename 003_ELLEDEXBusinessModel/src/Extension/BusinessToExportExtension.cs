@@ -58,9 +58,9 @@ namespace ELLEDEX.Business.Model.Extension
             if (source.ChildFileModels != null)
             {
                 target.childFileModels = new List<MMMapExportModel>();
-                foreach (var basicInfo in source.ChildFileModels)
+                foreach (var childMap in source.ChildFileModels)
                 {
-                    target.childFileModels.Add(basicInfo.ToExportEntity());
+                    target.childFileModels.Add(childMap.ToExportEntity());
                 }
             }
 
@@ -106,9 +106,9 @@ namespace ELLEDEX.Business.Model.Extension
             // 增加子BasicInfo
             if (source.childFileModels != null)
             {
-                foreach (var basicInfo in source.childFileModels)
+                foreach (var childMap in source.childFileModels)
                 {
-                    var child = basicInfo.ToModel();
+                    var child = childMap.ToModel();
                     target.ChildFileModels.Add(child);
                     child.ParentFileModel = target;
                 }
@@ -117,21 +117,21 @@ namespace ELLEDEX.Business.Model.Extension
             // 实现NodeModels
             if (source.rootNodeModel != null)
             {
-                var mRootModel = source.rootNodeModel.ToModel();
+                var rootModel = source.rootNodeModel.ToModel();
 
-                target.RootNodeModel = mRootModel;
+                target.RootNodeModel = rootModel;
                 foreach (var nodeModel in target.NodeModels.Where(s => s.ContentMapIds != null && s.ContentMapIds.Any()))
                 {
-                    foreach (var basicInfo in target.ChildFileModels)
+                    foreach (var childMap in target.ChildFileModels)
                     {
-                        if (nodeModel.ContentMapIds.Contains(basicInfo.Identifier))
+                        if (nodeModel.ContentMapIds.Contains(childMap.Identifier))
                         {
-                            nodeModel.ContentMapModels.Add(basicInfo);
+                            nodeModel.ContentMapModels.Add(childMap);
                         }
                     }
                 }
 
-                mRootModel.MapModel = target;
+                rootModel.MapModel = target;
             }
 
             return target;
@@ -451,19 +451,19 @@ namespace ELLEDEX.Business.Model.Extension
                 target.Children = new ObservableCollection<NodeModel>();
                 foreach (var child in source.children)
                 {
-                    var eSub = child.ToModel();
-                    eSub.Parent = target;
-                    target.Children.Add(eSub);
+                    var childModel = child.ToModel();
+                    childModel.Parent = target;
+                    target.Children.Add(childModel);
                 }
 
                 if (source.leftNodeIDs != null)
                 {
                     target.LeftChildren = new ObservableCollection<NodeModel>();
-                    foreach (var chile in source.leftNodeIDs)
+                    foreach (var childId in source.leftNodeIDs)
                     {
                         foreach (var child in target.Children)
                         {
-                            if (child.Identifier.Equals(chile))
+                            if (child.Identifier.Equals(childId))
                             {
                                 target.LeftChildren.Add(child);
                                 break;
@@ -475,11 +475,11 @@ namespace ELLEDEX.Business.Model.Extension
                 if (source.rightNodeIDs != null)
                 {
                     target.RightChildren = new ObservableCollection<NodeModel>();
-                    foreach (var chile in source.rightNodeIDs)
+                    foreach (var childId in source.rightNodeIDs)
                     {
                         foreach (var child in target.Children)
                         {
-                            if (child.Identifier.Equals(chile))
+                            if (child.Identifier.Equals(childId))
                             {
                                 target.RightChildren.Add(child);
                                 break;
