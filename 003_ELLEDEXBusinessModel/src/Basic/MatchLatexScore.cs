@@ -64,8 +64,7 @@ namespace ELLEDEX.Business.Model.Basic
 
         public virtual MatchLatexScore Clone() 
         {
-            MatchLatexScore newLatexScore = new MatchLatexScore(LatexType, Score);
-            return newLatexScore;
+            return new MatchLatexScore(LatexType, Score);
         }
 
         public override string ToString()

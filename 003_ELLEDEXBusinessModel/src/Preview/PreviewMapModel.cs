@@ -47,10 +47,9 @@ namespace ELLEDEX.Business.Model.Preview
             // Passing true makes PreviewUtil create an empty file when none exists yet, so the
             // path is non-null for any non-empty identifier, and the JSON is written over it.
             string previewMapPath = PreviewUtil.GetPreviewMapPath(Map.identifier, true);
-            string jsonStr = null;
             // Map is excluded by JsonIgnore, so the JSON holds Identifier, Location and
             // PreviewNodeModels.
-            jsonStr = JsonConvert.SerializeObject(this);
+            string jsonStr = JsonConvert.SerializeObject(this);
             if (!String.IsNullOrEmpty(previewMapPath) && !String.IsNullOrEmpty(jsonStr))
             {
                 File.WriteAllText(previewMapPath, jsonStr);

@@ -191,8 +191,7 @@ namespace ELLEDEX.Business.Model.Table
 		/// A new table starts as 3 columns by 2 rows at loc 0, with no cell entries.
 		/// </summary>
 		public static TableInfo DefaultTableInfo() {
-			TableInfo table = new TableInfo() {  loc = 0,col = 3, row = 2, cells = new List<CellInfo>() };
-			return table;
+			return new TableInfo() {  loc = 0,col = 3, row = 2, cells = new List<CellInfo>() };
 		}
 
 		/// <summary>
