@@ -133,7 +133,7 @@ namespace ELLEDEX.Business.Model.Node
                 return "";
             }
 
-            string sb = "";
+            string result = "";
             try
             {
                 foreach (string item in dic.Keys)
@@ -141,17 +141,17 @@ namespace ELLEDEX.Business.Model.Node
                     if (dic[item] != null)
                     {
                         // 标准格式为"Name1=值1|Name2=值2"
-                        sb = sb + item + "=" + dic[item] + "|";
+                        result = result + item + "=" + dic[item] + "|";
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.LogException("MMNodeBaseUtils.DictionaryToString()", ex);
-                sb = "";
+                result = "";
             }
 
-            return sb;
+            return result;
         }
 
         /// <summary>
