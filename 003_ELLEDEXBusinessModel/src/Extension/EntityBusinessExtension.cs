@@ -199,7 +199,7 @@ namespace ELLEDEX.Business.Model.Extension
             var fontDictionary = MMNodeBaseUtils.StringToDictionary(source.font);
             if (fontDictionary.ContainsKey("Name"))
             {
-                model.FontName = Convert.ToString(MMNodeBaseUtils.StringToDictionary(source.font)["Name"]);
+                model.FontName = MMNodeBaseUtils.StringToDictionary(source.font)["Name"];
             }
 
             if (fontDictionary.ContainsKey("size"))
@@ -321,9 +321,9 @@ namespace ELLEDEX.Business.Model.Extension
                         FormulaModel formulamodel = formulaModels.OrderBy(p => p.formulaLocation).Last();
                         if (formulamodel != null && formulamodel.formulaLocation < nodeText.Length)
                         {
-                            string nodeText01 = nodeText.Substring(0, formulamodel.formulaLocation + 1);
-                            string nodeText02 = nodeText.Substring(formulamodel.formulaLocation + 1).TrimEnd();
-                            nodeText = nodeText01 + nodeText02;
+                            string nodeTextHead = nodeText.Substring(0, formulamodel.formulaLocation + 1);
+                            string nodeTextTail = nodeText.Substring(formulamodel.formulaLocation + 1).TrimEnd();
+                            nodeText = nodeTextHead + nodeTextTail;
                         }
                     }
                     else if (tableInfos?.Count > 0)
@@ -331,9 +331,9 @@ namespace ELLEDEX.Business.Model.Extension
                         TableInfo tableinfo = tableInfos.OrderBy(t => t.loc).Last();
                         if (tableinfo != null && tableinfo.loc < nodeText.Length)
                         {
-                            string nodeText01 = nodeText.Substring(0, tableinfo.loc + 1);
-                            string nodeText02 = nodeText.Substring(tableinfo.loc + 1).TrimEnd();
-                            nodeText = nodeText01 + nodeText02;
+                            string nodeTextHead = nodeText.Substring(0, tableinfo.loc + 1);
+                            string nodeTextTail = nodeText.Substring(tableinfo.loc + 1).TrimEnd();
+                            nodeText = nodeTextHead + nodeTextTail;
                         }
                     }
                     else
@@ -418,8 +418,8 @@ namespace ELLEDEX.Business.Model.Extension
             if (source.CustomWidth != null && source.CustomWidth.Count > 0)
             {
                 //借助 keyvaluePair<string,int>转化keyvaluePair<string, string>的方式将Int 类型转化为String类型再赋值给 NodeTable.CustomWidth
-                var keyvaluePair = source.CustomWidth.ToDictionary(k => k.Key, k => k.Value.ToString());
-                table.customWidth = MMNodeBaseUtils.DictionaryToString(keyvaluePair);
+                var widthStrings = source.CustomWidth.ToDictionary(k => k.Key, k => k.Value.ToString());
+                table.customWidth = MMNodeBaseUtils.DictionaryToString(widthStrings);
             }
 
             //考虑异常情况。防止源数据错误，数据无法存储在数据库中
