@@ -19,18 +19,17 @@ namespace ELLEDEX.LatexAssociation
                 for (int i = 0; i < pattern.Length; i++)
                 {
                     char singleChar = pattern[i];
-                    // 91 and 93 are '[' and ']', and 43, 42 and 63 are '+', '*' and '?'. For
-                    // example, "sin[a-z]+x?" yields "sinx". Because regWord starts as null, the
-                    // result is null for empty input or when no character survives.
-                    if (singleChar == 91)
+                    // For example, "sin[a-z]+x?" yields "sinx". Because regWord starts as null,
+                    // the result is null for empty input or when no character survives.
+                    if (singleChar == '[')
                     {
                         isBracketOn = true;
                     }
-                    else if (singleChar == 93)
+                    else if (singleChar == ']')
                     {
                         isBracketOn = false;
                     }
-                    else if (!isBracketOn && singleChar != 43 && singleChar != 42 && singleChar != 63)
+                    else if (!isBracketOn && singleChar != '+' && singleChar != '*' && singleChar != '?')
                     {
                         regWord += singleChar.ToString();
                     }
