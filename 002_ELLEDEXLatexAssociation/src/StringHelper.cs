@@ -77,8 +77,6 @@ namespace ELLEDEX.LatexAssociation
 
             var replaceString = targetString.Substring(replaceRange.Location, replaceRange.Length);
 
-            var newString = new StringBuilder();
-
             stringBuilder.Replace(replaceString, orignalStr, replaceRange.Location, replaceRange.Length);
 
             return stringBuilder.ToString();
