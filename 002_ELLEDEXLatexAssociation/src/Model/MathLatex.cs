@@ -700,13 +700,13 @@ namespace ELLEDEX.LatexAssociation.Model
         {
             // Scores one item by wrapping it in a temporary solution. A single item scoring 3
             // yields recommendValue 1, maxType 3 and sumValue 3.
-            AssociateSolution s = new AssociateSolution();
+            AssociateSolution solution = new AssociateSolution();
 
-            s.SolutionItems.Add(item);
+            solution.SolutionItems.Add(item);
 
-            s.updateRecommendValue();
+            solution.updateRecommendValue();
 
-            return s.Score.Clone();
+            return solution.Score.Clone();
         }
 
         /// <summary>
@@ -717,13 +717,13 @@ namespace ELLEDEX.LatexAssociation.Model
         {
             // Same as GetMatchItemBaseScore but over a whole list, so equal scores among the items
             // form runs as in GetRecommendValue.
-            AssociateSolution s = new AssociateSolution();
+            AssociateSolution solution = new AssociateSolution();
 
-            s.SolutionItems.AddRange(items);
+            solution.SolutionItems.AddRange(items);
 
-            s.updateRecommendValue();
+            solution.updateRecommendValue();
 
-            return s.Score.Clone();
+            return solution.Score.Clone();
         }
     }
     
