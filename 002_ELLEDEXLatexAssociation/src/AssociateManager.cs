@@ -171,11 +171,11 @@ namespace ELLEDEX.LatexAssociation
             //特殊字符组合
             if (isVector)
             {
-                var solutions2 = CreateAssociateSolution(contextMatchItems);
-                foreach (var so in solutions2)
+                var contextSolutions = CreateAssociateSolution(contextMatchItems);
+                foreach (var contextSolution in contextSolutions)
                 {
-                    so.IsContextSolution = true;
-                    ret.Add(so);
+                    contextSolution.IsContextSolution = true;
+                    ret.Add(contextSolution);
                 }
             }
 
@@ -369,8 +369,6 @@ namespace ELLEDEX.LatexAssociation
         /// <param name="needAdjoinSearch">是否还要对替换的字段匹配进一步的解决方案</param>
         public void BracketMatch(string text, Range range, AssociateSolution solution, string[] brackcts = null, bool needAdjoinSearch = false)
         {
-            List<MatchItemBase> matchItems = new List<MatchItemBase>();
-
             if (string.IsNullOrEmpty(text))
             {
                 return;
@@ -462,8 +460,8 @@ namespace ELLEDEX.LatexAssociation
                                     if (secondLength > 0)
                                     {
                                         //创建Range
-                                        Range a1 = new Range(firstIndex, secondLength);
-                                        BracketMatch(text, a1, solution, brackctss, true);
+                                        Range innerRange = new Range(firstIndex, secondLength);
+                                        BracketMatch(text, innerRange, solution, brackctss, true);
                                     }
                                     isMatching = false;
                                 }
@@ -485,11 +483,11 @@ namespace ELLEDEX.LatexAssociation
                 {
                     if (needAdjoinSearch)
                     {
-                        var matchItems1 = solution.SolutionItems;
-                        normalProcess.GetMatchedItemFromText(matchItems1, processedText, text);
-                        if (matchItems1 != null && matchItems1.Any() && brackcts != null && brackcts.Length == 2)
+                        var solutionItems = solution.SolutionItems;
+                        normalProcess.GetMatchedItemFromText(solutionItems, processedText, text);
+                        if (solutionItems != null && solutionItems.Any() && brackcts != null && brackcts.Length == 2)
                         {
-                            foreach (var item in matchItems1)
+                            foreach (var item in solutionItems)
                             {
                                 if (range.rangeRelation(item.Range) == RangeRelation.Contains)
                                 {
