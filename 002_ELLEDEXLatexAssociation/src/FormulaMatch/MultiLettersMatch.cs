@@ -110,11 +110,10 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
             resultItems = new List<SpecialMatchItem>();
             //后向匹配 xy^m -> x_{y}^{m}
             var backwardMatchRegex = new Regex(@"[A-Za-z\u0370-\u03ff][A-Za-z][\^][0-9nmijk]*");
-            Match Regexmatch = backwardMatchRegex.Match(targetStr);
-            if (Regexmatch.Success)
+            Match backwardMatch = backwardMatchRegex.Match(targetStr);
+            if (backwardMatch.Success)
             {
-                string name = targetStr.Substring(Regexmatch.Index, Regexmatch.Length);
-                string[] splits = Regexmatch.Value.Split('^');
+                string[] splits = backwardMatch.Value.Split('^');
                 if (splits[1] == "")
                 {
                     splits[1] = "{" + replaceChar + "}";
@@ -124,7 +123,7 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                     splits[1] = "{" + splits[1] + "}";
                 }
                 char[] chars = splits[0].ToCharArray();
-                SpecialMatchItem matchItem = new SpecialMatchItem(chars[0] + @"_{" + chars[1] + @"}^" + splits[1], new Range(Regexmatch), _SrcText);
+                SpecialMatchItem matchItem = new SpecialMatchItem(chars[0] + @"_{" + chars[1] + @"}^" + splits[1], new Range(backwardMatch), _SrcText);
                 matchItem.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.LatexMixed, 4);
                 resultItems.Add(matchItem);
             }
@@ -301,11 +300,11 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
 
             //导函数匹配
             //如果最后字母后紧接'，就先匹配最后一个字母上的导函数
-            string regexstr1 = @"[A-Za-zͰ-Ͽ]{0,1}[A-Za-z0-9][']+";
-            var matches1 = Regex.Matches(targetStr, regexstr1);
-            if (matches1.Count != 0)
+            string derivativePattern = @"[A-Za-zͰ-Ͽ]{0,1}[A-Za-z0-9][']+";
+            var derivativeMatches = Regex.Matches(targetStr, derivativePattern);
+            if (derivativeMatches.Count != 0)
             {
-                foreach (Match match in matches1)
+                foreach (Match match in derivativeMatches)
                 {
                     Model.SpecialMatchItem matchItem = new Model.SpecialMatchItem(match.Value, new Range(match), _SrcText);
                     matchItem.ContextEnable = 2;
@@ -314,11 +313,11 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                 }
             }
             //匹配大于等于2位的数
-            string regexstr = @"[A-Za-zͰ-Ͽ][A-Za-z][0-9mnijk][']*";
-            var matches2 = Regex.Matches(GreekAlphabetMatchStr, regexstr);
-            if (matches2.Count != 0)
+            string longSubscriptPattern = @"[A-Za-zͰ-Ͽ][A-Za-z][0-9mnijk][']*";
+            var longSubscriptMatches = Regex.Matches(GreekAlphabetMatchStr, longSubscriptPattern);
+            if (longSubscriptMatches.Count != 0)
             {
-                foreach (Match match in matches2)
+                foreach (Match match in longSubscriptMatches)
                 {
                     string matchValue = match.Value;
                     string value = null;
@@ -339,11 +338,11 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
             }
 
             //匹配等于2位的数
-            string regexstr2 = @"[A-Za-zͰ-Ͽ][A-Za-z0-9]{1,2}[']*";
-            var matches3 = Regex.Matches(GreekAlphabetMatchStr, regexstr2);
-            if (matches3.Count != 0)
+            string subscriptPattern = @"[A-Za-zͰ-Ͽ][A-Za-z0-9]{1,2}[']*";
+            var subscriptMatches = Regex.Matches(GreekAlphabetMatchStr, subscriptPattern);
+            if (subscriptMatches.Count != 0)
             {
-                foreach (Match match in matches3)
+                foreach (Match match in subscriptMatches)
                 {
                     string matchValue = match.Value;
                     string value = null;
@@ -364,11 +363,11 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
             }
 
             //字母之后跟1到2位数字或mnijk，且该匹配结果必须在输入串的末尾
-            string regexstr3 = @"[A-Za-zͰ-Ͽ][0-9mnijk]{1,2}$";
-            var Pmatches = Regex.Matches(GreekAlphabetMatchStr, regexstr3);
-            if (Pmatches.Count != 0)
+            string superscriptPattern = @"[A-Za-zͰ-Ͽ][0-9mnijk]{1,2}$";
+            var superscriptMatches = Regex.Matches(GreekAlphabetMatchStr, superscriptPattern);
+            if (superscriptMatches.Count != 0)
             {
-                foreach (Match match in Pmatches)
+                foreach (Match match in superscriptMatches)
                 {
                     string matchValue = match.Value;
                     Model.SpecialMatchItem matchItem = new Model.SpecialMatchItem(matchValue.Substring(0, 1) + "^{" + matchValue.Substring(1, matchValue.Length - 1) + "}", new Range(match), _SrcText);
