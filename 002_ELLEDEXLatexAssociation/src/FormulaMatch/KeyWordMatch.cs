@@ -363,8 +363,7 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                         matchItem.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Integral, 16);
                         matchItems.Add(matchItem);
 
-                        string keyTemp = keyword as string;
-                        string latexTemp = item.Latex.Insert(keyTemp.Length, "^{" + targetTemp + "}");//为了支持tan2x^2的情况
+                        string latexTemp = item.Latex.Insert(keyword.Length, "^{" + targetTemp + "}");//为了支持tan2x^2的情况
                         matchItem = new SpecialMatchItem(latexTemp, range, _SrcText);
                         matchItem.AssocScore.MatchScore.AddMatchLatex(item.AssocScore.MatchScore);
                         matchItem.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.SuttoKeyWord, 64);
@@ -449,17 +448,17 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                 #region 这部分为了处理“OCR识别错误：tanh50"变成tanx50,或tanh506变成tanx506.”情形
 
                 Regex regexPattern = new Regex("^" + keyword + "[A-Za-zͰ-Ͽ]{2}$");
-                Match regex1 = regexPattern.Match(targetStr);
-                if (regex1.Success)
+                Match twoLettersMatch = regexPattern.Match(targetStr);
+                if (twoLettersMatch.Success)
                 {
                     foreach (SpecialMatchItem item in tempSpecialItems)
                     {
                         char[] charArr = targetStr.Replace(keyword, "").ToArray();
                         string latexS = item.Latex + "_" + charArr[1];
                         int location = keywordRange.Location;
-                        SpecialMatchItem item1 = new SpecialMatchItem(latexS, new Range(location, targetStr.Length), _SrcText);
-                        item1.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Integral, 16);
-                        matchItems.Add(item1);
+                        SpecialMatchItem subscriptItem = new SpecialMatchItem(latexS, new Range(location, targetStr.Length), _SrcText);
+                        subscriptItem.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Integral, 16);
+                        matchItems.Add(subscriptItem);
                     }
                 }
                 #endregion
@@ -483,9 +482,9 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                     string latexStr = item.Latex + specitalStr;
                     int location = keywordRange.Location;
                     int length = targetStr.Length;
-                    SpecialMatchItem item1 = new SpecialMatchItem(latexStr, new Range(location, length), _SrcText);
-                    item1.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Trigonometry, 0);
-                    matchItems.Add(item1);
+                    SpecialMatchItem trigonometryItem = new SpecialMatchItem(latexStr, new Range(location, length), _SrcText);
+                    trigonometryItem.AssocScore.MatchScore.AddMatchLatex(MatchLatexType.Trigonometry, 0);
+                    matchItems.Add(trigonometryItem);
                 }
             }
             #endregion
