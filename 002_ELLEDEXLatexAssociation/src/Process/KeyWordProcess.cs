@@ -43,7 +43,7 @@ namespace ELLEDEX.LatexAssociation.Process
                     Range range = new Range(m);
                     string keyString = singleKeyItem.KeyWordString;
                     KeyWordMatchItem matchItem = null;
-                    if (keyString == "$$StructBox$$")
+                    if (keyString == AssociateManager.StructBox)
                     {
                         string searchStr = "[A-Za-z0-9\\u0370-\\u03ff]*" + patterString;
                         Match findM = new Regex(searchStr).Match(copyStr, boxStart);
