@@ -122,17 +122,16 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
 			for (int i = value.Length - 1; i >= 0; i--)
 			{
 				string itemValue = value.Substring(i, value.Length - i);
-				int length = -1;
+				int valueIndex = -1;
 
 				foreach (var directMatchsItem in directMatchsItems)
 				{
 					// Contains returns an index into Values, or -1 for no match. The weight is 20
 					// times the length of that value, e.g. 60 for a value of length 3.
-					length = directMatchsItem.Contains(itemValue);
-					if (length > -1)
+					valueIndex = directMatchsItem.Contains(itemValue);
+					if (valueIndex > -1)
 					{
-						int itemValueTotalLength = 0;
-						itemValueTotalLength = 20 * directMatchsItem.Values[length].Length;
+						int itemValueTotalLength = 20 * directMatchsItem.Values[valueIndex].Length;
 
 						rtnList.Add(new KeywordLatex(directMatchsItem, itemValue, new Range(i, value.Length - i),itemValueTotalLength));
 					}
