@@ -58,20 +58,20 @@ namespace ELLEDEX.LatexAssociation.Process
 
                 //把匹配的截取
                 StringBuilder builder = new StringBuilder(temp);
-                StringBuilder builder2 = new StringBuilder();
+                StringBuilder maskBuilder = new StringBuilder();
 
                 for (int i = 0; i < item.Range.Length; i++)
                 {
-                    builder2.Append("#");
+                    maskBuilder.Append("#");
                 }
 
-                String seg1 = builder2.ToString();
+                String mask = maskBuilder.ToString();
 
 
-                String seg2 = srcText.Substring(item.Range.Location, item.Range.Length);
+                String matchedText = srcText.Substring(item.Range.Location, item.Range.Length);
 
 
-                builder = builder.Replace(seg2, seg1, item.Range.Location, item.Range.Length);
+                builder = builder.Replace(matchedText, mask, item.Range.Location, item.Range.Length);
 
 
                 temp = builder.ToString();
