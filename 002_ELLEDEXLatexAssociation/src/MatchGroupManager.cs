@@ -80,19 +80,19 @@ namespace ELLEDEX.LatexAssociation
                 }
                 if (j == groups.Count())
                 {
-                    List<MatchItemBase> _g2 = new List<MatchItemBase>();
-                    _g2.Add(items[i]);
-                    groups.Add(_g2);
+                    List<MatchItemBase> newGroup = new List<MatchItemBase>();
+                    newGroup.Add(items[i]);
+                    groups.Add(newGroup);
                 }
             }
 
             List<List<MatchItemBase>> resultGroups = new List<List<MatchItemBase>>();
             resultGroups.Add(groups[0]);
-            foreach (List<MatchItemBase> list2 in groups)
+            foreach (List<MatchItemBase> group in groups)
             {
-                if (resultGroups.All(resultGroup => resultGroup[0] != list2[0]))
+                if (resultGroups.All(resultGroup => resultGroup[0] != group[0]))
                 {
-                    resultGroups.Add(list2);
+                    resultGroups.Add(group);
                 }
             }
             return resultGroups;
