@@ -91,7 +91,7 @@ namespace ELLEDEX.LatexAssociation.Order
                     strLeft = "";
                 }
                 // The range holds the slot start and the marker length.
-                AssociatePlaceHolder placeholder = new AssociatePlaceHolder(strLeft, strRight, new Range((int)nextindex, latexPlaceHolder.Length));
+                AssociatePlaceHolder placeholder = new AssociatePlaceHolder(strLeft, strRight, new Range(nextindex, latexPlaceHolder.Length));
                 listPlaceholder.Add(placeholder);
                 index = nextindex + 1;
                 lastplaceholderindex = nextindex;
@@ -108,11 +108,11 @@ namespace ELLEDEX.LatexAssociation.Order
         protected int MatchLength(string subLatex, string targetRegStr)
         {
             int nMatch = 0;
-            Regex r1 = new Regex(targetRegStr);
-            MatchCollection mc1 = r1.Matches(subLatex);
-            if (mc1.Count > 0)
+            Regex regex = new Regex(targetRegStr);
+            MatchCollection matches = regex.Matches(subLatex);
+            if (matches.Count > 0)
             {
-                foreach (Match item in mc1)
+                foreach (Match item in matches)
                 {
                     nMatch += item.Length;
                 }
@@ -196,7 +196,7 @@ namespace ELLEDEX.LatexAssociation.Order
             if (string.IsNullOrEmpty(associate.latex)) return false;
             string mathLatex = "";
             int index = 0;
-            int index2 = 0;
+            int rightIndex = 0;
             foreach (var item in listPlaceholder)
             {
                 if (!string.IsNullOrEmpty(item.Left))
@@ -205,11 +205,11 @@ namespace ELLEDEX.LatexAssociation.Order
                     if (index != -1)
                     {
                         index += item.Left.Length;
-                        index2 = associate.latex.IndexOf(item.Right, index);
-                        if (index2 != -1)
+                        rightIndex = associate.latex.IndexOf(item.Right, index);
+                        if (rightIndex != -1)
                         {
                             index++;
-                            mathLatex = associate.latex.Substring(index, index2 - index);
+                            mathLatex = associate.latex.Substring(index, rightIndex - index);
                             //已组合部分有包框存在，不排序
                             if (mathLatex.Contains(AssociateManager.StructBox)) return true;
                             if (this.MatchLength(mathLatex, "[A-Za-z0-9({]+") == mathLatex.Length)
