@@ -158,7 +158,6 @@ namespace ELLEDEX.LatexAssociation.Process
                 //条件：粘接范围存在匹配项切不是根据占位符进行匹配截取
                 if (text.EndsWith("/"))
                 {
-                    findItems.ToArray();
                     foreach (var item in findItems)
                     {
                         if (!string.IsNullOrEmpty(item.Latex))
@@ -238,12 +237,12 @@ namespace ELLEDEX.LatexAssociation.Process
         private int updateFracSumValue(AssociateSolution solution, Range partRange)
         {
             int sumScore = 0;
-            List<MatchItemBase> Sitems = solution.SolutionItems;
-            if (Sitems != null)
+            List<MatchItemBase> solutionItems = solution.SolutionItems;
+            if (solutionItems != null)
             {
-                if (Sitems.Any())
+                if (solutionItems.Any())
                 {
-                    foreach (var item in Sitems)
+                    foreach (var item in solutionItems)
                     {
                         if (partRange.rangeRelation(item.Range) == RangeRelation.Range1ContainRange2 ||
                             partRange.rangeRelation(item.Range) == RangeRelation.Range2HasIntersectionWithRange1)
