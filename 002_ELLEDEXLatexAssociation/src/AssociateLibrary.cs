@@ -80,7 +80,7 @@ namespace ELLEDEX.LatexAssociation
                 // Defaults used when a key is absent: empty pattern and exclusion, null lists and
                 // score 0. Unknown keys are ignored.
                 string reg = "";
-                List<string> antiReg = null;
+                List<string> location = null;
                 List<string> latex = null;
                 int score = 0;
                 string latexExclude = "";
@@ -93,7 +93,7 @@ namespace ELLEDEX.LatexAssociation
                     else if (key == "location")
                     {
                         PListArray value = dic[key] as PListArray;
-                        antiReg = PListString2List(value);
+                        location = PListString2List(value);
                     }
                     else if (key == "latex")
                     {
@@ -111,7 +111,7 @@ namespace ELLEDEX.LatexAssociation
                         latexExclude = (dic[key] as PListString).Value;
                     }
                 }
-                AssociationItem item = new AssociationItem(reg, latex, antiReg, score, latexExclude);
+                AssociationItem item = new AssociationItem(reg, latex, location, score, latexExclude);
                 associationItems.Add(item);
             }
             return associationItems;
@@ -201,7 +201,6 @@ namespace ELLEDEX.LatexAssociation
             Dictionary<string, object> utf_data = LatexToUTFHelper.GetDictValueFromRoot();
             if (utf_data.Count > 0)
             {
-                string content = string.Empty;
                 // Uses the same JSON round trip as the other loaders and keeps only the model's
                 // GreekDictionary property.
                 greekDict = Newtonsoft.Json.JsonConvert.DeserializeObject<GreekModel>(Newtonsoft.Json.JsonConvert.SerializeObject(utf_data)).GreekDictionary;
@@ -238,7 +237,6 @@ namespace ELLEDEX.LatexAssociation
         {
             var directMatchItems = new List<DirectMatchItem>();
             var associationInfoPlistHelper = new AssociationInfoPlistHelper("latex");
-            var associationItemList = new List<AssociationItem>();
             // The latex plist root is read as a dict from a LaTeX key to an array of strings: the
             // words that match it, optionally followed by a numeric score.
             PListDict dict = associationInfoPlistHelper.root.Root as PListDict;
