@@ -122,8 +122,8 @@ namespace ELLEDEX.LatexAssociation.Model
                 RangeRelation relation = RangeRelation.Smaller;
                 // Each match is one token; its index plus Range.Location gives its position in
                 // SourceText.
-                Regex r1 = new Regex(test_variable_value);
-                foreach (Match m in r1.Matches(strMatchText))
+                Regex variableRegex = new Regex(test_variable_value);
+                foreach (Match m in variableRegex.Matches(strMatchText))
                 {
                     string strSource = strMatchText.Substring(m.Index,m.Length);
                     //获取变量识别中的中文数字转化为阿拉伯数字
@@ -188,8 +188,7 @@ namespace ELLEDEX.LatexAssociation.Model
                         //1.tempRange包含subitem
                         //2.subitem在左交集
                         //3.tempRange在左交集
-                        int i = 0;
-                        i = nOffsetSub;
+                        int i = nOffsetSub;
                         // Appends each following sub-match reported as contained in the token,
                         // bridging gaps with source text. The first one that is not contained
                         // stops the loop and becomes the cursor for the next token; when all are
