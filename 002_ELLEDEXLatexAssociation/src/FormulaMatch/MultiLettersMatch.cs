@@ -313,11 +313,11 @@ namespace ELLEDEX.LatexAssociation.FormulaMatch
                 }
             }
             //匹配大于等于2位的数
-            string longSubscriptPattern = @"[A-Za-zͰ-Ͽ][A-Za-z][0-9mnijk][']*";
-            var longSubscriptMatches = Regex.Matches(GreekAlphabetMatchStr, longSubscriptPattern);
-            if (longSubscriptMatches.Count != 0)
+            string twoLetterSubscriptPattern = @"[A-Za-zͰ-Ͽ][A-Za-z][0-9mnijk][']*";
+            var twoLetterSubscriptMatches = Regex.Matches(GreekAlphabetMatchStr, twoLetterSubscriptPattern);
+            if (twoLetterSubscriptMatches.Count != 0)
             {
-                foreach (Match match in longSubscriptMatches)
+                foreach (Match match in twoLetterSubscriptMatches)
                 {
                     string matchValue = match.Value;
                     string value = null;
